@@ -1,0 +1,14 @@
+namespace SingleComponentEditor.Model.Releaser
+{
+    using System;
+
+    /// <summary>
+    /// ClientException
+    /// </summary>
+    public class ClientException : Exception
+    {
+        public ClientException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace SingleComponentEditor.ViewModel.Messages
+{
+    class ParameterChangedMessage
+    {
+        public string ParameterName { get; }
+
+        public ParameterChangedMessage(string parameterName)
+        {
+            ParameterName = parameterName;
+        }
+    }
+}

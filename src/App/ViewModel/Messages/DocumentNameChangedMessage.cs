@@ -1,0 +1,12 @@
+namespace SingleComponentEditor.ViewModel.Messages
+{
+    class DocumentNameChangedMessage
+    {
+        public string FileName { get; }
+
+        public DocumentNameChangedMessage(string fileName)
+        {
+            FileName = fileName;
+        }
+    }
+}

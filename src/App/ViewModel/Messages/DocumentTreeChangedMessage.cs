@@ -1,0 +1,6 @@
+namespace SingleComponentEditor.ViewModel.Messages
+{
+    class DocumentTreeChangedMessage
+    {
+    }
+}

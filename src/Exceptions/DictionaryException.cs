@@ -1,0 +1,11 @@
+using System;
+
+namespace SingleComponentEditor.Model
+{
+    [Serializable()]
+    public class DictionaryException : Exception
+    {
+        public DictionaryException(string message, Exception innerException) : base(message, innerException)
+        {}
+    }
+}

@@ -1,0 +1,18 @@
+using Altium.Edp.SupplyChain.Contracts.Dto;
+using SingleComponentEditor.Infrastructure.Helpers;
+
+namespace SingleComponentEditor.Model;
+
+class PartParameterHelper
+{
+    public static string GetValue(Parameter supplyChainParameter)
+    {
+        var parameterValue = string.Join(", ", supplyChainParameter.ValueText) + supplyChainParameter.ValueUnit;
+        return StringHelper.ReplaceTabChar(parameterValue);
+    }
+
+    public static string GetName(Parameter supplyChainParameter)
+    {
+        return StringHelper.ReplaceTabChar(supplyChainParameter.Name);
+    }
+}

@@ -1,0 +1,9 @@
+namespace SingleComponentEditor.ViewModel.Common
+{
+    public class SelectedRowCells
+    {
+        public object Row { get; set; }
+
+        public int[] ColumnIndexes { get; set; }
+    }
+}
