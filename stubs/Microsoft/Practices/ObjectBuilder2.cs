@@ -1,0 +1,17 @@
+// Stand-in for Microsoft.Practices.ObjectBuilder2 (Unity): its ForEach extension over sequences.
+using System;
+using System.Collections.Generic;
+
+namespace Microsoft.Practices.ObjectBuilder2
+{
+    public static class EnumerableExtensions
+    {
+        public static void ForEach<TItem>(this IEnumerable<TItem> sequence, Action<TItem> action)
+        {
+            foreach (var item in sequence)
+            {
+                action(item);
+            }
+        }
+    }
+}
