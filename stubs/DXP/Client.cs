@@ -121,7 +121,7 @@ namespace DXP
         IInternalOptions GetInternalOptions();
     }
 
-    public class Client : IClient
+    public partial class Client : IClient
     {
         private readonly List<IServerDocument> documents = new List<IServerDocument>();
 
@@ -215,7 +215,7 @@ namespace DXP
         public IInternalOptions GetInternalOptions() => InternalOptions;
     }
 
-    public static class IClientHelper
+    public static partial class IClientHelper
     {
         public static IServerDocument GetDocumentByPath(this IClient client, string path) => client.GetDocumentByPath(path);
 
