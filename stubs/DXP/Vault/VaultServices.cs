@@ -96,6 +96,7 @@ namespace DXP
     public interface IEDMS_DXPServerManager
     {
         IEDMS_Vault GetEnterpriseVault();
+        IEDMS_Vault GetContentVault();
         IEDMS_UserInfo GetUserInfo();
         IEDMS_SettingsService GetSettingsService();
     }
@@ -111,6 +112,7 @@ namespace DXP
         public static readonly DXPServerManagerStub Instance = new DXPServerManagerStub();
         public readonly Dictionary<string, string> Settings = new Dictionary<string, string>();
         public IEDMS_Vault GetEnterpriseVault() => VaultServer.Instance;
+        public IEDMS_Vault GetContentVault() => VaultServer.Instance;
         public IEDMS_UserInfo GetUserInfo() => this;
         public bool FeatureAllowed(string feature) => false;
         public IEDMS_SettingsService GetSettingsService() => this;

@@ -1,4 +1,4 @@
-// placeholder, owner: lead (DXP core string list); only what the vault stand-in needs to compile.
+// Stand-in for the host SDK string list (DXP.IStrings) and its plain implementation.
 using System.Collections.Generic;
 
 namespace DXP
