@@ -1,4 +1,4 @@
-// placeholder, owner: vault (DxpServerSdk.Helpers). The supply area's PartChoiceViewModel base takes the command sender.
+// Stand-in for the host SDK command sender (DxpServerSdk.Helpers) that the supply-chain part view models take.
 namespace DxpServerSdk.Helpers
 {
     public class DxpCommandSender : Altium.SupplyChain.Views.Services.ICommandSender
