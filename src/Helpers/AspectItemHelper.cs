@@ -12,7 +12,7 @@ public static class AspectItemHelper
     /// </summary>
     /// <param name="items">The items.</param>
     /// <returns></returns>
-    public static bool? GetThreeStateValue(IEnumerable<IAspectItemBase> items)
+    public static bool? GetThreeStateValue(this IEnumerable<IAspectItemBase> items)
     {
         bool? cacheValue = null;
         foreach (var aspect in items)

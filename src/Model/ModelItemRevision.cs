@@ -1,6 +1,7 @@
 using DXP;
 using SingleComponentEditor.Infrastructure.Helpers;
 using SingleComponentEditor.Model.ModelChoices;
+using SingleComponentEditor.Model.Releaser;
 
 namespace SingleComponentEditor.Model;
 

@@ -3,15 +3,15 @@ using SingleComponentEditor.Infrastructure.Helpers;
 
 namespace SingleComponentEditor.Model;
 
-class PartParameterHelper
+static class PartParameterHelper
 {
-    public static string GetValue(Parameter supplyChainParameter)
+    public static string GetValue(this Parameter supplyChainParameter)
     {
         var parameterValue = string.Join(", ", supplyChainParameter.ValueText) + supplyChainParameter.ValueUnit;
         return StringHelper.ReplaceTabChar(parameterValue);
     }
 
-    public static string GetName(Parameter supplyChainParameter)
+    public static string GetName(this Parameter supplyChainParameter)
     {
         return StringHelper.ReplaceTabChar(supplyChainParameter.Name);
     }

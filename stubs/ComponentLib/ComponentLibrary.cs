@@ -28,11 +28,11 @@ namespace ComponentLib
         public T Get(int index) => index >= 0 && index < Items.Count ? Items[index] : default;
     }
 
-    public interface IParameterList : IAbstractObjectList { void Add(IParameter item); }
+    public interface IParameterList : IAbstractObjectList { void Add(IParameter item); IParameter Get(int index); }
     public interface IRequiredParameterList : IAbstractObjectList { void Add(IRequiredParameter item); }
     public interface IRequiredModelList : IAbstractObjectList { void Add(IRequiredModel item); }
     public interface IModelLinkList : IAbstractObjectList { void Add(IModelLink item); }
-    public interface IModelChoiceList : IAbstractObjectList { void Add(IModelChoice item); }
+    public interface IModelChoiceList : IAbstractObjectList { void Add(IModelChoice item); IModelChoice Get(int index); }
     public interface IRequiredPartChoiceList : IAbstractObjectList { void Add(IRequiredPartChoice item); }
     public interface IPartChoiceDataList : IAbstractObjectList { void Add(IPartChoiceData item); }
     public interface ISubPartChoiceDataList : IAbstractObjectList { }

@@ -2,6 +2,7 @@
 // the stand-in's own (component set, groups, components, parameters, models, part choice data).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using DXP;
@@ -49,7 +50,7 @@ namespace ComponentLib
                 cmpSet.RequiredParameters.Add(new RequiredParameterObject
                 {
                     Name = A(e, "Name"), Type = A(e, "Type"), DefinitionGuid = A(e, "DefinitionGUID"), DefaultValue = A(e, "DefaultValue"),
-                    DefinitionType = int.TryParse(A(e, "DefinitionType"), out var type) ? type : 0, IsRequired = B(e, "IsRequired"),
+                    DefinitionType = A(e, "DefinitionType"), IsRequired = B(e, "IsRequired"),
                     IsReadOnly = B(e, "IsReadOnly"), FromTemplate = B(e, "FromTemplate"), Visible = A(e, "Visible") != "False",
                 });
             }
@@ -145,7 +146,7 @@ namespace ComponentLib
                 {
                     component.Parameters.Add(new ParameterObject
                     {
-                        Name = A(p, "Name"), Value = A(p, "Value"), RealValue = A(p, "RealValue"),
+                        Name = A(p, "Name"), Value = A(p, "Value"), RealValue = double.TryParse(A(p, "RealValue"), NumberStyles.Float, CultureInfo.InvariantCulture, out var real) ? real : double.NaN,
                         Required = IRequiredParameterListHelper.Find(set.RequiredParameters, A(p, "Name")),
                     });
                 }
@@ -197,7 +198,7 @@ namespace ComponentLib
                 new XAttribute("SourceVaultGUID", c.SourceVaultGuid), new XAttribute("SourceItemGUID", c.SourceItemGuid),
                 new XAttribute("SourceRevisionGUID", c.SourceRevisionGuid), new XAttribute("ComponentTypes", c.ComponentTypes.Value),
                 c.Parameters.Items.Select(p => new XElement("Parameter",
-                    new XAttribute("Name", p.GetName()), new XAttribute("Value", p.GetValue()), new XAttribute("RealValue", p.GetRealValue()))),
+                    new XAttribute("Name", p.GetName()), new XAttribute("Value", p.GetValue()), new XAttribute("RealValue", double.IsNaN(p.GetRealValue()) ? string.Empty : p.GetRealValue().ToString("R", CultureInfo.InvariantCulture)))),
                 c.ModelChoices.Items.Select(m =>
                 {
                     var index = set.ModelLinks.Items.IndexOf(m.GetModelLink());

@@ -12,7 +12,7 @@ namespace ComponentLib
         string GetParameterType();
         void SetParameterType(string value);
         string GetDefinitionGUID();
-        int GetDefinitionType();
+        string GetDefinitionType();
         string GetDefaultValue();
         bool GetIsRequired();
         void SetIsRequired(bool value);
@@ -26,8 +26,7 @@ namespace ComponentLib
 
     public class RequiredParameterObject : IRequiredParameter
     {
-        public string Name = string.Empty, Type = string.Empty, DefinitionGuid = string.Empty, DefaultValue = string.Empty;
-        public int DefinitionType;
+        public string Name = string.Empty, Type = string.Empty, DefinitionGuid = string.Empty, DefaultValue = string.Empty, DefinitionType = string.Empty;
         public bool IsRequired, IsReadOnly, FromTemplate, Visible = true;
 
         public string GetParameterName() => Name;
@@ -35,7 +34,7 @@ namespace ComponentLib
         public string GetParameterType() => Type;
         public void SetParameterType(string value) => Type = value ?? string.Empty;
         public string GetDefinitionGUID() => DefinitionGuid;
-        public int GetDefinitionType() => DefinitionType;
+        public string GetDefinitionType() => DefinitionType;
         public string GetDefaultValue() => DefaultValue;
         public bool GetIsRequired() => IsRequired;
         public void SetIsRequired(bool value) => IsRequired = value;
@@ -52,8 +51,8 @@ namespace ComponentLib
         string GetName();
         string GetValue();
         void SetValue(string value);
-        string GetRealValue();
-        void SetRealValue(string value);
+        double GetRealValue();
+        void SetRealValue(double value);
         IRequiredParameter GetRequiredParameter();
         void SetRequiredParameter(IRequiredParameter value);
         bool IsSystemParameter();
@@ -61,14 +60,15 @@ namespace ComponentLib
 
     public class ParameterObject : IParameter
     {
-        public string Name = string.Empty, Value = string.Empty, RealValue = string.Empty;
+        public string Name = string.Empty, Value = string.Empty;
+        public double RealValue = double.NaN;
         public IRequiredParameter Required;
 
         public string GetName() => Required?.GetParameterName() ?? Name;
         public string GetValue() => Value;
         public void SetValue(string value) => Value = value ?? string.Empty;
-        public string GetRealValue() => RealValue;
-        public void SetRealValue(string value) => RealValue = value ?? string.Empty;
+        public double GetRealValue() => RealValue;
+        public void SetRealValue(double value) => RealValue = value;
         public IRequiredParameter GetRequiredParameter() => Required;
         public void SetRequiredParameter(IRequiredParameter value) => Required = value;
         public bool IsSystemParameter() => GetName().StartsWith("@", StringComparison.Ordinal);
@@ -175,6 +175,8 @@ namespace ComponentLib
         string GetMapAsString();
         void SetMapAsString(string value);
         int GetWhereUsedCount();
+        bool SupportsPinMapping();
+        bool HasCustomPinMapping();
     }
 
     public class ModelChoiceObject : IModelChoice
@@ -190,6 +192,8 @@ namespace ComponentLib
         public string GetMapAsString() => Map;
         public void SetMapAsString(string value) => Map = value ?? string.Empty;
         public int GetWhereUsedCount() => 0;
+        public bool SupportsPinMapping() => Required?.GetModelKind() == "PCBLIB" || Required?.GetModelKind() == "SIM";
+        public bool HasCustomPinMapping() => SupportsPinMapping() && !string.IsNullOrEmpty(Map);
     }
 
     public static class IModelChoiceHelper

@@ -147,8 +147,8 @@ namespace ComponentLib
         public TemplateSettingObject LifecycleDefinition = new TemplateSettingObject(), ItemNamingTemplate = new TemplateSettingObject(),
             DefaultFolder = new TemplateSettingObject(), RevisionNamingScheme = new TemplateSettingObject(), ComponentType = new TemplateSettingObject();
 
-        // The host finds a template by its vault and revision GUIDs; the vault stand-in sets this.
-        public static Func<string, string, ComponentTemplateObject> Resolver = (vaultGuid, revisionGuid) => null;
+        // The host finds a template by its vault and revision GUIDs: here in the vault stand-in.
+        public static Func<string, string, ComponentTemplateObject> Resolver = ComponentTemplateFile.FromVault;
 
         public ITemplateSetting GetItemNamingTemplate() => ItemNamingTemplate;
         public ITemplateSetting GetDefaultFolder() => DefaultFolder;

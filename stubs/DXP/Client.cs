@@ -130,6 +130,9 @@ namespace DXP
             new Dictionary<string, Func<string, IServerDocument>>(StringComparer.OrdinalIgnoreCase)
             {
                 ["CMPLIB"] = path => ComponentLib.ComponentLibraryDocument.Load(path),
+                ["SCHLIB"] = SCH.LibraryDocuments.OpenSchLib,
+                ["PCBLIB"] = SCH.LibraryDocuments.OpenPcbLib,
+                ["SimModel"] = SCH.LibraryDocuments.OpenSimModel,
             };
 
         public static readonly Dictionary<string, string> DefaultExtensions = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
@@ -215,8 +218,30 @@ namespace DXP
         public IInternalOptions GetInternalOptions() => InternalOptions;
     }
 
+    // The workspace's preferences: the default template file of a new document of a kind (none unless set).
+    public interface IWorkspace
+    {
+        object DM_Preferences();
+    }
+
+    public class Workspace : IWorkspace, SCH.Interop.IWorkspacePreferences
+    {
+        public readonly Dictionary<string, string> DefaultTemplateFiles = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        public object DM_Preferences() => this;
+
+        public string GetDefaultTemplateFile(string documentKind) => DefaultTemplateFiles.TryGetValue(documentKind, out var path) ? path : null;
+    }
+
+    public partial class Client
+    {
+        public readonly Workspace Workspace = new Workspace();
+    }
+
     public static partial class IClientHelper
     {
+        public static IWorkspace GetDXPWorkspace(this IClient client) => ((Client)client).Workspace;
+
         public static IServerDocument GetDocumentByPath(this IClient client, string path) => client.GetDocumentByPath(path);
 
         public static IServerDocument OpenNewDocument(this IClient client, string kind, string templatePath, string path, bool show) =>

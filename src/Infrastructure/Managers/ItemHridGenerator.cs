@@ -44,7 +44,7 @@ internal class ItemHridGenerator
         {
             if (!isServerHridGenerationAllowed.HasValue)
             {
-                isServerHridGenerationAllowed = Client.GetInternalOptions().ReadBoolean("UseServerItemHRIDGenerator")
+                isServerHridGenerationAllowed = GlobalVars.Client.GetInternalOptions().ReadBoolean("UseServerItemHRIDGenerator")
                                                 && vault.IsFeatureSupported("HRIDGenerationForClientSupport");
             }
             return isServerHridGenerationAllowed.Value;

@@ -14,6 +14,7 @@ using SingleComponentEditor.Infrastructure.Managers;
 using SingleComponentEditor.Infrastructure.Services;
 using SingleComponentEditor.Model.Releaser.Preparers;
 using Guid = System.Guid;
+using GlobalVars = DXP.GlobalVars;
 
 namespace SingleComponentEditor.Model.Releaser;
 

@@ -3,6 +3,7 @@ using DXP;
 using SingleComponentEditor.Infrastructure.Helpers;
 using SCH;
 using System;
+using GlobalVars = DXP.GlobalVars;
 
 #nullable disable
 

@@ -21,6 +21,7 @@ using SingleComponentEditor.Model.Parameters;
 using SingleComponentEditor.Model.PartChoices;
 using SingleComponentEditor.Model.PartSearch;
 using SingleComponentEditor.Model.Releaser;
+using SingleComponentEditor.ViewModel;
 using SingleComponentEditor.ViewModel.PartSearch.ImportFromPartDialog;
 using System;
 using System.Collections.Generic;
@@ -33,6 +34,9 @@ using Altium.Edp.PartSearch.Cloud.Model.Dto;
 using Altium.Edp.SupplyChain.Contracts.Dto;
 using DXP;
 using SCR.Views.WPF;
+using GlobalVars = DXP.GlobalVars;
+using Utils = DXP.Utils;
+using ModelInfo = SingleComponentEditor.ViewModel.PartSearch.ImportFromPartDialog.ModelInfo;
 
 namespace SingleComponentEditor.Model
 {
@@ -1336,7 +1340,7 @@ namespace SingleComponentEditor.Model
 
         internal void AddPartChoicesFromParts(IEnumerable<ManufacturerPart> parts)
         {
-            if (VaultHelper.GetPartCatalogServiceSafe(Vault, out IPartCatalog2 partCatalog, suppressError: true) is false)
+            if (VaultHelper.GetPartCatalogServiceSafe(Vault, out IPartCatalog2 partCatalog, showError: false) is false)
             {
                 return;
             }
@@ -1380,7 +1384,7 @@ namespace SingleComponentEditor.Model
 
         private void AddPartChoicesByItem(IEDMS_Vault vault, string itemGUID, string revisionGUID)
         {
-            if (VaultHelper.GetPartChoicesServiceSafe(vault, out IPartChoicesClient partChoicesClient, suppressError: true) is false)
+            if (VaultHelper.GetPartChoicesServiceSafe(vault, out IPartChoicesClient partChoicesClient, showError: false) is false)
             {
                 return;
             }
@@ -1507,6 +1511,22 @@ namespace SingleComponentEditor.Model
         ICollection<DatasheetModel> IReleasableComponent.Datasheets => Datasheets;
 
         #endregion
+
+        // The parameters that the vault keeps on the released revision beside the component's own.
+        internal IEnumerable<ItemParameterModel> GetItemParameters()
+        {
+            IULB_ItemRevision revision = Vault.ItemRevisionByGUID(libraryComponent.RevisionGuid);
+            if (revision is null)
+            {
+                return Enumerable.Empty<ItemParameterModel>();
+            }
+
+            return Enumerable.Range(0, revision.GetParameterCount())
+                .Select(revision.GetParameter)
+                .Where(itemParam => !Parameters.Any(parameter => string.Equals(parameter.Name, itemParam.GetParameterName(), StringComparison.OrdinalIgnoreCase)))
+                .Select(CreateItemParameterModel)
+                .ToList();
+        }
 
         private ItemParameterModel CreateItemParameterModel(IEDM_Parameter itemParam)
         {

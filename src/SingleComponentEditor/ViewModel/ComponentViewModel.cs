@@ -8,6 +8,7 @@ using DevExpress.Mvvm.Native;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Grid;
 using DXP;
+using SingleComponentEditor.Infrastructure;
 using SingleComponentEditor.Infrastructure.Exceptions;
 using SingleComponentEditor.Infrastructure.Helpers;
 using SingleComponentEditor.Infrastructure.Interfaces;
@@ -448,7 +449,7 @@ namespace SingleComponentEditor.ViewModel
                 {
                     IsEnabled = false;
 
-                    DialogService.ShowLoadingProgressDialog(Properties.Resources.Title_Loading, string.Empty); 
+                    dialogsService.StartLoadingProgressDialog(Properties.Resources.Title_Loading, string.Empty); 
                     try
                     {
                         if (await model.LoadComponentFromVaultAsync(vaultGUID, itemGUID, revisionGUID) is IULB_ItemRevision componentRevision)
@@ -471,7 +472,7 @@ namespace SingleComponentEditor.ViewModel
                 finally
                 {
                     IsEnabled = true;
-                    DialogService.HideLoadingProgressDialog();
+                    dialogsService.StopLoadingProgressDialog();
                 }
             }
         }
@@ -488,7 +489,7 @@ namespace SingleComponentEditor.ViewModel
                 {
                     IsEnabled = false;
 
-                    DialogService.ShowLoadingProgressDialog(Properties.Resources.Title_Loading, string.Empty);
+                    dialogsService.StartLoadingProgressDialog(Properties.Resources.Title_Loading, string.Empty);
 
                     // NOTE: comment will become name eventually
                     if (!string.IsNullOrWhiteSpace(importData.Name))
@@ -503,7 +504,7 @@ namespace SingleComponentEditor.ViewModel
                     catch (Exception)
                     {
                         benchmark.CancelAction();
-                        DialogService.HideLoadingProgressDialog();
+                        dialogsService.StopLoadingProgressDialog();
                         throw;
                     }
 
@@ -514,7 +515,7 @@ namespace SingleComponentEditor.ViewModel
                 finally
                 {
                     IsEnabled = true;
-                    DialogService.HideLoadingProgressDialog();
+                    dialogsService.StopLoadingProgressDialog();
                 }
             }
         }
@@ -859,7 +860,7 @@ namespace SingleComponentEditor.ViewModel
             if (IsVaultConnected)
             {
                 if (!HasId)
-                    TaskHelper.FireAndForget(GenerateId(), logUnobservedException: false);
+                    TaskHelper.FireAndForget(GenerateId(), continueOnCapturedContext: false);
 
                 isTemplatesAndComponentTypesLoaded = false;
                 ReloadTemplatesAndComponentTypes();
@@ -962,14 +963,14 @@ namespace SingleComponentEditor.ViewModel
             try
             {
                 IsGeneratingId = true;
-                generateIdTask =model.GenerateIdAsync(CancellationToken.None)   ;
+                generateIdTask =model.GenerateIdAsync((generateIdTokenSource = new CancellationTokenSource()).Token)   ;
 
                 await generateIdTask.ConfigureAwait(continueOnCapturedContext: false);
 
             }
             catch (Exception ex)
             {
-                dispatcher.Invoke(() => Dialogs.ShowError(ex.Message));
+                dispatcher.Invoke(new Action(() => Dialogs.ShowError(ex.Message)));
             }
             finally
             {
@@ -1021,7 +1022,7 @@ namespace SingleComponentEditor.ViewModel
                         foreach (var item in model.GetTemplates())
                             groupedTemplates.Add(new TemplateViewModel(item));
 
-                        var componentTypes = TreeItemViewModelFactory.GenerateTree(model.GetComponentTypes().OrderBy(x => x.GetHRID()), x => x.GetGUID(), x => x.GetParentTagGUID(), (x, children) => new ComponentTypeViewModel(x, children));
+                        var componentTypes = TreeItemViewModelFactory.GenerateTree<IULB_Tag, ComponentTypeViewModel>(model.GetComponentTypes().OrderBy(x => x.GetHRID()), x => x.GetGUID(), x => x.GetParentTagGUID(), (x, children) => new ComponentTypeViewModel(x, children));
                         groupedComponentTypes.AddRange(componentTypes);
                     }
 
@@ -1181,7 +1182,7 @@ namespace SingleComponentEditor.ViewModel
                 ReloadComponentSet(true);
 
                 if (!HasId)
-                    TaskHelper.FireAndForget(GenerateId(), logUnobservedException: false);
+                    TaskHelper.FireAndForget(GenerateId(), continueOnCapturedContext: false);
 
                 if (!HasFolderPath && MaintainDefaultFolder)
                     SetDefaultFolder();

@@ -8,6 +8,7 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.Native;
 using SingleComponentEditor.Infrastructure.Helpers;
 using SingleComponentEditor.Infrastructure.PartsProvider;
+using PartsProvider = SingleComponentEditor.Infrastructure.PartsProvider;
 using SingleComponentEditor.Model;
 using SingleComponentEditor.Model.PartChoices;
 using SingleComponentEditor.ViewModel.Messages;

@@ -1,6 +1,7 @@
 using ComponentLib;
 using DXP;
 using EDP;
+using Utils = DXP.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -298,7 +299,7 @@ namespace SingleComponentEditor.Model.ModelChoices
             this.LibraryComponent.SetModified(true);
         }
 
-        internal void FillFromDownloadedItemRevision(IULB_ItemRevision itemRevision, string sourceVaultGUID, string modelFilePath, bool setLinkToSourceRevision)
+        internal void FillFromDownloadedItemRevision(IULB_ItemRevision itemRevision, string sourceVaultGUID, string modelFilePath, bool setLinkToSourceRevision = true)
         {
             this.Revision = itemRevision;
             this.ItemGuid = null;

@@ -1,6 +1,7 @@
 using ComponentLib;
 using DXP;
 using EDP;
+using Utils = DXP.Utils;
 using SingleComponentEditor.Infrastructure;
 
 namespace SingleComponentEditor.Model.ModelChoices

@@ -1,5 +1,6 @@
 using DXP;
 using EDP;
+using Utils = DXP.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -28,11 +28,13 @@ using Application = System.Windows.Application;
 using DataFormats = System.Windows.DataFormats;
 using DragDropEffects = System.Windows.DragDropEffects;
 using DragEventArgs = System.Windows.DragEventArgs;
+using GlobalVars = DXP.GlobalVars;
 using ICommand = System.Windows.Input.ICommand;
 using MessageBox = Altium.Controls.Wpf.MessageBox;
 using Pref = SingleComponentEditor.Infrastructure.Properties;
 using SimpleCommand = Altium.Controls.Wpf.SimpleCommand;
 using TaskDialogIcon = DXP.TaskDialogIcon;
+using Utils = DXP.Utils;
 
 namespace SingleComponentEditor.ViewModel.ModelEditor;
 

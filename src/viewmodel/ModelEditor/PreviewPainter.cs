@@ -4,6 +4,7 @@ using SCH;
 
 using System;
 using System.Windows.Forms;
+using GlobalVars = DXP.GlobalVars;
 
 namespace SingleComponentEditor.ViewModel.ModelEditor
 {

@@ -1,8 +1,10 @@
-// Stand-in for the host SDK's EDMS parameter types (DXP.EDMS): parameter type enum and GUID conversions,
-// dictionary definition checks, and the vault-side dictionary and value-convertor interfaces.
+// Stand-in for the host SDK's EDMS parameter types (DXP.EDMS): parameter type enum, GUID and unit conversions,
+// dictionary definition checks, and the value convertor between display values ("4.7k", "10uF") and real values.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace DXP.EDMS
 {
@@ -29,9 +31,62 @@ namespace DXP.EDMS
 
         public static string ParameterTypeToTypeGuid(ParamType type) => Guids.TryGetValue(type, out var guid) ? guid : string.Empty;
 
+        internal static readonly Dictionary<ParamType, string> Units = new Dictionary<ParamType, string>
+        {
+            [ParamType.Voltage] = "V", [ParamType.Current] = "A", [ParamType.Resistance] = "Ω", [ParamType.Capacitance] = "F",
+            [ParamType.Inductance] = "H", [ParamType.Power] = "W", [ParamType.Frequency] = "Hz", [ParamType.Temperature] = "°C",
+            [ParamType.Decibels] = "dB", [ParamType.Percent] = "%", [ParamType.Length] = "m", [ParamType.Mass] = "g", [ParamType.Time] = "s"
+        };
+
+        public static string ParameterTypeToUnitName(ParamType type) => type == ParamType.String ? "text" : type + (Units.TryGetValue(type, out var unit) ? " (" + unit + ")" : string.Empty);
+
         // Dictionary parameters are not supported by the vault stand-in ("DictionariesSupport" is not a feature).
         public static bool IsDictionaryParameterDefinition(string parameterType, string definitionType, string definitionGuid) => false;
 
         public static bool IsExtendedSimpleTypeParameterDefinition(string parameterType, string definitionType, string definitionGuid) => false;
+    }
+
+    public interface IParameterValueConvertorFactory
+    {
+        bool TryParseDisplayValue(string displayValue, string typeGuid, ref double realValue);
+        bool TryParseRealValue(double realValue, string typeGuid, ref string displayValue);
+    }
+
+    // Display values carry an SI prefix and may end with the unit: "4.7k", "10uF", "3.3 V".
+    public class ParameterValueConvertor : IParameterValueConvertorFactory
+    {
+        private const string Prefixes = "pnumkMG";
+        private static readonly int[] Exponents = { -12, -9, -6, -3, 3, 6, 9 };
+
+        public bool TryParseDisplayValue(string displayValue, string typeGuid, ref double realValue)
+        {
+            var type = EDMSUtils.ParameterTypeGuidToType(typeGuid);
+            var text = (displayValue ?? string.Empty).Trim();
+            if (EDMSUtils.Units.TryGetValue(type, out var unit) && text.EndsWith(unit, StringComparison.Ordinal)) text = text.Substring(0, text.Length - unit.Length).TrimEnd();
+            var m = Regex.Match(text.Replace('µ', 'u'), @"^([-+]?\d*\.?\d+(?:[eE][-+]?\d+)?)\s*([pnumkMG]?)$");
+            if (!m.Success) return false;
+            var value = double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
+            realValue = m.Groups[2].Value.Length == 0 ? value : value * Math.Pow(10, Exponents[Prefixes.IndexOf(m.Groups[2].Value[0])]);
+            return true;
+        }
+
+        public bool TryParseRealValue(double realValue, string typeGuid, ref string displayValue)
+        {
+            if (double.IsNaN(realValue) || double.IsInfinity(realValue)) return false;
+            EDMSUtils.Units.TryGetValue(EDMSUtils.ParameterTypeGuidToType(typeGuid), out var unit);
+            var prefix = string.Empty;
+            var value = realValue;
+            for (var i = Exponents.Length - 1; i >= 0 && realValue != 0; i--)
+            {
+                if (Math.Abs(realValue) >= Math.Pow(10, Exponents[i]) && (Exponents[i] > 0 || Math.Abs(realValue) < 1))
+                {
+                    prefix = Prefixes[i].ToString();
+                    value = realValue / Math.Pow(10, Exponents[i]);
+                    break;
+                }
+            }
+            displayValue = value.ToString("0.###", CultureInfo.InvariantCulture) + prefix + unit;
+            return true;
+        }
     }
 }

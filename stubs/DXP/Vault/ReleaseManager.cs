@@ -115,7 +115,14 @@ namespace DXP
         public IULB_ItemRevision PrepareRevisionForReleaseExt(IULB_ItemRevision revision, ref string paramList, IStrings errors, out bool cancel, out IInterfaceList revisions)
         {
             cancel = false;
-            revisions = null;
+            var skipItems = Enumerable.Range(0, errors?.GetCount() ?? 0).Select(errors.GetItem).ToList();
+            var itemRevisions = Vault.Revisions.Where(r => VaultServer.Same(r.ItemGUID, revision.GetItemGUID())).Select(r => r.GUID).ToList();
+            // the components whose latest revision uses the item: the dialog offers them all for update
+            var users = Vault.RevisionLinks.Where(l => itemRevisions.Any(g => VaultServer.Same(g, l.ChildItemRevisionGUID)))
+                .Select(l => Vault.Revision(l.ParentItemRevisionGUID))
+                .Where(r => r != null && Vault.LatestRevision(r.ItemGUID) == r && !skipItems.Any(g => VaultServer.Same(g, r.ItemGUID)))
+                .Distinct().Cast<IULB_ItemRevision>().ToList();
+            revisions = users.Count == 0 ? null : new InterfaceList<IULB_ItemRevision>(users);
             return revision;
         }
 

@@ -1,6 +1,8 @@
-// Stand-in for the host SDK's item name generator, vault drag-drop object and dictionaries (DXP): the generator
-// gives the next free item ids of a folder's naming scheme on the vault stand-in.
+// Stand-in for the host SDK's item name generator, vault drag-drop objects, dictionaries (DXP) and component search
+// panel (EDP): the generator gives the next free item ids of a folder's naming scheme on the vault stand-in; the
+// search panel has no UI and picks the first revision of EDesignDataStub.BrowseSelection, else is cancelled.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace DXP
 {
@@ -31,8 +33,23 @@ namespace DXP
         }
     }
 
-    public interface IDragDropVaultObject
+    public enum CursorIndex { eCursor_No, eCursor_Drag, eCursor_MultiDrag }
+
+    public interface IDragDropObject
     {
+        void SetCursorIndex(int index);
+        void SetCursor(uint cursor);
+    }
+
+    public interface IDragDropServerModel : IDragDropObject
+    {
+        string GetVaultGUID();
+        object Internal_GetRevision();
+    }
+
+    public interface IDragDropVaultObject : IDragDropObject
+    {
+        string GetVaultGUID();
         IInterfaceList<IULB_ItemRevision> GetSelectedRevisions();
     }
 
@@ -43,6 +60,48 @@ namespace DXP
 
     public interface IEDMS_DictionaryWrapper
     {
+        IStrings GetItems();
+    }
+
+    public interface IEDMS_DictionariesManagerWrapper
+    {
+        bool HasManagementPermissions();
+        void OpenManagementPage();
+        IEDMS_DictionaryWrapper GetDictionary(string dictionaryGuid);
+        bool ValidateValue(string dictionaryGuid, string value);
+    }
+}
+
+namespace EDP
+{
+    public interface IModelIdentifier
+    {
+        string GetVaultGUID();
+        string GetItemGUID();
+        string GetRevisionGUID();
+    }
+
+    public interface IComponentSearch
+    {
+        bool TrySelectModel(string modelKind, out IModelIdentifier modelIdentifier);
+    }
+
+    public class ComponentSearchStub : IComponentSearch, IModelIdentifier
+    {
+        private readonly DXP.UlbItemRevision revision;
+        private ComponentSearchStub(DXP.UlbItemRevision revision) { this.revision = revision; }
+        public string GetVaultGUID() => DXP.VaultServer.Instance.GUID;
+        public string GetItemGUID() => revision.ItemGUID;
+        public string GetRevisionGUID() => revision.GUID;
+
+        public static readonly IComponentSearch Instance = new ComponentSearchStub(null);
+
+        public bool TrySelectModel(string modelKind, out IModelIdentifier modelIdentifier)
+        {
+            var picked = (DXP.EDesignDataStub.BrowseSelection ?? new string[0]).Select(DXP.VaultServer.Instance.Revision).FirstOrDefault(r => r != null);
+            modelIdentifier = picked == null ? null : new ComponentSearchStub(picked);
+            return picked != null;
+        }
     }
 }
 

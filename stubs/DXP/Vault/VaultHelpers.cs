@@ -1,5 +1,5 @@
 // Stand-in for the host SDK's vault helper classes (DXP): static *Helper forwarders over the vault interfaces,
-// the script directive interface, raw search options and the DxpUtils released-file names.
+// the script directive interface, raw search options and DxpUtils (released-file names, parameter strings).
 using System.Collections.Generic;
 using System.Linq;
 
@@ -101,6 +101,7 @@ namespace DXP
     public static partial class DxpUtils
     {
         public static string ULB_ReleasedFileTypeToString(TULB_ReleasedFileType type) => type == TULB_ReleasedFileType._rftPDF ? "PDF" : "Released";
+        public static void SetParameterValue(ref string parameters, string name, string value) => Utils.SetParamterValue(ref parameters, name, value);
     }
 
     public interface IEDM_RawSearchOptions

@@ -85,6 +85,7 @@ namespace DXP
     public interface IULB_LifeCycleDefinitionsResult : IEDM_AsyncBasicResult { IInterfaceList<IULB_LifeCycleDefinition> GetLifeCycleDefinitions(); }
     public interface IULB_RevisionNamingSchemesResult : IEDM_AsyncBasicResult { IInterfaceList<IULB_RevisionNamingScheme> GetRevisionNamingSchemes(); }
     public interface IULB_GUIDsResult : IEDM_AsyncBasicResult { IStrings GetGUIDs(); }
+    public interface IULB_LifeCycleStateChangesResult : IEDM_AsyncBasicResult { IULB_LifeCycleStateChange GetFirstLifeCycleStateChange(); }
 
     public interface IReservationResult
     {
@@ -135,11 +136,28 @@ namespace DXP
         void SetLifeCycleDefinitionGUID(string value);
         string GetRevisionNamingSchemeGUID();
         void SetRevisionNamingSchemeGUID(string value);
+        bool GetCanUpdate();
     }
 
-    public interface IULB_ItemRevision
+    public interface IEDM_Record
     {
         string GetGUID();
+    }
+
+    public interface IEDM_Parameter
+    {
+        string GetHRID();
+        string GetParameterName();
+        string GetParameterValue();
+    }
+
+    public interface IULB_LifeCycleStateChange
+    {
+        string GetNote();
+    }
+
+    public interface IULB_ItemRevision : IEDM_Record
+    {
         void SetGUID(string value);
         string GetHRID();
         void SetHRID(string value);
@@ -160,6 +178,12 @@ namespace DXP
         string GetSourceVaultGUID();
         bool GetIsActive();
         bool GetIsApplicable();
+        double GetReleaseDate();
+        string GetComment();
+        string GetSourceGUID();
+        string GetFolderGUID();
+        int GetParameterCount();
+        IEDM_Parameter GetParameter(int index);
     }
 
     public interface IULB_ItemLink
@@ -172,6 +196,9 @@ namespace DXP
         void SetChildItemGUID(string value);
         string GetLinkTypeGUID();
         void SetLinkTypeGUID(string value);
+        void SetParentVaultGUID(string value);
+        void SetChildVaultGUID(string value);
+        void SetParameter(string name, string value);
     }
 
     public interface IULB_ItemRevisionLink
@@ -303,6 +330,7 @@ namespace DXP
         IULB_ItemRevision ItemRevisionByGUID(string guid);
         IULB_ItemRevision GetLastItemRevision(string itemGuid);
         IULB_LifeCycleState LifeCycleStateByGUID(string guid);
+        IULB_LifeCycleStateChangesResult GetStateChangesForItemRevision(string revisionGuid, TEDMS_VaultFlagSet flags, IEDM_AsyncCallback callback = null, IEDM_AsyncContext context = null);
         IULB_FoldersResult GetFolders(string parentFolderGuid, string hrid, bool recursive, TEDMS_VaultFlagSet flags, IEDM_AsyncCallback callback = null, IEDM_AsyncContext context = null);
         IULB_FoldersResult GetFolderParentsHierarchy(string folderGuid, TEDMS_VaultFlagSet flags, IEDM_AsyncCallback callback = null);
         IULB_FoldersResult AddFolders(IInterfaceList folders, TEDMS_VaultFlagSet flags);

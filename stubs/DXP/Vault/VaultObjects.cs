@@ -41,7 +41,7 @@ namespace DXP
 
     public class VaultResults : IULB_ItemsResult, IULB_ItemRevisionsResult, IULB_FoldersResult, IULB_DataFoldersResult, IULB_ContentTypesResult,
         IULB_TagsResult, IULB_ItemLinksResult, IULB_ItemRevisionLinksResult, IULB_LifeCycleDefinitionsResult, IULB_RevisionNamingSchemesResult,
-        IULB_GUIDsResult, IEDM_AsyncFileResult, IEDM_AsyncScriptResult, IEDM_AsyncRawSearchResult
+        IULB_GUIDsResult, IULB_LifeCycleStateChangesResult, IEDM_AsyncFileResult, IEDM_AsyncScriptResult, IEDM_AsyncRawSearchResult
     {
         public VaultResult Result = new VaultResult();
         public List<object> Objects = new List<object>();
@@ -70,6 +70,7 @@ namespace DXP
         public IInterfaceList<IULB_ItemRevisionLink> GetItemRevisionLinks() => Of<IULB_ItemRevisionLink>();
         public IInterfaceList<IULB_LifeCycleDefinition> GetLifeCycleDefinitions() => Of<IULB_LifeCycleDefinition>();
         public IInterfaceList<IULB_RevisionNamingScheme> GetRevisionNamingSchemes() => Of<IULB_RevisionNamingScheme>();
+        public IULB_LifeCycleStateChange GetFirstLifeCycleStateChange() => Objects.OfType<IULB_LifeCycleStateChange>().FirstOrDefault();
         public IStrings GetGUIDs()
         {
             var strings = new ADStrings();
@@ -138,6 +139,7 @@ namespace DXP
         public void SetLifeCycleDefinitionGUID(string value) => LifeCycleDefinitionGUID = value ?? string.Empty;
         public string GetRevisionNamingSchemeGUID() => RevisionNamingSchemeGUID;
         public void SetRevisionNamingSchemeGUID(string value) => RevisionNamingSchemeGUID = value ?? string.Empty;
+        public bool GetCanUpdate() => true;
     }
 
     public class UlbItemRevision : IULB_ItemRevision
@@ -145,6 +147,8 @@ namespace DXP
         public string GUID = string.Empty, HRID = string.Empty, ItemGUID = string.Empty, ItemHRID = string.Empty, RevisionId = string.Empty;
         public string Name = string.Empty, Description = string.Empty, ContentTypeGUID = string.Empty, AncestorRevisionGUID = string.Empty;
         public string LifeCycleStateGUID = string.Empty, SourceVaultGUID, SourceGUID = string.Empty, ReleaseNotes = string.Empty, FolderGUID = string.Empty;
+        public string Comment = string.Empty;
+        public double ReleaseDate = System.DateTime.Now.ToOADate();
         public bool IsActive = true, IsApplicable = true;
         public Dictionary<string, string> Parameters = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase);
         public List<string> Files = new List<string>();
@@ -170,12 +174,20 @@ namespace DXP
         public string GetSourceVaultGUID() => SourceVaultGUID;
         public bool GetIsActive() => IsActive;
         public bool GetIsApplicable() => IsApplicable;
+        public double GetReleaseDate() => ReleaseDate;
+        public string GetComment() => Comment;
+        public string GetSourceGUID() => SourceGUID;
+        public string GetFolderGUID() => FolderGUID;
+        public int GetParameterCount() => Parameters.Count;
+        public IEDM_Parameter GetParameter(int index) => new UlbParameter { Name = Parameters.Keys.ElementAt(index), Value = Parameters.Values.ElementAt(index) };
         public UlbItemRevision Clone() => (UlbItemRevision)MemberwiseClone();
     }
 
     public class UlbItemLink : IULB_ItemLink
     {
         public string GUID = string.Empty, ParentItemGUID = string.Empty, ChildItemGUID = string.Empty, LinkTypeGUID = string.Empty;
+        public string ParentVaultGUID = string.Empty, ChildVaultGUID = string.Empty;
+        public Dictionary<string, string> Parameters = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase);
         public string GetGUID() => GUID;
         public void SetGUID(string value) => GUID = value ?? string.Empty;
         public string GetParentItemGUID() => ParentItemGUID;
@@ -184,6 +196,23 @@ namespace DXP
         public void SetChildItemGUID(string value) => ChildItemGUID = value ?? string.Empty;
         public string GetLinkTypeGUID() => LinkTypeGUID;
         public void SetLinkTypeGUID(string value) => LinkTypeGUID = value ?? string.Empty;
+        public void SetParentVaultGUID(string value) => ParentVaultGUID = value ?? string.Empty;
+        public void SetChildVaultGUID(string value) => ChildVaultGUID = value ?? string.Empty;
+        public void SetParameter(string name, string value) => Parameters[name] = value ?? string.Empty;
+    }
+
+    public class UlbParameter : IEDM_Parameter
+    {
+        public string Name, Value;
+        public string GetHRID() => Name;
+        public string GetParameterName() => Name;
+        public string GetParameterValue() => Value;
+    }
+
+    public class UlbLifeCycleStateChange : IULB_LifeCycleStateChange
+    {
+        public string Note;
+        public string GetNote() => Note;
     }
 
     public class UlbItemRevisionLink : IULB_ItemRevisionLink

@@ -11,6 +11,7 @@ namespace DXP
     {
         public IScriptDirective Directive;
         public string DocumentPath, DocumentKind;
+        public byte[] Content;
     }
 
     public class VaultScript : IEDM_Script
@@ -32,8 +33,13 @@ namespace DXP
         public void AssignItemTags(IInterfaceList itemTags) => Tags.AddRange(itemTags.Cast<UlbItemTag>());
         public void AddAcquisitionPointer(IULB_AcquisitionPointer pointer) => Pointers.Add((UlbAcquisitionPointer)pointer);
         public void UpdateModelToLatestEx(string modelRevisionGuid, bool value) => ModelsToUpdate.Add(modelRevisionGuid);
+        // The document is read now: the caller deletes its snapshot before the script runs.
         public void AddRelease(IScriptDirective directive, string documentPath, string documentKind) =>
-            Releases.Add(new ScriptRelease { Directive = directive, DocumentPath = documentPath, DocumentKind = documentKind });
+            Releases.Add(new ScriptRelease
+            {
+                Directive = directive, DocumentPath = documentPath, DocumentKind = documentKind,
+                Content = File.Exists(documentPath) ? File.ReadAllBytes(documentPath) : null
+            });
 
         private static TScriptAction Action(ScriptRelease r) => (TScriptAction)r.Directive.Internal_GetAction();
         private static UlbItem ItemOf(ScriptRelease r) => (UlbItem)r.Directive.Internal_GetItem();
@@ -91,7 +97,7 @@ namespace DXP
                 if (vault.Revision(rev.GUID) != null) return "Item revision " + rev.GUID + " already exists";
                 if (vault.FolderByGUID(item.FolderGUID) == null && !Folders.Any(f => VaultServer.Same(f.GUID, item.FolderGUID)) && vault.Item(item.GUID) == null)
                     return "Folder " + item.FolderGUID + " not found";
-                if (string.IsNullOrEmpty(r.DocumentPath) || !File.Exists(r.DocumentPath)) return "File " + r.DocumentPath + " not found";
+                if (r.Content == null) return "File " + r.DocumentPath + " not found";
                 foreach (var link in List<UlbItemRevisionLink>(r.Directive.Internal_GetRevisionLinks()))
                     if (VaultServer.Same(link.ChildVaultGUID, vault.GUID) && vault.Revision(link.ChildItemRevisionGUID) == null && !newRevisions.Contains(link.ChildItemRevisionGUID))
                         return "Item revision " + link.ChildItemRevisionGUID + " not found";
@@ -145,7 +151,7 @@ namespace DXP
                     : (states.FirstOrDefault(s => !s.IsInitialState) ?? states.FirstOrDefault())?.GUID ?? string.Empty;
                 if (!stored.Parameters.ContainsKey("Comment")) stored.Parameters["Comment"] = stored.Name;
                 if (!stored.Parameters.ContainsKey("Description")) stored.Parameters["Description"] = stored.Description;
-                vault.StoreFile(stored, Path.GetFileName(r.DocumentPath), path => File.Copy(r.DocumentPath, path, true));
+                vault.StoreFile(stored, Path.GetFileName(r.DocumentPath), path => File.WriteAllBytes(path, r.Content));
                 vault.Revisions.Add(stored);
                 rev.SetRevisionId(stored.RevisionId);
                 rev.SetHRID(stored.HRID);

@@ -83,7 +83,7 @@ namespace DXP
                     var rev = new UlbItemRevision
                     {
                         GUID = A(r, "GUID"), ItemGUID = item.GUID, ItemHRID = item.HRID, RevisionId = A(r, "RevisionId"), Name = A(r, "Name"),
-                        Description = A(r, "Description"), ContentTypeGUID = item.ContentTypeGUID, FolderGUID = item.FolderGUID,
+                        Description = A(r, "Description"), Comment = A(r, "Comment"), ReleaseNotes = A(r, "ReleaseNotes"), ContentTypeGUID = item.ContentTypeGUID, FolderGUID = item.FolderGUID,
                         LifeCycleStateGUID = A(r, "State"), HRID = item.HRID + "-" + A(r, "RevisionId")
                     };
                     foreach (var p in r.Elements("Parameter")) rev.Parameters[A(p, "Name")] = A(p, "Value");
@@ -225,6 +225,13 @@ namespace DXP
         public IULB_ItemRevision ItemRevisionByGUID(string guid) => Revision(guid);
         public IULB_ItemRevision GetLastItemRevision(string itemGuid) => LatestRevision(itemGuid);
         public IULB_LifeCycleState LifeCycleStateByGUID(string guid) => LifeCycles.SelectMany(d => d.States).FirstOrDefault(s => Same(s.GUID, guid));
+
+        // The state change of a revision's release carries its release notes.
+        public IULB_LifeCycleStateChangesResult GetStateChangesForItemRevision(string revisionGuid, TEDMS_VaultFlagSet flags, IEDM_AsyncCallback callback = null, IEDM_AsyncContext context = null)
+        {
+            var rev = Revision(revisionGuid);
+            return Answer(rev == null ? new VaultResults(null, "Item revision " + revisionGuid + " not found") : new VaultResults(new[] { new UlbLifeCycleStateChange { Note = rev.ReleaseNotes } }), callback);
+        }
 
         public IULB_FoldersResult GetFolders(string parentFolderGuid, string hrid, bool recursive, TEDMS_VaultFlagSet flags, IEDM_AsyncCallback callback = null, IEDM_AsyncContext context = null) =>
             Answer(new VaultResults(SubFolders(parentFolderGuid ?? string.Empty).Where(f => Empty(hrid) || string.Equals(f.HRID, hrid, StringComparison.OrdinalIgnoreCase))), callback);

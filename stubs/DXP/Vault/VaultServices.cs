@@ -1,5 +1,6 @@
 // Stand-in for the host's vault services (DXP): the vault manager that knows the seeded vault by GUID, the file
-// cache that downloads released files from the vault's folder, and the server manager with its settings.
+// cache that downloads released files from the vault's folder, and the server manager with its settings (the vault
+// stand-in has no dictionaries: no dictionaries manager).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -99,6 +100,7 @@ namespace DXP
         IEDMS_Vault GetContentVault();
         IEDMS_UserInfo GetUserInfo();
         IEDMS_SettingsService GetSettingsService();
+        IEDMS_DictionariesManagerWrapper GetDictionariesManagerWrapper();
     }
 
     public static class IEDMS_DXPServerManagerHelper
@@ -116,6 +118,7 @@ namespace DXP
         public IEDMS_UserInfo GetUserInfo() => this;
         public bool FeatureAllowed(string feature) => false;
         public IEDMS_SettingsService GetSettingsService() => this;
+        public IEDMS_DictionariesManagerWrapper GetDictionariesManagerWrapper() => null;
         public bool GetSetting(string name, out string value, out string source)
         {
             source = "stand-in";
@@ -138,5 +141,8 @@ namespace EDP
         public static DXP.IEDMS_VaultManager GetVaultManager() => DXP.VaultManagerStub.Instance;
         public static DXP.IEDMS_VaultFileCache GetEDMS_VaultFileCache() => DXP.VaultFileCache.Instance;
         public static DXP.IEDM_RawSearchOptions CreateEDMS_RawSearchOptions() => new DXP.RawSearchOptions();
+        public static bool IsHarnessLibrarySupported(DXP.IEDMS_Vault vault) => vault?.IsFeatureSupported("HarnessLibrarySupport") == true;
+        public static IComponentSearch GetComponentSearch() => ComponentSearchStub.Instance;
+        public static DXP.EDMS.IParameterValueConvertorFactory CreateEDMS_ParameterValueConvertorFactory() => new DXP.EDMS.ParameterValueConvertor();
     }
 }

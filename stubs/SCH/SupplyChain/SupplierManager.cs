@@ -1,5 +1,6 @@
 // Stand-in for the host's supplier manager (SCH): parameter import preferences and part-choice settings,
-// read from Data/supply-settings.json (re-read whenever the file changes, so a test can change them).
+// read from Data/supply-settings.json (re-read whenever the file changes, so a test can change them), followed by the
+// import parameters written to the "IntegratedLibrary" server options ("Import Parameters", ParameterName<n>, ...).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,9 +48,30 @@ namespace SCH
             set => SupplySettings.SettingsPath = value;
         }
 
-        public int GetImportParameterPreferencesCount() => SupplySettings.Current.ImportParameters.Count;
+        private const string ImportParametersSection = "Import Parameters";
 
-        public ISupplierImportParameterPref GetImportParameterPreferences(int index) => SupplySettings.Current.ImportParameters[index];
+        public int GetImportParameterPreferencesCount() => ImportParameterPreferences().Count;
+
+        public ISupplierImportParameterPref GetImportParameterPreferences(int index) => ImportParameterPreferences()[index];
+
+        private static List<SupplierImportParameterPref> ImportParameterPreferences()
+        {
+            var preferences = SupplySettings.Current.ImportParameters.ToList();
+            var options = DXP.ServerOptions.For("IntegratedLibrary");
+            string name;
+            while ((name = options.ReadString(ImportParametersSection, "ParameterName" + preferences.Count, null)) != null)
+            {
+                var index = preferences.Count;
+                preferences.Add(new SupplierImportParameterPref
+                {
+                    ParameterName = name,
+                    ImportName = options.ReadString(ImportParametersSection, "ParameterAlias" + index, null),
+                    Visible = options.ReadString(ImportParametersSection, "Visible" + index, "True") == bool.TrueString,
+                    Exclude = options.ReadString(ImportParametersSection, "Exclude" + index, "False") == bool.TrueString
+                });
+            }
+            return preferences;
+        }
     }
 
     public class SupplierImportParameterPref : ISupplierImportParameterPref

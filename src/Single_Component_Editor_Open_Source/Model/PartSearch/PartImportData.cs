@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Altium.Edp.SupplyChain.Contracts.Dto;
 using SingleComponentEditor.ViewModel.PartSearch.ImportFromPartDialog;
+using ModelInfo = SingleComponentEditor.ViewModel.PartSearch.ImportFromPartDialog.ModelInfo;
 
 namespace SingleComponentEditor.Model.PartSearch
 {

@@ -10,5 +10,9 @@ namespace SingleComponentEditor.Model.Releaser
         public ClientException(string message) : base(message)
         {
         }
+
+        public ClientException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
     }
 }

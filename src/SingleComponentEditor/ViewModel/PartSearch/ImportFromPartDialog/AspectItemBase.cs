@@ -21,9 +21,9 @@ public abstract class AspectItemBase : ViewModelBase, IAspectItemBase
 
    public bool IsManuallyChecked { get; private set; }
 
-   public void SetChecked(bool value, bool? isManualSet = null)
+   public void SetChecked(bool isChecked, bool? isManualSet = null)
    {
-      IsChecked = value;
+      IsChecked = isChecked;
       if (isManualSet.HasValue)
       {
          IsManuallyChecked = isManualSet.Value;

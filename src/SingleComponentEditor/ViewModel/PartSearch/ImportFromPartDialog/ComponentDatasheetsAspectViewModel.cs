@@ -96,7 +96,7 @@ internal class ComponentDatasheetsAspectViewModel : ViewModelBase {
                                        e.ExternalDataProviderName),
                                    new Uri(reference.Url),
                                    DatasheetTooltipHelper.GetTooltipBySource(e.ExternalDataProviderName),
-                                   e.ExternalDataProviderName, isExist: false, isExternal: true, isIhsMarkit: false);
+                                   e.ExternalDataProviderName, exists: false, isExternal: true, isManufacturer: false);
       datasheetModel.SetChecked(true);
       items.Add(datasheetModel);
     }
@@ -105,7 +105,7 @@ internal class ComponentDatasheetsAspectViewModel : ViewModelBase {
     RefreshDisplayNames();
   }
 
-  public void AddManufacturerDatasheet(ModelInfo modelInfo) {
+  public void AddManufacturerDatasheet(Altium.Edp.SupplyChain.Contracts.Dto.ModelInfo modelInfo) {
     if (modelInfo == null || string.IsNullOrEmpty(modelInfo.DatasheetSourceUrl)) {
       return;
     }
@@ -114,7 +114,7 @@ internal class ComponentDatasheetsAspectViewModel : ViewModelBase {
       var ihsMarkItViewModel = new DatasheetItemViewModel(DatasheetTooltipHelper.GetDatasheetDisplayName(0, modelInfo.SourcedBy),
                                    new Uri(modelInfo.DatasheetSourceUrl),
                                    DatasheetTooltipHelper.GetTooltipBySource(modelInfo.SourcedBy),
-                                   modelInfo.SourcedBy, isExist: false, isExternal: false, isIhsMarkit: true);
+                                   modelInfo.SourcedBy, exists: false, isExternal: false, isManufacturer: true);
       ihsMarkItViewModel.SetChecked(true);
       items.Insert(0, ihsMarkItViewModel);
 

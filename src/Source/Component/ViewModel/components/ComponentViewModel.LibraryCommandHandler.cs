@@ -7,11 +7,11 @@ using SingleComponentEditor.Infrastructure.Helpers;
 namespace SingleComponentEditor.ViewModel
 {
     [ClassInterface(ClassInterfaceType.AutoDispatch)]
-    class LibraryCommandHandler : SupportService, IComponentLibraryCommandHandler, IComponentLibraryCommandHandler2
+    class ComponentLibraryCommandHandler : SupportService, IComponentLibraryCommandHandler, IComponentLibraryCommandHandler2
     {
         private readonly ComponentViewModel viewModel;
 
-        public LibraryCommandHandler(ComponentViewModel viewModel)
+        public ComponentLibraryCommandHandler(ComponentViewModel viewModel)
         {
             this.viewModel = viewModel;
         }

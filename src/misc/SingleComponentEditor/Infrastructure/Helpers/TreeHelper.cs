@@ -5,7 +5,7 @@ namespace SingleComponentEditor.Infrastructure.Helpers
 {
     public static class TreeHelper
     {
-        public static T FirstOrDefault<T>(IEnumerable<T> tree, Func<T, IEnumerable<T>> getChildren, Predicate<T> predicate)
+        public static T FirstOrDefault<T>(this IEnumerable<T> tree, Func<T, IEnumerable<T>> getChildren, Predicate<T> predicate)
         {
             Stack<T> stack = new Stack<T>();
             foreach (var node in tree)

@@ -140,7 +140,7 @@ namespace SingleComponentEditor.ViewModel.ModelEditor
             mvvmMessenger.Send(new SetFocusToEditorMessage());
         }
 
-        private void OnBeforeModelChoiceDelete(ModelChoiceCollection sender,
+        private void OnBeforeModelChoiceDelete(object sender,
             ModelChoiceModel modelChoiceModel)
         {
             foreach (var viewModel in ModelChoices.Where(viewModel =>

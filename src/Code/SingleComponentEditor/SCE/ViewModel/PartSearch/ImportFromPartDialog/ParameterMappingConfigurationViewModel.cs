@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DXP;
 using SingleComponentEditor.Infrastructure.Helpers;
+using SingleComponentEditor.Model;
 using SingleComponentEditor.Properties;
 
 namespace SingleComponentEditor.ViewModel.PartSearch.ImportFromPartDialog

@@ -1,0 +1,6 @@
+namespace SingleComponentEditor.Infrastructure.Interfaces;
+
+public interface IAspectItemBase
+{
+    bool IsChecked { get; }
+}

@@ -1,0 +1,10 @@
+namespace SingleComponentEditor.WpfView.ComponentModels
+{
+    public partial class RenameComponentModel
+    {
+        public RenameComponentModel()
+        {
+            InitializeComponent();
+        }
+    }
+}

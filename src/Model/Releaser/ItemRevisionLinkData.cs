@@ -1,0 +1,7 @@
+namespace SingleComponentEditor.Model.Releaser
+{
+    public class ItemRevisionLinkData
+    {
+        public FootprintData Footprint { get; set; }
+    }
+}

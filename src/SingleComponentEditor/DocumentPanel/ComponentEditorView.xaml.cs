@@ -1,0 +1,10 @@
+namespace SingleComponentEditor.WpfView
+{
+    public partial class ComponentEditorView
+    {
+        public ComponentEditorView()
+        {
+            InitializeComponent();
+        }
+    }
+}

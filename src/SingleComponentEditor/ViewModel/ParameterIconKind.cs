@@ -1,0 +1,14 @@
+namespace SingleComponentEditor.ViewModel
+{
+    public enum ParameterIconKind
+    {
+        Required,
+        Readonly,
+        Dictionary,
+        Template,
+        Regular,
+        ComponentLink,
+        Datasheet,
+        Dynamic
+    }
+}

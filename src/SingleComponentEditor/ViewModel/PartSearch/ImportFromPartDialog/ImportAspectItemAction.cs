@@ -1,0 +1,8 @@
+namespace SingleComponentEditor.ViewModel.PartSearch.ImportFromPartDialog;
+
+public enum ImportAspectItemAction
+{
+    Add,
+    Overwrite,
+    Reuse
+}

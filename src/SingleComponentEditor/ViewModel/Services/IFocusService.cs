@@ -1,0 +1,7 @@
+namespace SingleComponentEditor.ViewModel.Services
+{
+    internal interface IFocusService
+    {
+        void SetFocus();
+    }
+}

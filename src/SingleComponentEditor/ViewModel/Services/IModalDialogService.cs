@@ -1,0 +1,10 @@
+namespace SingleComponentEditor.ViewModel.Services
+{
+    internal interface IModalDialogService
+    {
+    }
+
+    internal class ModalDialogService : IModalDialogService
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using SingleComponentEditor.ViewModel.ModelEditor;
+
+namespace SingleComponentEditor.ViewModel.Services
+{
+    internal interface IModelEditorService
+    {
+        IModelEditorViewModel GetEditorUnderCursor();
+    }
+}

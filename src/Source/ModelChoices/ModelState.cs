@@ -1,0 +1,9 @@
+namespace SingleComponentEditor.Model.ModelChoices
+{
+    public enum ModelState
+    {
+        InVault,
+        DownloadedFromVault,
+        NeverReleased
+    }
+}

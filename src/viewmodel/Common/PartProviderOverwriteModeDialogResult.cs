@@ -1,0 +1,9 @@
+namespace SingleComponentEditor.ViewModel.Common
+{
+    public enum PartProviderOverwriteModeDialogResult
+    {
+        Cancel,
+        All,
+        ParametersAndPartChoices
+    }
+}

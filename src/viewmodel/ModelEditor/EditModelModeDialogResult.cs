@@ -1,0 +1,8 @@
+namespace SingleComponentEditor.ViewModel.ModelEditor;
+
+internal enum EditModelModeDialogResult
+{
+    Cancel,
+    Clone,
+    Modify
+}
