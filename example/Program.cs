@@ -15,7 +15,7 @@ namespace Example
     {
         private static int Main()
         {
-            SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Dispatcher.CurrentDispatcher));
+            SynchronizationContext.SetSynchronizationContext(new DispatcherContext(Dispatcher.CurrentDispatcher));
             var folder = Path.Combine(Path.GetTempPath(), "sce-example-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             foreach (var file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data")))
@@ -83,5 +83,24 @@ namespace Example
                 Thread.Sleep(10);
             }
         }
+    }
+
+    // Mono's WindowsBase lacks DispatcherSynchronizationContext: this one posts to the dispatcher the same way.
+    internal sealed class DispatcherContext : SynchronizationContext
+    {
+        private readonly Dispatcher dispatcher;
+
+        public DispatcherContext(Dispatcher dispatcher)
+        {
+            this.dispatcher = dispatcher;
+        }
+
+        public override void Post(SendOrPostCallback callback, object state) =>
+            dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => callback(state)));
+
+        public override void Send(SendOrPostCallback callback, object state) =>
+            dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => callback(state)));
+
+        public override SynchronizationContext CreateCopy() => this;
     }
 }

@@ -33,7 +33,7 @@ namespace SingleComponentEditor
             services.RegisterService(new FocusService());
             services.RegisterService(new ModelEditorService());
             services.RegisterService(new ModalDialogService());
-            JoinModelTiles(viewModel.ModelChoicesEditor);
+            JoinSubEditors(viewModel);
 
             var editor = new ComponentEditor(model, viewModel, new ComponentLibraryCommandHandler(viewModel));
             editors[document] = editor;
@@ -109,15 +109,22 @@ namespace SingleComponentEditor
             }
         }
 
-        // The add-model tile and each model tile reach the models editor through their parent view model.
-        private static void JoinModelTiles(ModelChoicesEditorViewModel modelsEditor)
+        // The sub-editors reach the editor's services, and the add-model tile and each model tile reach the models
+        // editor, through their parent view model.
+        private static void JoinSubEditors(ComponentViewModel viewModel)
         {
+            var modelsEditor = viewModel.ModelChoicesEditor;
             void SetParents(IEnumerable<object> tiles)
             {
                 foreach (var tile in tiles.OfType<ISupportParentViewModel>())
                 {
                     tile.ParentViewModel = modelsEditor;
                 }
+            }
+
+            foreach (var subEditor in new object[] { viewModel.ParametersEditor, modelsEditor, viewModel.PartChoicesEditor }.OfType<ISupportParentViewModel>())
+            {
+                subEditor.ParentViewModel = viewModel;
             }
 
             SetParents(new object[] { modelsEditor.AddModelViewModel });
@@ -142,7 +149,7 @@ namespace SingleComponentEditor
 
         public IComponentLibraryCommandHandler CommandHandler { get; }
 
-        public WpfView.ComponentEditorView View { get; private set; }
+        public object View { get; private set; }
 
         internal void ShowView()
         {

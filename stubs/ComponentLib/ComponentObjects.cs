@@ -244,7 +244,7 @@ namespace ComponentLib
 
     public class PartChoiceDataObject : IPartChoiceData
     {
-        public string Guid = System.Guid.NewGuid().ToString("B").ToUpperInvariant();
+        public string Guid = string.Empty;
         public string Manufacturer = string.Empty, Mpn = string.Empty, Description = string.Empty, PartId = string.Empty,
             PartSourceGuid = string.Empty, ManagedPartGuid = string.Empty;
         public int PartChoiceType, Rank;

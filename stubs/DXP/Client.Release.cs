@@ -1,4 +1,4 @@
-// Stand-in for the host client's server modules (DXP): the component library module "UnifiedComponent" is loaded.
+// Stand-in for the host client's server modules (DXP): the component library module "UnifiedComponent" and the integrated library are loaded.
 namespace DXP
 {
     public partial class Client
@@ -6,6 +6,7 @@ namespace DXP
         public Client()
         {
             ServerModules["UnifiedComponent"] = new ComponentLib.ComponentLibraryManager();
+            ServerModules["IntegratedLibrary"] = new IntegratedLibraryModule();
         }
     }
 }
