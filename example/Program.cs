@@ -15,7 +15,7 @@ namespace Example
     {
         private static int Main()
         {
-            SynchronizationContext.SetSynchronizationContext(new DispatcherContext(Dispatcher.CurrentDispatcher));
+            SynchronizationContext.SetSynchronizationContext(new WindowsBase.DispatcherContext(Dispatcher.CurrentDispatcher));
             var folder = Path.Combine(Path.GetTempPath(), "sce-example-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             foreach (var file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data")))
@@ -51,7 +51,7 @@ namespace Example
 
             parameters = "RunSilent=True";
             editor.CommandHandler.ReleaseToVault(ref parameters);
-            Pump(TimeSpan.FromSeconds(30), () => document.GetComponentSet().TopGroup() != null && !string.IsNullOrEmpty(FirstComponent(document).GetRevisionGUID()));
+            WindowsBase.DispatcherContext.PumpUntil(() => document.GetComponentSet().TopGroup() != null && !string.IsNullOrEmpty(FirstComponent(document).GetRevisionGUID()), TimeSpan.FromSeconds(30));
             Print("ReleaseToVault", document);
             Console.WriteLine("Messages shown: " + string.Join(" | ", client.Api.Errors.Concat(client.Api.Warnings)));
 
@@ -71,36 +71,5 @@ namespace Example
             Console.WriteLine($"{step}: {Path.GetFileName(document.GetFileName())} vault={document.GetComponentSet().GetVaultGUID()} " +
                               $"id={component.GetItemHRID()} item={component.GetGUID()} revision={component.GetRevisionGUID()}");
         }
-
-        private static void Pump(TimeSpan timeout, Func<bool> done)
-        {
-            var end = DateTime.Now + timeout;
-            while (!done() && DateTime.Now < end)
-            {
-                var frame = new DispatcherFrame();
-                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => frame.Continue = false));
-                Dispatcher.PushFrame(frame);
-                Thread.Sleep(10);
-            }
-        }
-    }
-
-    // Mono's WindowsBase lacks DispatcherSynchronizationContext: this one posts to the dispatcher the same way.
-    internal sealed class DispatcherContext : SynchronizationContext
-    {
-        private readonly Dispatcher dispatcher;
-
-        public DispatcherContext(Dispatcher dispatcher)
-        {
-            this.dispatcher = dispatcher;
-        }
-
-        public override void Post(SendOrPostCallback callback, object state) =>
-            dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => callback(state)));
-
-        public override void Send(SendOrPostCallback callback, object state) =>
-            dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => callback(state)));
-
-        public override SynchronizationContext CreateCopy() => this;
     }
 }

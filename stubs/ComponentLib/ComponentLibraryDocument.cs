@@ -66,7 +66,7 @@ namespace ComponentLib
 
             foreach (var e in set.Elements("ModelLink"))
             {
-                cmpSet.ModelLinks.Add(ReadLink(e));
+                cmpSet.ModelLinks.Add(ReadLink(e, System.IO.Path.GetDirectoryName(fileName)));
             }
 
             foreach (var e in set.Elements("RequiredPartChoice"))
@@ -74,7 +74,7 @@ namespace ComponentLib
                 cmpSet.RequiredPartChoices.Add(new RequiredPartChoiceObject { Name = A(e, "Name"), Visible = A(e, "Visible") != "False" });
             }
 
-            cmpSet.TopGroup = ReadGroup(set.Element("Group"), null, cmpSet);
+            cmpSet.TopGroup = ReadGroup(set.Element("Group"), null, cmpSet, System.IO.Path.GetDirectoryName(fileName));
             cmpSet.Template = string.IsNullOrEmpty(cmpSet.TemplateRevisionGuid) ? null : ComponentTemplateObject.Resolver(cmpSet.TemplateVaultGuid, cmpSet.TemplateRevisionGuid);
             return document;
         }
@@ -104,12 +104,18 @@ namespace ComponentLib
             return true;
         }
 
-        private static ModelLinkObject ReadLink(XElement e)
+        // A model file path relative to the document is read as the full path the host gives its models.
+        private static ModelLinkObject ReadLink(XElement e, string folder)
         {
             var link = new ModelLinkObject { Modified = B(e, "Modified") };
             foreach (var attribute in e.Attributes().Where(a => a.Name != "Modified" && a.Name != "Index"))
             {
                 link.Values[attribute.Name.LocalName] = attribute.Value;
+            }
+
+            if (!string.IsNullOrEmpty(link.GetAltPath()))
+            {
+                link.SetAltPath(System.IO.Path.Combine(folder, link.GetAltPath()));
             }
 
             return link;
@@ -118,7 +124,7 @@ namespace ComponentLib
         private static XElement WriteLink(string name, IModelLink link) =>
             new XElement(name, ((ModelLinkObject)link).Values.Select(v => new XAttribute(v.Key, v.Value)), new XAttribute("Modified", link.GetModelModified()));
 
-        private static GroupObject ReadGroup(XElement e, GroupObject parent, ComponentSetObject set)
+        private static GroupObject ReadGroup(XElement e, GroupObject parent, ComponentSetObject set, string folder)
         {
             var group = new GroupObject { Parent = parent };
             if (e == null)
@@ -131,7 +137,7 @@ namespace ComponentLib
             group.ItemNamingScheme = A(e, "ItemNamingScheme");
             foreach (var child in e.Elements("Group"))
             {
-                group.Groups.Add(ReadGroup(child, group, set));
+                group.Groups.Add(ReadGroup(child, group, set, folder));
             }
 
             foreach (var c in e.Elements("Component"))
@@ -157,7 +163,7 @@ namespace ComponentLib
                     component.ModelChoices.Add(new ModelChoiceObject
                     {
                         Required = IRequiredModelListHelper.Find(set.RequiredModels, A(m, "RequiredModel")),
-                        Link = index >= 0 ? set.ModelLinks.Get(index) : ReadLink(m.Element("ModelLink")),
+                        Link = index >= 0 ? set.ModelLinks.Get(index) : ReadLink(m.Element("ModelLink"), folder),
                         Map = A(m, "Map"),
                     });
                 }

@@ -197,7 +197,7 @@ namespace SingleComponentEditor.Model
         {
             var hridGenerator = new ItemHridGenerator(Vault, "CB3C11C4-E317-11DF-B822-12313F0024A2", libraryComponent.VaultFolder);
             var generatedHrid = await hridGenerator.GetNextReservedHridAsync(token).ConfigureAwait(false);
-            dispatcher.BeginInvoke(new Action(() =>
+            dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
             {
                 if (token.IsCancellationRequested)
                 {
@@ -315,7 +315,7 @@ namespace SingleComponentEditor.Model
         {
             using (MonitorHelper.TrackPerformance("SCE.SendPostReleaseNotifications"))
             {
-                dispatcher.Invoke(BroadcastPostReleaseNotifications, System.Windows.Threading.DispatcherPriority.SystemIdle);
+                dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.SystemIdle, new Action(BroadcastPostReleaseNotifications));
             }
         }
 
