@@ -247,7 +247,7 @@ namespace DXP
 
     public class UlbTag : IULB_Tag
     {
-        public string GUID, HRID, ParentTagGUID = string.Empty, TagFamilyGUID;
+        public string GUID, HRID, ParentTagGUID, TagFamilyGUID; // a root tag has no parent: null
         public string GetGUID() => GUID;
         public string GetHRID() => HRID;
         public string GetParentTagGUID() => ParentTagGUID;

@@ -62,7 +62,7 @@ namespace DXP
             foreach (var e in seed.Elements("RevisionScheme"))
                 RevisionSchemes.Add(Linked(new UlbRevisionNamingScheme { InitialRevision = A(e, "Initial") }, e));
             foreach (var e in seed.Descendants("Tag").Where(t => t.Parent.Name == "TagFamily"))
-                Tags.Add(new UlbTag { GUID = A(e, "GUID"), HRID = A(e, "HRID"), ParentTagGUID = A(e, "Parent"), TagFamilyGUID = A(e.Parent, "GUID") });
+                Tags.Add(new UlbTag { GUID = A(e, "GUID"), HRID = A(e, "HRID"), ParentTagGUID = (string)e.Attribute("Parent"), TagFamilyGUID = A(e.Parent, "GUID") });
             foreach (var e in seed.Descendants("Folder"))
             {
                 var f = new UlbFolder { Vault = this, GUID = A(e, "GUID"), HRID = A(e, "HRID"), NamingScheme = A(e, "NamingScheme"), FolderTypeGUID = A(e, "Type") };
