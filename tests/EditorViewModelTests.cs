@@ -6,6 +6,7 @@ using DXP;
 using ParamType = DXP.EDMS.ParamType;
 using ComponentLib;
 using SingleComponentEditor.Infrastructure;
+using SingleComponentEditor.Infrastructure.Services;
 using SCH;
 using SingleComponentEditor.Infrastructure.Helpers;
 using SingleComponentEditor.Model;
@@ -137,6 +138,32 @@ namespace SingleComponentEditor.Tests
             Assert.Equal(new[] { "Capacitors", "Resistors" }, tree.Select(t => t.Name));
             Assert.Equal(new[] { "Ceramic" }, tree[0].Children.Cast<ComponentTypeViewModel>().Select(t => t.Name));
             Assert.Equal("Ceramic", found?.Name);
+        }
+
+        [Fact]
+        public void AFolderPickedInTheVaultBecomesTheComponentsFolderWithItsTemplate()
+        {
+            var model = TestFiles.OpenModel();
+            EDesignDataStub.FolderSelection = "{5EED0004-0000-4000-8000-000000000002}";
+            try
+            {
+                // As ComponentViewModel.ChooseComponentFolder does with the start's dialogs service.
+                var result = new DialogsService().PickVaultFolder(model.Vault);
+                model.SetFolder(result.Folder);
+
+                Assert.True(model.ApplyTemplateFromFolder(result.Folder));
+            }
+            finally
+            {
+                EDesignDataStub.FolderSelection = null;
+            }
+
+            model.Save();
+            var reopened = new LibraryComponent(TestFiles.Reopen(model.CmpLibDoc));
+            Assert.Equal("{5EED0004-0000-4000-8000-000000000002}", reopened.VaultFolderGuid);
+            Assert.Equal(new[] { "Components", "Resistors" }, reopened.VaultFolderPath.Split(new[] { '\\', '/' }, System.StringSplitOptions.RemoveEmptyEntries));
+            Assert.Equal("{5EED0005-0000-4000-8000-000000000002}", reopened.TemplateRevisionGuid);
+            Assert.False(new DialogsService().PickVaultFolder(model.Vault).IsPicked);
         }
 
         private class Listener : IModelEditorSelectionListener
