@@ -30,14 +30,15 @@ namespace SingleComponentEditor
             var model = new ComponentModel(new LibraryComponent(document), dispatcher, dialogsService);
             var viewModel = new ComponentViewModel(model, dispatcher, dialogsService);
             var services = ((ISupportServices)viewModel).ServiceContainer;
-            services.RegisterService(new FocusService());
+            var focusService = new FocusService();
+            services.RegisterService(focusService);
             services.RegisterService(new ModelEditorService());
             services.RegisterService(new ModalDialogService());
             JoinSubEditors(viewModel);
 
             var editor = new ComponentEditor(model, viewModel, new ComponentLibraryCommandHandler(viewModel));
             editors[document] = editor;
-            editor.ShowView();
+            focusService.Target = editor.ShowView();
             return editor;
         }
 
@@ -151,9 +152,9 @@ namespace SingleComponentEditor
 
         public object View { get; private set; }
 
-        internal void ShowView()
+        internal object ShowView()
         {
-            View = new WpfView.ComponentEditorView { DataContext = ViewModel };
+            return View = new WpfView.ComponentEditorView { DataContext = ViewModel };
         }
     }
 }
