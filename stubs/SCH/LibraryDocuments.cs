@@ -11,7 +11,16 @@ namespace SCH
         {
         }
 
-        public IImplementationFile GetSimModelFile() => SimImplementationFile.Load(GetFileName());
+        private SimImplementationFile file;
+
+        // The open document keeps the file it read; saving the document writes it back.
+        public IImplementationFile GetSimModelFile() => file ?? (file = SimImplementationFile.Load(GetFileName()));
+
+        protected override bool Save(string kind)
+        {
+            GetSimModelFile().SaveToFile(GetFileName());
+            return true;
+        }
     }
 
     public static class LibraryDocuments
