@@ -8,6 +8,8 @@ using SingleComponentEditor.Infrastructure;
 using SingleComponentEditor.Infrastructure.Interfaces;
 using SingleComponentEditor.Model;
 using SingleComponentEditor.Model.ModelChoices;
+using DevExpress.Mvvm;
+using SingleComponentEditor.ViewModel;
 using SingleComponentEditor.ViewModel.ModelEditor;
 using Xunit;
 
@@ -44,6 +46,8 @@ namespace SingleComponentEditor.Tests
 
             model.CommentParameter.Value = "22k";
             model.DescriptionParameter.Value = "Resistor 22k 1% 0603";
+            model.UpdateTabText(model.CommentParameter.Value);
+            Assert.Equal("22k", ((ServerDocument)model.CmpLibDoc).DisplayName);
 
             var reopened = SaveAndReopen(model);
             Assert.Equal("22k", reopened.CommentParameter.Value);
@@ -56,7 +60,7 @@ namespace SingleComponentEditor.Tests
             var model = TestFiles.OpenModel();
 
             model.NewParameter("Power").Value = "0.1W";
-            model.Parameters.First(p => p.Name == "Tolerance").Name = "Accuracy";
+            new ParameterViewModel(Messenger.Default, model.Parameters.First(p => p.Name == "Tolerance")).Name = "Accuracy";
             model.RemoveParameter("Package");
 
             var reopened = SaveAndReopen(model);
@@ -64,6 +68,34 @@ namespace SingleComponentEditor.Tests
             Assert.Equal("1%", Value(reopened, "Accuracy"));
             Assert.Null(Value(reopened, "Tolerance"));
             Assert.Null(Value(reopened, "Package"));
+        }
+
+        [Fact]
+        public void AnEmptyOrTakenParameterNameIsRefused()
+        {
+            var model = TestFiles.OpenModel();
+            var tolerance = new ParameterViewModel(Messenger.Default, model.Parameters.First(p => p.Name == "Tolerance"));
+
+            tolerance.Name = "";
+            tolerance.Name = "comment";
+
+            Assert.Equal("Tolerance", tolerance.Name);
+            Assert.Equal(new[] { "Parameter name cannot be empty.", "Parameter with name \"comment\" already exist." }, TestFiles.Host.Errors);
+        }
+
+        [Fact]
+        public void ClearingParametersKeepsTheTemplatesAndReadOnlyOnes()
+        {
+            var model = TestFiles.OpenModel();
+            var folder = Folder(model, ResistorsFolderGuid);
+            model.SetFolder(folder);
+            model.ApplyTemplateFromFolder(folder);
+            model.NewParameter("Mine");
+
+            model.ClearParameters();
+
+            var names = SaveAndReopen(model).Parameters.Select(p => p.Name).OrderBy(n => n);
+            Assert.Equal(new[] { "Power", "Tolerance", "Value" }, names);
         }
 
         [Fact]
@@ -165,6 +197,38 @@ namespace SingleComponentEditor.Tests
             Assert.Equal(ResistorTypeGuid, reopened.ComponentTypeGuid);
             Assert.Equal(ResistorTemplateRevisionGuid, reopened.TemplateRevisionGuid);
             Assert.True(reopened.HasTemplate);
+        }
+
+        [Fact]
+        public void AFolderWithoutATemplateOrATypeWithoutOneLeavesNoTemplate()
+        {
+            var model = TestFiles.OpenModel();
+            model.TemplateRevisionGuid = ResistorTemplateRevisionGuid;
+            ComponentTypeTemplates.Pairs.Items.Clear();
+
+            Assert.False(model.ApplyTemplateFromFolder(Folder(model, "{5EED0004-0000-4000-8000-000000000001}")));
+            Assert.Equal(ResistorTemplateRevisionGuid, model.TemplateRevisionGuid);
+            model.ComponentTypeGuid = "{5EED0003-0000-4000-8000-000000000002}";
+            model.SetTemplateFromComponentType();
+
+            var reopened = SaveAndReopen(model);
+            Assert.False(reopened.HasTemplate);
+            Assert.DoesNotContain(reopened.Parameters, p => p.IsFromTemplate || p.IsReadOnly);
+        }
+
+        [Fact]
+        public void RemovingOneOfTwoDatasheetsKeepsTheOther()
+        {
+            var model = TestFiles.OpenModel();
+            var first = Path.Combine(TestFiles.DataDir, "datasheets", "LM358DR.pdf");
+            var second = Path.Combine(Path.GetDirectoryName(model.FilePath), "Resistor.pdf");
+            File.Copy(first, second);
+            var removed = model.AddDatasheet(first, Utils.GetFileMD5Hash(first));
+            model.AddDatasheet(second, Utils.GetFileMD5Hash(second));
+
+            model.RemoveDatasheet(removed);
+
+            Assert.Equal("Resistor.pdf", SaveAndReopen(model).Datasheets.Single().FileName);
         }
 
         [Fact]
