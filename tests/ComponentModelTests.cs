@@ -26,9 +26,7 @@ namespace SingleComponentEditor.Tests
         private static ComponentModel SaveAndReopen(ComponentModel model)
         {
             model.Save();
-            var path = model.FilePath;
-            GlobalVars.Client.CloseDocument((IServerDocument)model.CmpLibDoc);
-            return new ComponentModel(new LibraryComponent(TestFiles.Open(path)), System.Windows.Threading.Dispatcher.CurrentDispatcher, new Infrastructure.Services.DialogsService());
+            return new ComponentModel(new LibraryComponent(TestFiles.Reopen(model.CmpLibDoc)), System.Windows.Threading.Dispatcher.CurrentDispatcher, new Infrastructure.Services.DialogsService());
         }
 
         private static string Value(ComponentModel model, string name) => model.Parameters.FirstOrDefault(p => p.Name == name)?.Value;
@@ -148,6 +146,21 @@ namespace SingleComponentEditor.Tests
             var left = SaveAndReopen(model).ModelChoices.Single(mc => mc.ModelKind == "PCBLIB");
             Assert.Equal(second.AltPath, left.AltPath);
             Assert.True(left.IsSystemModel);
+        }
+
+        [Fact]
+        public void RemovingTheSymbolDropsItsRequiredModelAndSaveDeletesItsFile()
+        {
+            var model = TestFiles.OpenModel();
+            var symbol = model.ModelChoices.Single(mc => mc.ModelKind == "SCHLIB");
+            var file = symbol.AltPath;
+
+            model.RemoveModelChoice(symbol);
+
+            var reopened = SaveAndReopen(model);
+            Assert.False(File.Exists(file));
+            Assert.Empty(reopened.ModelChoices);
+            Assert.DoesNotContain("Kind=\"SCHLIB\"", File.ReadAllText(model.FilePath));
         }
 
         [Fact]
