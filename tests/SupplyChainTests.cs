@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Altium.Edp.SupplyChain.Contracts.Dto;
+using SingleComponentEditor.Infrastructure.Helpers;
 using SingleComponentEditor.Infrastructure.PartsProvider;
 using SingleComponentEditor.Model;
 using SingleComponentEditor.Model.PartSearch;
@@ -172,6 +173,21 @@ namespace SingleComponentEditor.Tests
             var sorted = byPreference.Reverse().OrderByDescending(p => p).ToArray();
 
             Assert.Equal(byPreference, sorted);
+        }
+
+        [Fact]
+        public void ReleaseWithUpdatePartChoicesWritesThePartChoicesToTheVault()
+        {
+            var model = TestFiles.OpenModel();
+            model.TemplateRevisionGuid = "{5EED0005-0000-4000-8000-000000000002}";
+            model.AddPartChoicesFromParts(new[] { model.SupplyChainProvider.GetDetails(100003) });
+
+            Assert.True(model.Release(true, true, out _), string.Join("; ", TestFiles.Host.Errors));
+
+            var item = DXP.VaultServer.Instance.Items.Single(i => i.GetHRID() == "RES-10K-0603");
+            Assert.True(PartCatalogHelper.TryGetPartChoices(model.Vault.GetPartCatalogService(), item.GetGUID(), out var released, out _));
+            var choice = Assert.Single(released);
+            Assert.Equal("GRM188R71C104KA01D", choice.GetMPN());
         }
     }
 }
