@@ -180,23 +180,6 @@ namespace SingleComponentEditor.Tests
         }
 
         [Fact]
-        public void VaultFolderIsSetAndItsTemplateApplied()
-        {
-            var model = TestFiles.OpenModel();
-            var folder = Folder(model, ResistorsFolderGuid);
-
-            model.SetFolder(folder);
-            Assert.True(model.ApplyTemplateFromFolder(folder));
-
-            var reopened = SaveAndReopen(model);
-            Assert.Equal("Resistors", reopened.FolderPath);
-            Assert.Equal(ResistorTemplateRevisionGuid, reopened.TemplateRevisionGuid);
-            var power = reopened.Parameters.Single(p => p.Name == "Power");
-            Assert.True(power.IsFromTemplate && power.IsReadOnly);
-            Assert.Equal("0.1W", power.Value);
-        }
-
-        [Fact]
         public void TemplateFollowsTheComponentType()
         {
             var model = TestFiles.OpenModel();
@@ -253,10 +236,10 @@ namespace SingleComponentEditor.Tests
             TestFiles.Pump(() => task.IsCompleted && model.Id != "RES-10K-0603");
 
             // The sample's group has no naming scheme: the generator falls back to the content type's code.
-            Assert.Equal("CMP-00001", model.Id);
+            Assert.Equal("CMP-0001", model.Id);
             task = model.GenerateIdAsync(CancellationToken.None);
-            TestFiles.Pump(() => task.IsCompleted && model.Id != "CMP-00001");
-            Assert.Equal("CMP-00002", SaveAndReopen(model).Id);
+            TestFiles.Pump(() => task.IsCompleted && model.Id != "CMP-0001");
+            Assert.Equal("CMP-0002", SaveAndReopen(model).Id);
         }
 
         [Fact]

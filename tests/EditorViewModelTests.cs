@@ -163,6 +163,9 @@ namespace SingleComponentEditor.Tests
             Assert.Equal("{5EED0004-0000-4000-8000-000000000002}", reopened.VaultFolderGuid);
             Assert.Equal(new[] { "Components", "Resistors" }, reopened.VaultFolderPath.Split(new[] { '\\', '/' }, System.StringSplitOptions.RemoveEmptyEntries));
             Assert.Equal("{5EED0005-0000-4000-8000-000000000002}", reopened.TemplateRevisionGuid);
+            var power = new ComponentModel(reopened, System.Windows.Threading.Dispatcher.CurrentDispatcher, new DialogsService()).Parameters.Single(p => p.Name == "Power");
+            Assert.True(power.IsFromTemplate && power.IsReadOnly);
+            Assert.Equal("0.1W", power.Value);
             Assert.False(new DialogsService().PickVaultFolder(model.Vault).IsPicked);
         }
 
