@@ -92,7 +92,7 @@ namespace SingleComponentEditor.Infrastructure
         {
             get => componentTypeGuids ??
                    (componentTypeGuids = (IAbstractItemHelper.ComponentTypes(Component).GetValue() ?? string.Empty)
-                       .Split('|'));
+                       .Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries));
             set
             {
                 componentTypeGuids = value;

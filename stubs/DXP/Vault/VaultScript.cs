@@ -59,6 +59,7 @@ namespace DXP
                     vault.Folders.Add(f);
                 }
                 foreach (var r in Releases) Apply(r);
+                foreach (var r in Releases.Where(r => string.Equals(r.DocumentKind, "CmpLib", StringComparison.OrdinalIgnoreCase))) MarkReleasedDocument(r);
                 foreach (var itemGuid in Tags.Select(t => t.ItemGUID).Distinct(StringComparer.OrdinalIgnoreCase).ToList())
                     vault.ItemTags.RemoveAll(t => VaultServer.Same(t.ItemGUID, itemGuid));
                 vault.ItemTags.AddRange(Tags);
@@ -111,6 +112,22 @@ namespace DXP
                 if (vault.Item(t.ItemGUID) == null && !newItems.Contains(t.ItemGUID)) return "Item " + t.ItemGUID + " not found";
             }
             return null;
+        }
+
+        // The host marks the open component library that the release came from (a snapshot of it was released): the
+        // component gets the item and revision, and the document is saved.
+        private static void MarkReleasedDocument(ScriptRelease r)
+        {
+            var item = ItemOf(r);
+            foreach (var document in ((Client)GlobalVars.Client).Documents.OfType<ComponentLib.ComponentLibraryDocument>()
+                .Where(d => string.Equals(Path.GetFileName(d.GetFileName()), Path.GetFileName(r.DocumentPath), StringComparison.OrdinalIgnoreCase)).ToList())
+            {
+                var component = document.ComponentSet?.AllComponents().FirstOrDefault(c => c.ItemHrid == item.HRID);
+                if (component == null) continue;
+                component.SetGUID(item.GUID);
+                component.SetRevisionGUID(RevisionOf(r).GUID);
+                document.DoFileSave(document.GetKind());
+            }
         }
 
         private void Apply(ScriptRelease r)
