@@ -43,5 +43,28 @@ namespace SingleComponentEditor.Tests
             Assert.True(model.IsComponentReleased);
             Assert.Contains(revision.GUID, File.ReadAllText(model.FilePath));
         }
+    
+        private static string[] LinkedModels(string revisionGuid) =>
+            Vault.RevisionLinks.Where(l => VaultServer.Same(l.ParentItemRevisionGUID, revisionGuid))
+                .Select(l => Vault.Revision(l.ChildItemRevisionGUID).HRID).OrderBy(h => h).ToArray();
+
+        [Fact]
+        public void SecondReleaseAfterAChangeGivesTheNextRevisionAndKeepsTheUnchangedModels()
+        {
+            var model = ModelWithFootprintAndDatasheet();
+            Assert.True(model.Release(true, false, out _), string.Join("; ", TestFiles.Host.Errors));
+            int items = Vault.Items.Count, revisions = Vault.Revisions.Count;
+
+            model.Parameters.Single(p => p.Name == "Tolerance").Value = "5%";
+            model.Save();
+            Assert.True(model.Release(true, false, out _), string.Join("; ", TestFiles.Host.Errors));
+
+            Assert.Equal(items, Vault.Items.Count);
+            Assert.Equal(revisions + 1, Vault.Revisions.Count);
+            var revision = Vault.LatestRevision(Vault.Items.Single(i => i.HRID == "RES-10K-0603").GUID);
+            Assert.Equal("RES-10K-0603-2", revision.HRID);
+            Assert.Equal("5%", revision.Parameters["Tolerance"]);
+            Assert.Equal(new[] { "PCC-00001-A", "SYM-00001-A" }, LinkedModels(revision.GUID));
+        }
     }
 }

@@ -140,6 +140,14 @@ namespace DXP
                 return false;
             }
             vaultScript.AddRelease(scriptDirective, documentPath, documentKind);
+            // a component library gives the revision the parameters of the released component
+            if (string.Equals(documentKind, "CmpLib", StringComparison.OrdinalIgnoreCase) && scriptDirective.Internal_GetRevision() is UlbItemRevision revision)
+            {
+                var hrid = ((IULB_Item)scriptDirective.Internal_GetItem())?.GetHRID();
+                var component = ComponentLib.ComponentLibraryDocument.Load(documentPath).ComponentSet?.AllComponents().FirstOrDefault(c => c.ItemHrid == hrid);
+                foreach (var parameter in component?.Parameters.Items ?? Enumerable.Empty<ComponentLib.IParameter>())
+                    revision.Parameters[parameter.GetName()] = parameter.GetValue();
+            }
             return true;
         }
 

@@ -116,7 +116,7 @@ namespace DXP
 
         // The host marks the open component library that the release came from (a snapshot of it was released): the
         // component gets the item and revision, and the document is saved.
-        private static void MarkReleasedDocument(ScriptRelease r)
+        private void MarkReleasedDocument(ScriptRelease r)
         {
             var item = ItemOf(r);
             foreach (var document in ((Client)GlobalVars.Client).Documents.OfType<ComponentLib.ComponentLibraryDocument>()
@@ -126,6 +126,16 @@ namespace DXP
                 if (component == null) continue;
                 component.SetGUID(item.GUID);
                 component.SetRevisionGUID(RevisionOf(r).GUID);
+                // its models released now or kept: linked to their vault items, no longer modified
+                foreach (var link in component.ModelChoices.Items.Select(c => c.GetModelLink()).OfType<ComponentLib.ModelLinkObject>())
+                {
+                    var released = vault.Revision(link.GetRevisionGUID());
+                    if (released == null) continue;
+                    link.SetVaultGUID(vault.GUID);
+                    link.SetItemGUID(released.ItemGUID);
+                    link.SetRevisionId(released.RevisionId);
+                    link.SetModelModified(false);
+                }
                 document.DoFileSave(document.GetKind());
             }
         }
@@ -166,6 +176,10 @@ namespace DXP
                 stored.LifeCycleStateGUID = Options.Contains("KeepLifecycleState") && previous != null
                     ? previous.LifeCycleStateGUID
                     : (states.FirstOrDefault(s => !s.IsInitialState) ?? states.FirstOrDefault())?.GUID ?? string.Empty;
+                // the server keeps the hash of a released datasheet file, by which it is found again
+                if (string.Equals(r.DocumentKind, "Datasheet", StringComparison.OrdinalIgnoreCase))
+                    using (var md5 = System.Security.Cryptography.MD5.Create())
+                        stored.Parameters["FileHash"] = BitConverter.ToString(md5.ComputeHash(r.Content)).Replace("-", string.Empty);
                 if (!stored.Parameters.ContainsKey("Comment")) stored.Parameters["Comment"] = stored.Name;
                 if (!stored.Parameters.ContainsKey("Description")) stored.Parameters["Description"] = stored.Description;
                 vault.StoreFile(stored, Path.GetFileName(r.DocumentPath), path => File.WriteAllBytes(path, r.Content));
