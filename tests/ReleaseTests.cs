@@ -66,5 +66,55 @@ namespace SingleComponentEditor.Tests
             Assert.Equal("5%", revision.Parameters["Tolerance"]);
             Assert.Equal(new[] { "PCC-00001-A", "SYM-00001-A" }, LinkedModels(revision.GUID));
         }
+    
+        [Fact]
+        public void ReleasesThatValidationRefusesReportWhyAndCreateNothing()
+        {
+            var unnamed = ModelWithFootprintAndDatasheet();
+            unnamed.NewParameter(string.Empty);
+            var noLifecycle = TestFiles.OpenModel(WithoutLifecycle());
+            int items = Vault.Items.Count, revisions = Vault.Revisions.Count;
+
+            Assert.False(unnamed.Release(true, false, out _));
+            Assert.False(noLifecycle.Release(true, false, out _));
+
+            Assert.Equal(new[] { "Component has a parameter without name specified.", "Component's lifecycle definition  is not found." }, TestFiles.Host.Errors);
+            Assert.Equal(items, Vault.Items.Count);
+            Assert.Equal(revisions, Vault.Revisions.Count);
+            Assert.False(unnamed.IsComponentReleased || noLifecycle.IsComponentReleased);
+        }
+
+        private static string WithoutLifecycle()
+        {
+            var path = TestFiles.CopySample();
+            File.WriteAllText(path, File.ReadAllText(path).Replace("{5EED0001-0000-4000-8000-000000000001}", string.Empty));
+            return path;
+        }
+    
+        private const string Seeded = "VaultGUID={5EED0000-0000-4000-8000-00000000CAFE}|FolderGUID={5EED0004-0000-4000-8000-000000000001}|ItemGUID={A1000000-0000-0000-0000-000000000100}";
+
+        [Fact]
+        public void LinkToVaultLinksTheDocumentToTheGivenItemRevision()
+        {
+            var model = TestFiles.OpenModel();
+
+            model.LinkToVault("RunSilent=True|" + Seeded + "|RevisionGUID={A1000000-0000-0000-0000-000000000101}");
+            model.Save();
+
+            var saved = File.ReadAllText(model.FilePath);
+            Assert.Contains("GUID=\"{A1000000-0000-0000-0000-000000000100}\" ItemHRID=\"RES-10K-0603\" RevisionGUID=\"{A1000000-0000-0000-0000-000000000101}\"", saved);
+            Assert.True(model.IsComponentReleased);
+        }
+
+        [Fact]
+        public void LinkToVaultWithoutARevisionChangesNothing()
+        {
+            var model = TestFiles.OpenModel();
+
+            model.LinkToVault("RunSilent=True|" + Seeded);
+
+            Assert.False(model.IsComponentReleased);
+            Assert.False(((IServerDocument)model.CmpLibDoc).GetModified());
+        }
     }
 }
