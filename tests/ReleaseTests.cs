@@ -116,5 +116,21 @@ namespace SingleComponentEditor.Tests
             Assert.False(model.IsComponentReleased);
             Assert.False(((IServerDocument)model.CmpLibDoc).GetModified());
         }
+    
+        [Fact]
+        public void LoadComponentFromVaultBringsTheReleasedParametersAndModels()
+        {
+            var model = TestFiles.OpenModel();
+
+            var load = model.LoadComponentFromVaultAsync("{5EED0000-0000-4000-8000-00000000CAFE}", "{A1000000-0000-0000-0000-000000000100}", "{A1000000-0000-0000-0000-000000000101}");
+            TestFiles.Pump(() => load.IsCompleted);
+
+            Assert.Equal("CMP-0100-1", load.Result.GetHRID());
+            Assert.Equal("RC0603FR-0710KL", model.Parameters.Single(p => p.Name == "Manufacturer Part Number").Value);
+            Assert.Equal("RES 10k 1% 0603", model.DescriptionParameter.Value);
+            Assert.Equal(new[] { "{A1000000-0000-0000-0000-000000000201}", "{A1000000-0000-0000-0000-000000000301}" },
+                model.ModelChoices.Select(m => m.SourceRevisionGUID).OrderBy(g => g));
+            Assert.Contains("<Component Name=\"RES\"", File.ReadAllText(model.ModelChoices.Single(m => m.ModelKind == "SCHLIB").AltPath));
+        }
     }
 }

@@ -14,7 +14,7 @@ namespace Altium.Edp.SupplyChain.Contracts
         private static readonly object Sync = new object();
         private static CatalogFile data;
 
-        public static string DataFolder => Path.Combine(Path.GetDirectoryName(typeof(PartsCatalog).Assembly.Location) ?? ".", "Data");
+        public static string DataFolder => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
 
         public static CatalogFile Data
         {
