@@ -130,7 +130,7 @@ namespace SingleComponentEditor.Tests
             Assert.Equal("RES 10k 1% 0603", model.DescriptionParameter.Value);
             Assert.Equal(new[] { "{A1000000-0000-0000-0000-000000000201}", "{A1000000-0000-0000-0000-000000000301}" },
                 model.ModelChoices.Select(m => m.SourceRevisionGUID).OrderBy(g => g));
-            Assert.Contains("<Component Name=\"RES\"", File.ReadAllText(model.ModelChoices.Single(m => m.ModelKind == "SCHLIB").AltPath));
+            Assert.Contains("<Component LibReference=\"RES\"", File.ReadAllText(model.ModelChoices.Single(m => m.ModelKind == "SCHLIB").AltPath));
         }
     }
 }
