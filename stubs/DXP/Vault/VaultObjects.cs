@@ -173,7 +173,7 @@ namespace DXP
         public string GetLifeCycleStateGUID() => LifeCycleStateGUID;
         public string GetSourceVaultGUID() => SourceVaultGUID;
         public bool GetIsActive() => IsActive;
-        public bool GetIsApplicable() => IsApplicable;
+        public bool GetIsApplicable() => IsApplicable && VaultServer.Instance.LifeCycleStateByGUID(LifeCycleStateGUID)?.GetIsApplicable() != false;
         public double GetReleaseDate() => ReleaseDate;
         public string GetComment() => Comment;
         public string GetSourceGUID() => SourceGUID;
