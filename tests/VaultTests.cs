@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Threading;
 using DXP;
 using SingleComponentEditor.Infrastructure.Exceptions;
 using SingleComponentEditor.Infrastructure.Helpers;
@@ -44,16 +45,29 @@ namespace SingleComponentEditor.Tests
         }
 
         [Fact]
+        public void ACancelledGenerationLeavesTheIdAndTheReservationsAlone()
+        {
+            var model = TestFiles.OpenModel();
+            var task = model.GenerateIdAsync(new CancellationToken(true));
+            TestFiles.Pump(() => task.IsCompleted);
+            var pumped = false;
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => pumped = true));
+            TestFiles.Pump(() => pumped);
+
+            Assert.Equal("RES-10K-0603", model.Id);
+            Assert.Empty(Vault.ReservedHrids);
+        }
+
+        [Fact]
         public void ServerSideAndClientSideGeneratorsShareTheVaultsReservations()
         {
             TestFiles.OpenModel();
             var symbols = Folder("Symbols");
             var client = new ItemHridGenerator(Vault, SymbolType, symbols);
-            ((Client)GlobalVars.Client).InternalOptions.Values["UseServerItemHRIDGenerator"] = true;
-            var server = new ItemHridGenerator(Vault, SymbolType, symbols);
-
             Assert.Equal("SYM-0001", client.GetNextReservedHrid());
-            Assert.Equal("SYM-0002", server.GetNextReservedHrid());
+
+            ((Client)GlobalVars.Client).InternalOptions.Values["UseServerItemHRIDGenerator"] = true;
+            Assert.Equal("SYM-0002", new ItemHridGenerator(Vault, SymbolType, symbols).GetNextReservedHrid());
             Assert.Equal("SYM-0003", client.GetNextReservedHrid());
         }
 
@@ -106,6 +120,11 @@ namespace SingleComponentEditor.Tests
             Assert.Equal(resistors.GetGUID(), result.MissingFolders[0].Folder.GetParentFolderGUID());
             Assert.Equal(result.MissingFolders[0].Folder.GetGUID(), result.MissingFolders[1].Folder.GetParentFolderGUID());
             Assert.Null(Vault.FolderByHRID("Chip", resistors.GetGUID()));
+            var script = Vault.CreateScript();
+            result.MissingFolders.ForEach(f => script.AddFolder(f.Folder));
+            Assert.True(Vault.ExecuteScript("folders", script, new TEDMS_VaultFlagSet()).GetResult().GetSuccess());
+            Assert.Equal(string.Join(Path.DirectorySeparatorChar.ToString(), "Components", "Resistors", "Chip", "0603", ""),
+                Vault.GetFullPath(Vault.FolderByHRID("0603", Vault.FolderByHRID("Chip", resistors.GetGUID()).GetGUID())));
 
             var again = Vault.EnsureFolders("Components/Resistors/Chip/0603/Thick", result.MissingFolders.ToDictionary(f => f.Path, f => f.Folder));
             Assert.Equal("Thick", Assert.Single(again.MissingFolders).Folder.GetHRID());
