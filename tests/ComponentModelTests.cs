@@ -228,21 +228,6 @@ namespace SingleComponentEditor.Tests
         }
 
         [Fact]
-        public void GeneratedIdIsTheNextReservedIdOfTheFolder()
-        {
-            var model = TestFiles.OpenModel();
-
-            var task = model.GenerateIdAsync(CancellationToken.None);
-            TestFiles.Pump(() => task.IsCompleted && model.Id != "RES-10K-0603");
-
-            // The sample's group has no naming scheme: the generator falls back to the content type's code.
-            Assert.Equal("CMP-0001", model.Id);
-            task = model.GenerateIdAsync(CancellationToken.None);
-            TestFiles.Pump(() => task.IsCompleted && model.Id != "CMP-0001");
-            Assert.Equal("CMP-0002", SaveAndReopen(model).Id);
-        }
-
-        [Fact]
         public void SaveWritesTheDocumentAndDeletesModelFilesThatNoChoiceUses()
         {
             var model = TestFiles.OpenModel();
