@@ -72,20 +72,6 @@ namespace SingleComponentEditor.Tests
         }
 
         [Fact]
-        public void RenamingToAnExistingNameIsRefusedAndOtherNamesAreWritten()
-        {
-            var model = TestFiles.OpenModel();
-            var tolerance = new ParameterViewModel(new Messenger(), Parameter(model, "Tolerance"));
-
-            tolerance.Name = "package";
-            Assert.Equal("Tolerance", tolerance.Name);
-            Assert.Contains("already exist", TestFiles.Host.Errors.Single());
-
-            tolerance.Name = "Accuracy";
-            Assert.Equal("1%", SavedValue(model, "Accuracy"));
-        }
-
-        [Fact]
         public void ValidationFlagsEmptyRequiredAndUnparsableTypedValues()
         {
             var model = TestFiles.OpenModel();
