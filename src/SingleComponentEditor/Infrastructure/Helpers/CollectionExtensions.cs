@@ -61,7 +61,7 @@ namespace SingleComponentEditor.Infrastructure.Helpers
         {
             for (var i = 0; i < list.Count(); i++)
             {
-                yield return IModelChoiceListHelper.Get(list, i);
+                yield return list.Get(i);
             }
         }
     }
