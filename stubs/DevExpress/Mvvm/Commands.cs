@@ -9,14 +9,36 @@ namespace DevExpress.Mvvm
     {
         private readonly Action<T> execute;
         private readonly Func<T, bool> canExecute;
+        private readonly bool useCommandManager;
+        private EventHandler canExecuteChanged;
 
         public DelegateCommand(Action<T> execute, Func<T, bool> canExecute = null, bool? useCommandManager = null)
         {
             this.execute = execute ?? throw new ArgumentNullException(nameof(execute));
             this.canExecute = canExecute;
+            this.useCommandManager = useCommandManager != false;
         }
 
-        public event EventHandler CanExecuteChanged;
+        // Unless told otherwise, WPF's command manager asks the command again after each user input.
+        public event EventHandler CanExecuteChanged
+        {
+            add
+            {
+                canExecuteChanged += value;
+                if (useCommandManager)
+                {
+                    CommandManager.RequerySuggested += value;
+                }
+            }
+            remove
+            {
+                canExecuteChanged -= value;
+                if (useCommandManager)
+                {
+                    CommandManager.RequerySuggested -= value;
+                }
+            }
+        }
 
         public bool CanExecute(T parameter) => canExecute?.Invoke(parameter) ?? true;
 
@@ -28,7 +50,7 @@ namespace DevExpress.Mvvm
             }
         }
 
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        public void RaiseCanExecuteChanged() => canExecuteChanged?.Invoke(this, EventArgs.Empty);
 
         bool ICommand.CanExecute(object parameter) => CanExecute(Convert(parameter));
 
