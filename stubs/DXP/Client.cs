@@ -1,5 +1,6 @@
 // Stand-in for the host program's client (DXP): the documents it has open, opened from and saved to files,
-// its server modules, options, notifications and views. A plain host that lets the plug-in run.
+// its server modules (the pins panel among them), options, notifications (a document it holds that is modified,
+// saved, renamed, shown or closed is told to the server modules) and views. A plain host that lets the plug-in run.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -60,13 +61,25 @@ namespace DXP
 
         public string GetFileName() => fileName;
 
-        public void SetFileName(string value) => fileName = value;
+        public void SetFileName(string value)
+        {
+            fileName = value;
+            Host?.DeliverDocumentNotification(DocumentNotificationCode.NameChanged, this);
+        }
 
         public string GetKind() => Kind;
 
         public bool GetModified() => Modified;
 
-        public void SetModified(bool value) => Modified = value;
+        public void SetModified(bool value)
+        {
+            var becomesModified = value && !Modified;
+            Modified = value;
+            if (becomesModified)
+            {
+                Host?.DeliverDocumentNotification(DocumentNotificationCode.Modified, this);
+            }
+        }
 
         public IServerView GetView(int index) => this;
 
@@ -80,8 +93,11 @@ namespace DXP
             }
 
             Modified = false;
+            Host?.DeliverDocumentNotification(DocumentNotificationCode.Saved, this);
             return true;
         }
+
+        private static Client Host => GlobalVars.Client as Client;
 
         // A document of a kind that the stand-in does not model keeps its file as it is.
         protected virtual bool Save(string kind) => File.Exists(fileName);
@@ -140,7 +156,11 @@ namespace DXP
             ["CMPLIB"] = "CmpLib", ["SCHLIB"] = "SchLib", ["PCBLIB"] = "PcbLib", ["SimModel"] = "SimModel",
         };
 
-        public readonly Dictionary<string, IServerModule> ServerModules = new Dictionary<string, IServerModule>(StringComparer.OrdinalIgnoreCase);
+        // The host's own server modules; plug-ins add theirs.
+        public readonly Dictionary<string, IServerModule> ServerModules = new Dictionary<string, IServerModule>(StringComparer.OrdinalIgnoreCase)
+        {
+            [SCH.PinsPanel.ModuleName] = new SCH.PinsPanel(),
+        };
 
         public readonly List<object> Notifications = new List<object>();
 
@@ -194,10 +214,15 @@ namespace DXP
             return document;
         }
 
-        public void ShowDocument(IServerDocument document) => CurrentDocument = document;
+        public void ShowDocument(IServerDocument document)
+        {
+            CurrentDocument = document;
+            DeliverDocumentNotification(DocumentNotificationCode.Activating, document);
+        }
 
         public void CloseDocument(IServerDocument document)
         {
+            DeliverDocumentNotification(DocumentNotificationCode.Closed, document);
             documents.Remove(document);
             if (CurrentDocument == document)
             {

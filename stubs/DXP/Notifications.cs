@@ -57,5 +57,14 @@ namespace DXP
                 (module as INotificationHandler)?.HandleNotification(notification);
             }
         }
+
+        // What happens to a document that this host holds reaches the server modules.
+        public void DeliverDocumentNotification(int code, IServerDocument document)
+        {
+            if (documents.Contains(document))
+            {
+                DeliverNotification(new DocumentNotification(code, document));
+            }
+        }
     }
 }
