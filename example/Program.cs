@@ -1,5 +1,6 @@
 // The host's part: opens the sample .CmpLib in the host stand-in, starts the plug-in's editor on it as the
-// host does, sends the host's commands to the editor's command handler and prints what came back.
+// host does, sends the host's commands to the editor's command handler and prints what came back, then applies
+// the vault's released component to the open editor as the host does.
 using System;
 using System.IO;
 using System.Linq;
@@ -53,6 +54,12 @@ namespace Example
             editor.CommandHandler.ReleaseToVault(ref parameters);
             WindowsBase.DispatcherContext.PumpUntil(() => document.GetComponentSet().TopGroup() != null && !string.IsNullOrEmpty(FirstComponent(document).GetRevisionGUID()), TimeSpan.FromSeconds(30));
             Print("ReleaseToVault", document);
+
+            // The host applies the vault's released component CMP-0100 to the open editor.
+            editor.SaveComponentToConnectedWorkspace(vault.GetVaultGUID(), "{A1000000-0000-0000-0000-000000000100}", "{A1000000-0000-0000-0000-000000000101}");
+            WindowsBase.DispatcherContext.PumpUntil(() => Parameters(document).Contains("Manufacturer Part Number=RC0603FR-0710KL"), TimeSpan.FromSeconds(30));
+            Print("SaveComponentToConnectedWorkspace", document);
+            Console.WriteLine("Parameters: " + Parameters(document));
             Console.WriteLine("Messages shown: " + string.Join(" | ", client.Api.Errors.Concat(client.Api.Warnings)));
 
             module.CloseDocument(document);
@@ -63,6 +70,12 @@ namespace Example
         {
             var group = document.GetComponentSet().TopGroup();
             return IComponentDefinitionListHelper.Get(group.ComponentDefinitions(), 0);
+        }
+
+        private static string Parameters(IComponentLibraryDocument document)
+        {
+            var parameters = FirstComponent(document).Parameters();
+            return string.Join("|", Enumerable.Range(0, parameters.Count()).Select(i => IParameterListHelper.Get(parameters, i)).Select(p => $"{p.GetName()}={p.GetValue()}"));
         }
 
         private static void Print(string step, IComponentLibraryDocument document)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Threading;
 using ComponentLib;
 using DevExpress.Mvvm;
@@ -151,6 +152,14 @@ namespace SingleComponentEditor
         public IComponentLibraryCommandHandler CommandHandler { get; }
 
         public object View { get; private set; }
+
+        // The host's calls into the open editor.
+        public void SaveComponentToConnectedWorkspace(string vaultGUID, string itemGUID, string revisionGUID) => ViewModel.SaveComponentToConnectedWorkspace(vaultGUID, itemGUID, revisionGUID);
+
+        public void UpdateDataFromPartAcquisitionRequest(string requestId, string itemGuid) => ViewModel.UpdateDataFromPartAcquisitionRequest(requestId, itemGuid);
+
+        public Task PopulateFromPartSearch(long manufacturerComponentId, bool loadModelsFromProvider, bool addPartChoice) =>
+            ViewModel.PopulateFromPartSearch(manufacturerComponentId, loadModelsFromProvider, addPartChoice);
 
         internal object ShowView()
         {
