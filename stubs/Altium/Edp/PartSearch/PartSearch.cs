@@ -1,5 +1,6 @@
 // Stand-in for the part-search cloud client (Altium.Edp.PartSearch.*): its dialogs cannot be shown here,
-// so they answer from the parts catalog with what their input identifies.
+// so they answer from the parts catalog with what their input identifies (the select-part dialog with the part
+// that PartSearchEntry.PartSelection names).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,14 +32,15 @@ namespace Altium.Edp.PartSearch.Interfaces
 
         public static PartSearchEntry Instance { get; } = new PartSearchEntry();
 
-        public PartSearchDialogModel ShowSelectPartDialog()
-        {
-            return new PartSearchDialogModel { IsSuccess = false };
-        }
+        // The select-part dialog has no UI here: it answers with the catalog part of this id, chosen beforehand, else "not chosen".
+        public static string PartSelection;
 
-        public PartSearchDialogModel GetPartByAcquisitionRequest(string requestId)
+        public PartSearchDialogModel ShowSelectPartDialog() => Answer(PartsCatalog.FindById(PartSelection));
+
+        public PartSearchDialogModel GetPartByAcquisitionRequest(string requestId) => Answer(PartsCatalog.FindById(requestId));
+
+        private static PartSearchDialogModel Answer(CatalogPart part)
         {
-            var part = PartsCatalog.FindById(requestId);
             return part == null
                 ? new PartSearchDialogModel { IsSuccess = false }
                 : new PartSearchDialogModel { IsSuccess = true, SelectedPart = PartsCatalog.ToPart<AltiumManufacturerPart>(part) };
