@@ -66,6 +66,21 @@ namespace SingleComponentEditor.Tests
             Assert.Equal("5%", revision.Parameters["Tolerance"]);
             Assert.Equal(new[] { "PCC-00001-A", "SYM-00001-A" }, LinkedModels(revision.GUID));
         }
+
+        [Fact]
+        public void ReleasedModelsGiveTheNamesTheirFilesHoldToTheComponentThatAppliesThem()
+        {
+            var model = ModelWithFootprintAndDatasheet();
+            Assert.True(model.Release(true, false, out _), string.Join("; ", TestFiles.Host.Errors));
+            var released = Vault.LatestRevision(Vault.Items.Single(i => i.HRID == "RES-10K-0603").GUID);
+
+            var load = model.LoadComponentFromVaultAsync(Vault.GUID, released.ItemGUID, released.GUID);
+            TestFiles.Pump(() => load.IsCompleted);
+
+            var names = new[] { "RESC1608", "Resistor" };
+            Assert.Equal(names, model.ModelChoices.Select(m => m.Name).OrderBy(n => n));
+            Assert.Equal(names, model.ModelChoices.Select(m => Vault.Revision(m.SourceRevisionGUID).GetComment()).OrderBy(n => n));
+        }
     
         [Fact]
         public void ReleasesThatValidationRefusesReportWhyAndCreateNothing()

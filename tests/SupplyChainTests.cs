@@ -83,8 +83,8 @@ namespace SingleComponentEditor.Tests
             Assert.Equal(7, items.Count);
             Assert.Equal("0603", parameters.Items.Single(i => i.Name == "Case/Package").OriginalValue);
             // The sample already has a symbol: only the footprint is checked.
-            Assert.Equal(new[] { "RES.SchLib:False", "RESC1608X55N.PcbLib:True" },
-                models.Items.Select(i => $"{Path.GetFileName(i.Model.Path)}:{i.IsChecked}"));
+            Assert.Equal(new[] { "RES.SchLib:RES:False", "RESC1608X55N.PcbLib:RESC1608X55N:True" },
+                models.Items.Select(i => $"{Path.GetFileName(i.Model.Path)}:{i.Name}:{i.IsChecked}"));
         }
 
         [Fact]

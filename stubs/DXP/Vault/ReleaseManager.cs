@@ -148,7 +148,30 @@ namespace DXP
                 foreach (var parameter in component?.Parameters.Items ?? Enumerable.Empty<ComponentLib.IParameter>())
                     revision.Parameters[parameter.GetName()] = parameter.GetValue();
             }
+            // a model's library file gives the revision the name of the model it holds
+            var modelName = ModelName(documentPath, documentKind);
+            if (modelName != null && scriptDirective.Internal_GetRevision() is UlbItemRevision modelRevision)
+                modelRevision.Name = modelName;
             return true;
+        }
+
+        private static string ModelName(string path, string kind)
+        {
+            switch (kind?.ToUpperInvariant())
+            {
+                case "SCHLIB":
+                    var schLib = new SCH.SchLib();
+                    schLib.LoadFromFile(path);
+                    return schLib.Components.FirstOrDefault()?.GetState_LibReference();
+                case "PCBLIB":
+                    var pcbLib = new PCB.PcbLibrary();
+                    new PCB.PcbLibraryLoaderSaver().LoadFromFile(pcbLib, path);
+                    return pcbLib.Components.FirstOrDefault()?.GetState_Pattern();
+                case "SIMMODEL":
+                    return SCH.SimImplementationFile.Load(path).GetModelName();
+                default:
+                    return null;
+            }
         }
 
         public void ShowInVaultExplorer(string vaultGuid, string folderGuid, string itemGuid, string revisionGuid)

@@ -180,7 +180,7 @@ namespace DXP
                 if (string.Equals(r.DocumentKind, "Datasheet", StringComparison.OrdinalIgnoreCase))
                     using (var md5 = System.Security.Cryptography.MD5.Create())
                         stored.Parameters["FileHash"] = BitConverter.ToString(md5.ComputeHash(r.Content)).Replace("-", string.Empty);
-                if (!stored.Parameters.ContainsKey("Comment")) stored.Parameters["Comment"] = stored.Name;
+                if (string.IsNullOrEmpty(stored.Comment)) stored.Comment = stored.Name;
                 if (!stored.Parameters.ContainsKey("Description")) stored.Parameters["Description"] = stored.Description;
                 vault.StoreFile(stored, Path.GetFileName(r.DocumentPath), path => File.WriteAllBytes(path, r.Content));
                 vault.Revisions.Add(stored);

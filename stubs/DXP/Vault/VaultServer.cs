@@ -83,7 +83,7 @@ namespace DXP
                     var rev = new UlbItemRevision
                     {
                         GUID = A(r, "GUID"), ItemGUID = item.GUID, ItemHRID = item.HRID, RevisionId = A(r, "RevisionId"), Name = A(r, "Name"),
-                        Description = A(r, "Description"), Comment = A(r, "Comment"), ReleaseNotes = A(r, "ReleaseNotes"), ContentTypeGUID = item.ContentTypeGUID, FolderGUID = item.FolderGUID,
+                        Description = A(r, "Description"), Comment = (string)r.Attribute("Comment") ?? A(r, "Name"), ReleaseNotes = A(r, "ReleaseNotes"), ContentTypeGUID = item.ContentTypeGUID, FolderGUID = item.FolderGUID,
                         LifeCycleStateGUID = A(r, "State"), HRID = item.HRID + "-" + A(r, "RevisionId")
                     };
                     foreach (var p in r.Elements("Parameter")) rev.Parameters[A(p, "Name")] = A(p, "Value");
