@@ -1,8 +1,10 @@
+using System.Collections;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using System.Windows.Forms.Integration;
 using System.Windows.Input;
 using System.Windows.Navigation;
 using DevExpress.Mvvm;
@@ -110,6 +112,37 @@ namespace SingleComponentEditor.WpfView
             if (e.Data.GetData(typeof(IDragDropObject)) is IDragDropObject dragDropObject)
             {
                 ViewModel<ModelChoicesEditorViewModel>(sender).OnDragDrop(dragDropObject);
+            }
+        }
+
+        // The preview is a Windows Forms control, shown only inside a WindowsFormsHost, whose Child can't be bound.
+        // The tiles are rebuilt on every refresh, and a control has one parent: a tile's host holds it only while it is loaded.
+        private void OnPreviewHostLoaded(object sender, RoutedEventArgs e)
+        {
+            var host = (WindowsFormsHost)sender;
+            host.Child = ViewModel<ModelEditorViewModel>(host).PreviewHost;
+        }
+
+        private void OnPreviewHostUnloaded(object sender, RoutedEventArgs e)
+        {
+            ((WindowsFormsHost)sender).Child = null;
+        }
+
+        // The add menus' items are MenuItems that the view model builds once, and an element has one parent:
+        // a tile's submenus hold them only while the tile is loaded, as the tiles are rebuilt on every refresh.
+        private void OnAddMenusLoaded(object sender, RoutedEventArgs e)
+        {
+            foreach (var menu in ((Menu)sender).Items.OfType<MenuItem>())
+            {
+                menu.ItemsSource = (IEnumerable)menu.Tag;
+            }
+        }
+
+        private void OnAddMenusUnloaded(object sender, RoutedEventArgs e)
+        {
+            foreach (var menu in ((Menu)sender).Items.OfType<MenuItem>())
+            {
+                menu.ItemsSource = null;
             }
         }
     }
