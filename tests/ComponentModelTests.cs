@@ -133,6 +133,19 @@ namespace SingleComponentEditor.Tests
         }
 
         [Fact]
+        public void AModelFromAnotherVaultIsDownloadedAndKeepsItsSourceRevision()
+        {
+            var path = TestFiles.CopySample();
+            File.WriteAllText(path, File.ReadAllText(path).Replace("ComponentSet VaultGUID=\"{5EED0000-0000-4000-8000-00000000CAFE}\"", "ComponentSet VaultGUID=\"{OTHER}\""));
+            var model = TestFiles.OpenModel(path);
+
+            var symbol = model.AddModelFromVault("SCHLIB", VaultServer.Instance.GUID, SymbolRevisionGuid);
+
+            Assert.True(File.Exists(symbol.AltPath));
+            Assert.Equal(SymbolRevisionGuid, symbol.Revision?.GetGUID());
+        }
+
+        [Fact]
         public void DefaultFootprintIsSetAndAModelIsRemoved()
         {
             var model = TestFiles.OpenModel();

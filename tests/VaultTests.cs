@@ -44,6 +44,25 @@ namespace SingleComponentEditor.Tests
         }
 
         [Fact]
+        public void AVaultWithoutReservationsStillGivesTheGeneratedId()
+        {
+            var model = TestFiles.OpenModel();
+            VaultServer.Features.Remove("HRIDReservationSupport");
+            try
+            {
+                var task = model.GenerateIdAsync(CancellationToken.None);
+                TestFiles.Pump(() => task.IsCompleted && model.Id != "RES-10K-0603");
+
+                Assert.Equal("CMP-0001", model.Id);
+                Assert.Empty(Vault.ReservedHrids);
+            }
+            finally
+            {
+                VaultServer.Features.Add("HRIDReservationSupport");
+            }
+        }
+
+        [Fact]
         public void ACancelledGenerationLeavesTheIdAndTheReservationsAlone()
         {
             var model = TestFiles.OpenModel();
@@ -169,9 +188,11 @@ namespace SingleComponentEditor.Tests
             Vault.UpdateRevisionInfoAsync("{A1000000-0000-0000-0000-000000000101}", "{A1000000-0000-0000-0000-000000000100}", infos.Add);
             Vault.UpdateRevisionInfoAsync("{5EED0005-0000-4000-8000-000000000002}", "{5EED0005-0000-4000-8000-000000000001}", infos.Add);
             Vault.UpdateRevisionInfoAsync("{UNKNOWN}", "{UNKNOWN}", infos.Add);
+            Vault.Revision("{A1000000-0000-0000-0000-000000000201}").LifeCycleStateGUID = "{UNKNOWN}";
+            Vault.UpdateRevisionInfoAsync("{A1000000-0000-0000-0000-000000000201}", "{A1000000-0000-0000-0000-000000000200}", infos.Add);
 
-            Assert.Equal(new[] { ItemRevisionStatus.Current, ItemRevisionStatus.NotApplicable, ItemRevisionStatus.Unknown }, infos.Select(i => i.RevisionStatus).ToArray());
-            Assert.Equal(new[] { "Released", "Obsolete", "" }, infos.Select(i => i.LifeCycleStateHrid));
+            Assert.Equal(new[] { ItemRevisionStatus.Current, ItemRevisionStatus.NotApplicable, ItemRevisionStatus.Unknown, ItemRevisionStatus.Current }, infos.Select(i => i.RevisionStatus).ToArray());
+            Assert.Equal(new[] { "Released", "Obsolete", "", "" }, infos.Select(i => i.LifeCycleStateHrid));
             Assert.Equal(0x008000u, infos[0].LifeCycleStateColor);
         }
 

@@ -90,7 +90,7 @@ internal class ItemHridGenerator
                 return hrid;
             }
         }
-        catch (TaskCanceledException)
+        catch (OperationCanceledException)
         {
             // We may have left the asynchronous GetItemNameGenerator running if user cancelled the request
             // This will throw an exception if we then use the generator to obtain new HRIDs
@@ -153,6 +153,7 @@ internal class ItemHridGenerator
 
             if (!vault.IsFeatureSupported("HRIDReservationSupport")) // Check support on current vault
             {
+                hridList.ForEach(hrid => queue.TryAdd(hrid));
                 break;
             }
 

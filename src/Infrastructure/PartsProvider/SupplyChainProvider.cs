@@ -105,7 +105,7 @@ namespace SingleComponentEditor.Infrastructure.PartsProvider
             }
             catch (Exception exception)
             {
-                throw new Exception($"Error searching part '{manufacturer}'-'{partNumber}' in {partProviderType} part provider: {exception.Message}");
+                throw new Exception($"Error searching part '{manufacturer}'-'{partNumber}' in {partProviderType} part provider: {exception.Message}", exception);
             }
         }
 

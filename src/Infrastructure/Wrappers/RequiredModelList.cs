@@ -95,8 +95,9 @@ namespace SingleComponentEditor.Infrastructure.Wrappers
                 return false;
             }
 
+            var count = Count;
             RemoveAt(index);
-            return true;
+            return Count < count;
         }
 
         public void RemoveAt(int index)

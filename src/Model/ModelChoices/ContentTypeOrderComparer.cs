@@ -30,7 +30,11 @@ public class ContentTypeOrderComparer : IComparer<string>
     {
         if (!string.IsNullOrEmpty(contentTypeGUID))
         {
-            return OrderedContentTypes.IndexOf(item => contentTypeGUID.Equals(item, StringComparison.OrdinalIgnoreCase));
+            var index = OrderedContentTypes.IndexOf(item => contentTypeGUID.Equals(item, StringComparison.OrdinalIgnoreCase));
+            if (index != -1)
+            {
+                return index;
+            }
         }
         return OrderedContentTypes.Length;
     }

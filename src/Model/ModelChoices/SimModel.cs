@@ -60,8 +60,9 @@ namespace SingleComponentEditor.Model.ModelChoices
                 ExtractModelForServer(document);
                 UpdateDocumentDisplayName(document, implementation.GetState_ModelName());
                 SaveDocument(document);
-                DestroyComponent(component);
             }
+
+            DestroyComponent(component);
         }
 
         protected override string GetModelName()
@@ -116,7 +117,7 @@ namespace SingleComponentEditor.Model.ModelChoices
             }
             
             var vaultFileCache = EDP.Utils.GetEDMS_VaultFileCache();
-            var fileResult = vaultFileCache.FindFirstFilePath(vault, revision, TULB_ReleasedFileType._rftPDF, "SchLib");
+            var fileResult = vaultFileCache.FindFirstFilePath(vault, revision, TULB_ReleasedFileType.ULB_ReleasedFileTypeReleasedFiles, "SchLib");
             if (fileResult.GetSuccess())
             {
                 var schLibFilePath =  fileResult.GetFilePath();

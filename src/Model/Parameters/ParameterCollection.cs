@@ -24,7 +24,8 @@ internal class ParameterCollection : ICollection<ParameterModel>
 
         requiredParameters = new RequiredParameterList(IComponentSetHelper.RequiredParameters(libraryComponent.CmpSet));
         list = [.. requiredParameters
-            .Select(requiredParameter => GetOrCreateParameterFromRequired(requiredParameter, libraryComponent)!)
+            .Select(requiredParameter => GetOrCreateParameterFromRequired(requiredParameter, libraryComponent))
+            .Where(parameter => parameter is not null)
             .Select(parameter => new ParameterModel(parameter, libraryComponent))
             ];
     }
@@ -70,7 +71,7 @@ internal class ParameterCollection : ICollection<ParameterModel>
 
     public bool Remove(ParameterModel item)
     {
-        list.Remove(item);
+        var isRemoved = list.Remove(item);
 
         // Get required parameter, to lookup names support.
         var paramRequired = item.RequiredParameter;
@@ -83,7 +84,7 @@ internal class ParameterCollection : ICollection<ParameterModel>
         {
             requiredParameters.Remove(paramRequired);
         }
-        return true;
+        return isRemoved;
     }
 
     private int IndexOf(ParameterModel item)

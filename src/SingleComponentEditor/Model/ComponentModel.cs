@@ -411,6 +411,11 @@ namespace SingleComponentEditor.Model
                 AddDatasheetsFromVaultAsync(vault, itemGUID)
             });
 
+            if (componentRevision is null)
+            {
+                return null;
+            }
+
             if (!VaultHelper.IsComponent(componentRevision))
             {
                 log.Warn(componentRevision.GetHRID() + " is not a component");
@@ -556,7 +561,7 @@ namespace SingleComponentEditor.Model
             {
                 var existingFileNames = new HashSet<string>(Datasheets.Select(ds => ds.FileName),
                     StringComparer.OrdinalIgnoreCase);
-                var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(60));
+                using var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(60));
 
                 log.Info($"Datasheets count for download: {cloudDataSheets.Count}");
 

@@ -153,6 +153,8 @@ namespace SingleComponentEditor.ViewModel
             Messenger.Default.Unregister<DocumentClosedMessage>(this);
             Messenger.Default.Unregister<ComponentFileSaveRequestedMessage>(this);
             Messenger.Default.Unregister<ComponentPinMappingModifiedMessage>(this);
+            Messenger.Default.Unregister<ComponentTypesChangedMessage>(this);
+            Messenger.Default.Unregister<ComponentParameterListChangedMessage>(this);
         }
 
         private void ExpandAdvancedPropertiesIfNeeded()
@@ -960,10 +962,11 @@ namespace SingleComponentEditor.ViewModel
             if (!IsVaultConnected)
                 return;
 
+            var token = (generateIdTokenSource = new CancellationTokenSource()).Token;
             try
             {
                 IsGeneratingId = true;
-                generateIdTask =model.GenerateIdAsync((generateIdTokenSource = new CancellationTokenSource()).Token)   ;
+                generateIdTask =model.GenerateIdAsync(token)   ;
 
                 await generateIdTask.ConfigureAwait(continueOnCapturedContext: false);
 
@@ -974,7 +977,8 @@ namespace SingleComponentEditor.ViewModel
             }
             finally
             {
-                finishGenerateIdOperation = dispatcher.BeginInvoke((Action)FinishGenerateId);
+                if (!token.IsCancellationRequested)
+                    finishGenerateIdOperation = dispatcher.BeginInvoke((Action)FinishGenerateId);
             }
         }
 

@@ -192,7 +192,7 @@ namespace SingleComponentEditor.ViewModel
             if (data.ContainsText())
             {
                 string url = data.GetText();
-                var cts = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+                using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(30));
                 var filePath = await model.TryDownloadDatasheetAsync(url, new HashSet<string>(), cts.Token).ConfigureAwait(true);
                 if (!string.IsNullOrEmpty(filePath))
                     AddDatasheet(filePath);

@@ -237,7 +237,7 @@ namespace SingleComponentEditor.Model.ModelChoices
                 var path = VaultHelper.DownloadItemRevisionFromVault(sourceVault, revisionGuid, modelDir, this.FileExtension, newFileName);
 
                 this.ModelLink.SetAltPath(path);
-                this.Revision = IEDMS_VaultHelper.ItemRevisionByGUID(sourceVault, this.RevisionGuid);
+                this.Revision = IEDMS_VaultHelper.ItemRevisionByGUID(sourceVault, revisionGuid);
                 this.LibraryComponent.SetModified(true);
             }
             catch (DataFolderException)

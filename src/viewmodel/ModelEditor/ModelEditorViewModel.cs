@@ -503,6 +503,10 @@ internal class ModelEditorViewModel : ViewModelBase, IModelEditorViewModel, IDis
             CloneModel(this, keepOriginalName, keepOriginalModel);
             MonitorHelper.TrackFeature("SingleComponentEditorTileActions", $"Clone.{kindHRID}");
         }
+        catch (IOException ex)
+        {
+            Dialogs.ShowError(ex.Message);
+        }
         catch (VaultException ex)
         {
             VaultErrorMessageBox.Show(ex);

@@ -700,8 +700,8 @@ public static class VaultHelper
             else
             {
                 IULB_LifeCycleState iULB_LifeCycleState = vault.LifeCycleStateByGUID(iULB_ItemRevision.GetLifeCycleStateGUID());
-                revisionInfo.LifeCycleStateHrid = iULB_LifeCycleState.GetHRID();
-                revisionInfo.LifeCycleStateColor = (uint.TryParse(iULB_LifeCycleState.GetTextColor(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var result) ? result : 0u);
+                revisionInfo.LifeCycleStateHrid = iULB_LifeCycleState?.GetHRID() ?? string.Empty;
+                revisionInfo.LifeCycleStateColor = (uint.TryParse(iULB_LifeCycleState?.GetTextColor(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var result) ? result : 0u);
                 if (!iULB_ItemRevision.GetIsApplicable())
                 {
                     revisionInfo.RevisionStatus = ItemRevisionStatus.NotApplicable;

@@ -98,6 +98,7 @@ internal class ComponentDatasheetsAspectViewModel : ViewModelBase {
                                    DatasheetTooltipHelper.GetTooltipBySource(e.ExternalDataProviderName),
                                    e.ExternalDataProviderName, exists: false, isExternal: true, isManufacturer: false);
       datasheetModel.SetChecked(true);
+      datasheetModel.PropertyChanged += ItemChanged;
       items.Add(datasheetModel);
     }
 
@@ -116,6 +117,7 @@ internal class ComponentDatasheetsAspectViewModel : ViewModelBase {
                                    DatasheetTooltipHelper.GetTooltipBySource(modelInfo.SourcedBy),
                                    modelInfo.SourcedBy, exists: false, isExternal: false, isManufacturer: true);
       ihsMarkItViewModel.SetChecked(true);
+      ihsMarkItViewModel.PropertyChanged += ItemChanged;
       items.Insert(0, ihsMarkItViewModel);
 
       Items.Filter = item => item is DatasheetItemViewModel { IsManufacturer: true } or DatasheetItemViewModel { IsExternal: true }
