@@ -441,17 +441,17 @@ namespace SingleComponentEditor.Model
             }
         }
 
-        private void LoadSourceInfo(PartImportData details)
+        private void LoadSourceInfo(PartImportData importInfo)
         {
-            if (details.SourceInfo is not null && string.IsNullOrEmpty(Component.GetSourceRevisionGUID()))
+            if (importInfo.SourceInfo is not null && string.IsNullOrEmpty(Component.GetSourceRevisionGUID()))
             {
-                Component.SetSourceVaultGUID(details.SourceInfo.VaultGuid);
-                Component.SetSourceItemGUID(details.SourceInfo.ItemGuid);
-                Component.SetSourceRevisionGUID(details.SourceInfo.RevisionGuid);
+                Component.SetSourceVaultGUID(importInfo.SourceInfo.VaultGuid);
+                Component.SetSourceItemGUID(importInfo.SourceInfo.ItemGuid);
+                Component.SetSourceRevisionGUID(importInfo.SourceInfo.RevisionGuid);
             }
         }
 
-        private void LoadParametersFromProvider(PartImportData details, bool isFillOnlyExistingBlankParameters)
+        private void LoadParametersFromProvider(PartImportData importInfo, bool isFillOnlyExistingBlankParameters)
         {
             void UpdateExistingParameter(ParameterModel parameter, string value)
             {
@@ -472,12 +472,12 @@ namespace SingleComponentEditor.Model
                 }
             }
 
-            if (details.Parameters is null)
+            if (importInfo.Parameters is null)
             {
                 return;
             }
 
-            foreach (Parameter parameter in details.Parameters)
+            foreach (Parameter parameter in importInfo.Parameters)
             {
                 string name = PartParameterHelper.GetName(parameter);
                 string value = PartParameterHelper.GetValue(parameter);
@@ -602,8 +602,8 @@ namespace SingleComponentEditor.Model
                 templatePath = targetFilePath;
             }
 
-            var newModelView = GlobalVars.Client.OpenNewDocument(documentKind, templatePath, targetFilePath, false);
-            if (newModelView is null)
+            var newModelDocument = GlobalVars.Client.OpenNewDocument(documentKind, templatePath, targetFilePath, false);
+            if (newModelDocument is null)
             {
                 throw new Exception("Cannot create model document");
             }
@@ -1184,8 +1184,8 @@ namespace SingleComponentEditor.Model
                             return null;
                         }
 
-                        string mainDoc = Path.GetDirectoryName(FilePath);
-                        string filePath = Path.Combine(mainDoc, datasheetFileName);
+                        string documentFolder = Path.GetDirectoryName(FilePath);
+                        string filePath = Path.Combine(documentFolder, datasheetFileName);
                         if (File.Exists(filePath))
                         {
                             // the file already exists, skip
@@ -1328,8 +1328,8 @@ namespace SingleComponentEditor.Model
 
         internal bool HasAddedPartChoice(ManufacturerPart part)
         {
-            string cloudPartKeyHash = part.ManagedPartGuid;
-            if (!string.IsNullOrEmpty(cloudPartKeyHash) && PartChoices.ContainsManagedPartGuid(cloudPartKeyHash))
+            string managedPartGuid = part.ManagedPartGuid;
+            if (!string.IsNullOrEmpty(managedPartGuid) && PartChoices.ContainsManagedPartGuid(managedPartGuid))
             {
                 return true;
             }
@@ -1397,10 +1397,10 @@ namespace SingleComponentEditor.Model
             var componentIds = new PartChoiceComponentIDList();
             componentIds.Add(new PartChoiceComponentID(itemGUID, revisionGUID));
             IPartChoice2ExtListResult partChoiceListResult = partChoicesClient.GetPartChoicesByMultipleComponents(componentIds, null);
-            string ex = partChoiceListResult.GetErrorMessage();
-            if (!string.IsNullOrEmpty(ex))
+            string errorMessage = partChoiceListResult.GetErrorMessage();
+            if (!string.IsNullOrEmpty(errorMessage))
             {
-                Dialogs.ShowError(ex);
+                Dialogs.ShowError(errorMessage);
                 return;
             }
 
