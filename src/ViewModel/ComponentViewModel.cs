@@ -115,7 +115,7 @@ namespace SingleComponentEditor.ViewModel
             mvvmMessenger.Register<DocumentTreeChangedMessage>(this, OnDocumentTreeChangedMessage);
             mvvmMessenger.Register<SetFocusToEditorMessage>(this, OnSetFocusToEditorMessage);
             mvvmMessenger.Register<SetDefaultModelMessage>(this, OnSetDefaultModelMessage);
-            mvvmMessenger.Register<AddPartChoiceDataMessage>(this, OnAddPartChoiceDatumMessage);
+            mvvmMessenger.Register<AddPartChoiceDataMessage>(this, OnAddPartChoiceDataMessage);
             mvvmMessenger.Register<PartSearchDataMessage>(this, OnPartSearchDataMessage);
             mvvmMessenger.Register<ParameterChangedMessage>(this, OnComponentParameterChanged);
             mvvmMessenger.Register<EditPinMappingMessage>(this, OnEditPinMappingMessage);
@@ -699,8 +699,7 @@ namespace SingleComponentEditor.ViewModel
 
         private void WaitForPartChoiceEditor()
         {
-            const int maxWaitTime = 60; // 60 sec
-            for (var elapsedTime = 0; elapsedTime < maxWaitTime && PartChoicesEditor.IsLoading; elapsedTime++)
+            for (var elapsedTime = 0; elapsedTime < MaxWaitTime && PartChoicesEditor.IsLoading; elapsedTime++)
                 Thread.Sleep(TimeSpan.FromSeconds(1));
 
             PartChoicesEditor.CancelLoading();
@@ -794,7 +793,7 @@ namespace SingleComponentEditor.ViewModel
             EditorFocusService.SetFocus();
         }
 
-        private async void OnAddPartChoiceDatumMessage(AddPartChoiceDataMessage message)
+        private async void OnAddPartChoiceDataMessage(AddPartChoiceDataMessage message)
         {
             try
             {
@@ -1101,7 +1100,7 @@ namespace SingleComponentEditor.ViewModel
             TrackReleaseFeatures();
 
             bool   released;
-            int    affectedRevisionsCount;
+            int    releaseDuration;
             try
             {
                 isReleasing = true;
@@ -1110,7 +1109,7 @@ namespace SingleComponentEditor.ViewModel
 
                 sw.Stop();
                 // The time spent in the release dialogs is not tracked.
-                released                = model.Release(silentMode, releasePartChoices, out affectedRevisionsCount);
+                released                = model.Release(silentMode, releasePartChoices, out releaseDuration);
                 sw.Start();
             }
             finally
@@ -1122,7 +1121,7 @@ namespace SingleComponentEditor.ViewModel
             if (released)
             {
                 sw.Stop();
-                elapsedTime += Convert.ToInt32(sw.ElapsedMilliseconds) + affectedRevisionsCount; 
+                elapsedTime += Convert.ToInt32(sw.ElapsedMilliseconds) + releaseDuration; 
                 
                 EDP.PerformanceAnalytics.TrackFeatureValuePerformance("SCE.ReleaseComponent", elapsedTime);
             }
