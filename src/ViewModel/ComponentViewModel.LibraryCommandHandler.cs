@@ -129,14 +129,14 @@ namespace SingleComponentEditor.ViewModel
         [DispId((int)DispatchIds.ReleaseToVault)]
         public void ReleaseToVault(ref string argParameters)
         {
-            string tempString = string.Empty;
-            var result = Utils.GetParamterValue(argParameters, "RunSilent", ref tempString) && string.Equals(tempString, "true", StringComparison.OrdinalIgnoreCase);
+            string parameterValue = string.Empty;
+            var runSilent = Utils.GetParamterValue(argParameters, "RunSilent", ref parameterValue) && string.Equals(parameterValue, "true", StringComparison.OrdinalIgnoreCase);
             var elapsedTime = 0;
-            if (Utils.GetParamterValue(argParameters, "ElapsedTime", ref tempString) && !string.IsNullOrEmpty(tempString))
+            if (Utils.GetParamterValue(argParameters, "ElapsedTime", ref parameterValue) && !string.IsNullOrEmpty(parameterValue))
             {
-                int.TryParse(tempString, out elapsedTime);
+                int.TryParse(parameterValue, out elapsedTime);
             }
-            TaskHelper.FireAndForget(viewModel.ReleaseToVault(result, elapsedTime), false);
+            TaskHelper.FireAndForget(viewModel.ReleaseToVault(runSilent, elapsedTime), false);
         }
 
         [DispId((int)DispatchIds.Undo)]
