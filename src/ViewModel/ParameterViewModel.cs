@@ -171,8 +171,8 @@ namespace SingleComponentEditor.ViewModel
 
             if (Type != ParamType.String)
             {
-                double displayValue = double.NaN;
-                if (!converter.TryParseDisplayValue(Value, EDMSUtils.ParameterTypeToTypeGuid(Type), ref displayValue))
+                double realValue = double.NaN;
+                if (!converter.TryParseDisplayValue(Value, EDMSUtils.ParameterTypeToTypeGuid(Type), ref realValue))
                 {
                     info.ErrorText = "Invalid Value";
                     return;
