@@ -255,19 +255,19 @@ namespace SingleComponentEditor.ViewModel
             foreach (var partChoice in models)
             {
                 response.FindPart(new PartChoiceDataWrapper(partChoice.PartChoiceData), out var part);
-                IEnumerable<ManufacturerPart>? _customParts = null;
+                IEnumerable<ManufacturerPart>? customParts = null;
                 if (mergeCustomOffers && string.IsNullOrEmpty(partChoice.PartChoiceData.GetGUID()))
                 {
                     var partKey = PartCatalogHelper.GetPartKey(partChoice.PartChoiceData);
-                    _customParts = partsByMpn?
+                    customParts = partsByMpn?
                         .SelectMany(r => r.ManufacturerParts?.Where(p => p.GetAllPartKeys().Any(partKey.Equals))
                             ?? Enumerable.Empty<ManufacturerPart>())
                         .ToList();
                 }
 
                 partChoice.SetPart(part);
-                var m = new PartChoiceViewModel(mvvmMessenger, partChoice, mergeCustomOffers, _customParts);
-                viewModels.Add(m);
+                var viewModel = new PartChoiceViewModel(mvvmMessenger, partChoice, mergeCustomOffers, customParts);
+                viewModels.Add(viewModel);
             }
 
             return viewModels;
