@@ -784,13 +784,13 @@ namespace SingleComponentEditor.Model
 
         private IULB_ItemRevision[] GetRevisionsBySourceGUIDs(IEDMS_Vault vault, string sourceVaultGUID, string sourceGUIDs)
         {
-            IULB_ItemRevision[] latestRevisions = VaultHelper.GetRevisionsBySourceGUIDs(vault, sourceVaultGUID, sourceGUIDs);
-            if (latestRevisions is null)
+            IULB_ItemRevision[] revisionsBySource = VaultHelper.GetRevisionsBySourceGUIDs(vault, sourceVaultGUID, sourceGUIDs);
+            if (revisionsBySource is null)
             {
                 return null;
             }
 
-            IULB_ItemRevision[] revisions = latestRevisions
+            IULB_ItemRevision[] revisions = revisionsBySource
                 .GroupBy(revision => revision.GetGUID())
                 .Select(group => group.OrderByDescending(revision => revision.GetReleaseDate()).FirstOrDefault()).ToArray();
             return revisions;
