@@ -12,7 +12,7 @@ public class ModelItemRevision
     {
         Revision = itemRevision;
         this.SourceVaultGUID = sourceVaultGUID;
-        this.SourceGUID = ((IEDM_Record)Revision).GetGUID();
+        this.SourceGUID = Revision.GetGUID();
         this.FootprintData = footprintData;
         this.DownloadedPath = downloadedPath;
         ContentTypeGUID = Revision.GetContentTypeGUID();

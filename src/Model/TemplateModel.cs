@@ -16,5 +16,5 @@ class TemplateModel
 
     public string Name => Utils.GetRevisionDisplayName(template);
 
-    public string RevisionGuid => ((IEDM_Record)this.template).GetGUID();
+    public string RevisionGuid => this.template.GetGUID();
 }

@@ -296,7 +296,7 @@ class ComponentReleaser
 
     private IEnumerable<IPartChoiceData> OriginalPartChoiceDatas => PartCatalogHelper.AsEnumerable<IPartChoiceData>(IComponentDefinitionHelper.GetOriginalPartChoiceDatas(libraryComponent.Component));
 
-    private string ItemRevisionGuid => ((IEDM_Record)componentItemRevision)?.GetGUID();
+    private string ItemRevisionGuid => componentItemRevision?.GetGUID();
 
     private void FillPartChoiceListToAdd(PartChoice2List list)
     {

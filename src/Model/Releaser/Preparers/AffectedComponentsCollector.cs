@@ -24,7 +24,7 @@ class AffectedComponentsCollector
     {
         if (CanAddToUpdateOnServer)
         {
-            ModelRevisionGuids.Add(((IEDM_Record)newRevision).GetGUID());
+            ModelRevisionGuids.Add(newRevision.GetGUID());
             firstItemReplaceInfo = interactionService.CreateReplaceComponentRevisionLinkInfo(oldRevisionGuid, newRevision, componentRevisionsToUpdate);
         }
         else
