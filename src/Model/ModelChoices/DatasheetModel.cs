@@ -75,9 +75,9 @@ internal class DatasheetModel : ModelChoiceModelBase
 
     private string GetParameterValue(string paramName)
     {
-        string returnString = string.Empty;
-        Utils.GetParamterValue(ParamMap, paramName, ref returnString);
-        return returnString;
+        string value = string.Empty;
+        Utils.GetParamterValue(ParamMap, paramName, ref value);
+        return value;
     }
 
     private void SetParameterValue(string paramName, string value)

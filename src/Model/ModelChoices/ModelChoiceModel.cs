@@ -170,9 +170,9 @@ namespace SingleComponentEditor.Model.ModelChoices
             if (!this.IsLocal)
                 return;
 
-            var ed = IClientHelper.GetDocumentByPath(GlobalVars.Client, this.AltPath);
-            if (ed != null)
-                GlobalVars.Client.CloseDocument(ed);
+            var document = IClientHelper.GetDocumentByPath(GlobalVars.Client, this.AltPath);
+            if (document != null)
+                GlobalVars.Client.CloseDocument(document);
         }
 
         internal void SetDisplayName(string name)

@@ -37,7 +37,7 @@ namespace SingleComponentEditor.Model.ModelChoices
         {
             public abstract string DefaultValue { get; }
             public abstract string GetField(IPCB_LibComponent component);
-            public abstract void SetField(IPCB_LibComponent component, string name);
+            public abstract void SetField(IPCB_LibComponent component, string value);
 
             private string GetComponentField(IPCB_Library lib)
             {
@@ -115,10 +115,10 @@ namespace SingleComponentEditor.Model.ModelChoices
                     DXP.GlobalVars.Client.StartServer("PCB");
                 }
 
-                var o = IPCB_ServerInterfaceHelper.GetPCBLibraryByPath(PCB.GlobalVars.PCBServer, filePath);
-                if (o != null)
+                var lib = IPCB_ServerInterfaceHelper.GetPCBLibraryByPath(PCB.GlobalVars.PCBServer, filePath);
+                if (lib != null)
                 {
-                    return GetComponentField(o);
+                    return GetComponentField(lib);
                 }
 
                 return GetComponentFieldFromFile(filePath);

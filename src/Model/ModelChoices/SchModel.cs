@@ -38,7 +38,7 @@ namespace SingleComponentEditor.Model.ModelChoices
             public abstract string DefaultValue { get; }
             public abstract string GetField(ISch_Component component);
             public abstract string GetField(IComponentInfo componentInfo);
-            public abstract void SetField(ISch_Component component, string name);
+            public abstract void SetField(ISch_Component component, string value);
 
             private string GetComponentField(ISch_Lib lib)
             {
@@ -131,8 +131,8 @@ namespace SingleComponentEditor.Model.ModelChoices
                 if (doc is ISch_Lib lib)
                 {
                     SetComponentField(lib, value);
-                    var d = IClientHelper.GetDocumentByPath(DXP.GlobalVars.Client, filePath);
-                    d.SetModified(true);
+                    var serverDocument = IClientHelper.GetDocumentByPath(DXP.GlobalVars.Client, filePath);
+                    serverDocument.SetModified(true);
                     return;
                 }
 

@@ -376,8 +376,8 @@ namespace SingleComponentEditor.Model.ModelChoices
 
         private abstract class SimComponentFieldReaderWriter
         {
-            public abstract string GetField(IImplementationFile lib);
-            public abstract void SetField(IImplementationFile lib, string name);
+            public abstract string GetField(IImplementationFile simModelFile);
+            public abstract void SetField(IImplementationFile simModelFile, string value);
 
             public string GetValue(string filePath)
             {
@@ -389,12 +389,12 @@ namespace SingleComponentEditor.Model.ModelChoices
                 }
 
                 var simModelFile = (document as ISimModelImplementationDocument)?.GetSimModelFile();
-                var description = GetField(simModelFile);
+                var value = GetField(simModelFile);
                 if (!isDocumentAlreadyOpen)
                 {
                     GlobalVars.Client.CloseDocument(document);
                 }
-                return description;
+                return value;
             }
 
             public void SetValue(string filePath, string value)
@@ -423,40 +423,40 @@ namespace SingleComponentEditor.Model.ModelChoices
 
         private class SimComponentNameReaderWriter : SimComponentFieldReaderWriter
         {
-            public override string GetField(IImplementationFile lib)
+            public override string GetField(IImplementationFile simModelFile)
             {
-                return lib.GetModelName();
+                return simModelFile.GetModelName();
             }
 
-            public override void SetField(IImplementationFile lib, string value)
+            public override void SetField(IImplementationFile simModelFile, string value)
             {
-                lib.SetModelName(value);
+                simModelFile.SetModelName(value);
             }
         }
 
         private class SimComponentDescriptionReaderWriter : SimComponentFieldReaderWriter
         {
-            public override string GetField(IImplementationFile lib)
+            public override string GetField(IImplementationFile simModelFile)
             {
-                return lib.GetDescription();
+                return simModelFile.GetDescription();
             }
 
-            public override void SetField(IImplementationFile lib, string value)
+            public override void SetField(IImplementationFile simModelFile, string value)
             {
-                lib.SetDescription(value);
+                simModelFile.SetDescription(value);
             }
         }
 
         private class SimComponentModelFilenameReaderWriter : SimComponentFieldReaderWriter
         {
-            public override string GetField(IImplementationFile lib)
+            public override string GetField(IImplementationFile simModelFile)
             {
-                return lib.GetModelFilename();
+                return simModelFile.GetModelFilename();
             }
 
-            public override void SetField(IImplementationFile lib, string value)
+            public override void SetField(IImplementationFile simModelFile, string value)
             {
-                lib.SetModelFilename(value);
+                simModelFile.SetModelFilename(value);
             }
         }
         
