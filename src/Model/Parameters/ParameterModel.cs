@@ -191,7 +191,7 @@ public class ParameterModel
 
     public IComponentTemplateParameter? TemplatedParameter
     {
-        get => libraryComponent.TemplatedParametersByName.TryGetValue(Name, out var t) ? t : null;
+        get => libraryComponent.TemplatedParametersByName.TryGetValue(Name, out var templatedParameter) ? templatedParameter : null;
     }
 
     #region Dictionary Handling

@@ -134,8 +134,7 @@ namespace SingleComponentEditor.Model.PartChoices
                 return;
             }
 
-            var options = PresentationOptions.Default;
-            PresentationManager.GetPresentationAndSummary(suppliers, options,
+            PresentationManager.GetPresentationAndSummary(suppliers, PresentationOptions.Default,
                 out var presentedSummary);
             StockQuanity = presentedSummary.TotalAvailableQuantity;
             UnitPrice = presentedSummary.UnitPrice?.Amount ?? double.NaN;

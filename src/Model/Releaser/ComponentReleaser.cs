@@ -121,7 +121,7 @@ class ComponentReleaser
 
     public void Prepare(Benchmark benchmark)
     {
-        using var _ = MonitorHelper.TrackPerformance("SCE.Preparer.Init");
+        using var initBenchmark = MonitorHelper.TrackPerformance("SCE.Preparer.Init");
 
         script = IEDMS_VaultHelper.CreateScript(libraryComponent.Vault);
         script.StartAtomicGroup("Release single component");
@@ -130,7 +130,7 @@ class ComponentReleaser
         componentGuid = string.IsNullOrEmpty(libraryComponent.ItemGuid) ? Guid.NewGuid().ToString() : libraryComponent.ItemGuid;
         var preparer = new ComponentPreparer(componentModel, componentGuid, affectedComponentsCollector, libraryComponent, new LifeCycleDefinitionManager(libraryComponent.Vault), new RevisionNamingSchemeManager(libraryComponent.Vault), interactionService, dispatcher, new HridGeneratorService(), benchmark, dialogsService, silentMode);
 
-        _.Stop();
+        initBenchmark.Stop();
         preparer.PrepareScript(script);
 
         componentItemRevision = preparer.ItemRevision;
@@ -243,7 +243,7 @@ class ComponentReleaser
         if (string.IsNullOrEmpty(partChoiceGuid))
             return;
 
-        var deletedPartChoice = new PartChoice4(partChoiceGuid, componentGuid, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, 0, 0, TActionPartChoice.TActionPartChoice_Delete);
+        var deletedPartChoice = new PartChoice4(partChoiceGuid, componentGuid, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, 0, NotSetPartChoiceType, TActionPartChoice.TActionPartChoice_Delete);
 
         list.Add(deletedPartChoice);
 

@@ -126,7 +126,7 @@ namespace SingleComponentEditor.Model.Releaser.Preparers
 
 		private void ProcessModelChoices(ScriptDirective directive, DXP.IEDM_Script script, ISnapshotManager snapshotManager)
 		{
-			var linkIndex = 0;
+			var footprintIndex = 0;
 			var modelKindToDefaultFolder = EnsureModelFolders(script);
 			var modelKindToItemHridGenerator = EnsureHridGenerators(Component.Vault, modelKindToDefaultFolder);
 			var modelChoices = componentModel.ModelChoices
@@ -162,7 +162,7 @@ namespace SingleComponentEditor.Model.Releaser.Preparers
 
 						modelPreparer.PrepareScript(script);
 
-						var modelLink = modelPreparer.CreateItemRevisionLink(directive.Revision, ref linkIndex);
+						var modelLink = modelPreparer.CreateItemRevisionLink(directive.Revision, ref footprintIndex);
 
 						directive.RevisionLinks.Add(modelLink);
 
@@ -287,9 +287,9 @@ namespace SingleComponentEditor.Model.Releaser.Preparers
 			{
 				var folder = modelKindToDefaultFolder[modelKind];
 
-				var modelType = SingleComponentEditor.Model.ModelChoices.ModelHelper.GetModelHelper(modelKind).ContentTypeGuid;
+				var contentTypeGuid = SingleComponentEditor.Model.ModelChoices.ModelHelper.GetModelHelper(modelKind).ContentTypeGuid;
 
-				result[modelKind] = new ItemHridGenerator(vault, modelType, folder);
+				result[modelKind] = new ItemHridGenerator(vault, contentTypeGuid, folder);
 			}
 
 			return result;
@@ -356,10 +356,10 @@ namespace SingleComponentEditor.Model.Releaser.Preparers
 			var tags = DXP.IEDMS_VaultHelper.CreateInterfaceList(Component.Vault);
 			foreach (var typeGuid in Component.ComponentTypeGuids)
 			{
-				var item = DXP.IEDMS_VaultHelper.CreateItemTag(Component.Vault);
-				item.SetItemGUID(componentGuid);
-				item.SetTagGUID(typeGuid);
-				tags.Add(item);
+				var itemTag = DXP.IEDMS_VaultHelper.CreateItemTag(Component.Vault);
+				itemTag.SetItemGUID(componentGuid);
+				itemTag.SetTagGUID(typeGuid);
+				tags.Add(itemTag);
 			}
 			script.AssignItemTags(tags);
 		}

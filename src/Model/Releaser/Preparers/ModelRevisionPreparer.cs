@@ -79,8 +79,8 @@ namespace SingleComponentEditor.Model.Releaser.Preparers
                 Revision = itemRevision,
                 ReleaseNotes = releaseNotes,
             };
-            var altPath = MakeModelSnapshot();
-            if (!InteractionService.PrepareScriptByReleaseManager(directive, altPath, ModelChoice.DocumentKind, script,
+            var modelSnapshotPath = MakeModelSnapshot();
+            if (!InteractionService.PrepareScriptByReleaseManager(directive, modelSnapshotPath, ModelChoice.DocumentKind, script,
                 out string errorMessage))
             {
                 throw new ReleaseOperationException(errorMessage);
