@@ -331,19 +331,19 @@ namespace SingleComponentEditor.Model.ModelChoices
                 return this.releasedFileName;
 
 
-            var searchResultsDataFile = IEDMS_VaultHelper.GetDataFilesForItemRevision(this.Vault, this.RevisionGuid, new TULB_ReleasedFileTypeSet(TULB_ReleasedFileType.ERFT_Default), new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[1]), null, null);
-            if (!IEDM_AsyncBasicResultHelper.GetResult(searchResultsDataFile).GetSuccess())
+            var dataFoldersResult = IEDMS_VaultHelper.GetDataFilesForItemRevision(this.Vault, this.RevisionGuid, new TULB_ReleasedFileTypeSet(TULB_ReleasedFileType.ERFT_Default), new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[1]), null, null);
+            if (!IEDM_AsyncBasicResultHelper.GetResult(dataFoldersResult).GetSuccess())
             {
-                Dialogs.ShowError("Error loading data files from server: " + IEDM_AsyncBasicResultHelper.GetResult(searchResultsDataFile).GetMessage());
+                Dialogs.ShowError("Error loading data files from server: " + IEDM_AsyncBasicResultHelper.GetResult(dataFoldersResult).GetMessage());
                 return string.Empty;
             }
 
             this.releasedFileName = string.Empty;
             var itemFolderFileType = DxpUtils.ULB_ReleasedFileTypeToString(TULB_ReleasedFileType.ERFT_Default);
             var localFileExt = "." + GlobalVars.Client.GetDefaultExtensionForDocumentKind(this.DocumentKind);
-            for (int iDataFolder = 0; iDataFolder < IULB_DataFoldersResultHelper.GetDataFolders(searchResultsDataFile).GetCount(); iDataFolder++)
+            for (int iDataFolder = 0; iDataFolder < IULB_DataFoldersResultHelper.GetDataFolders(dataFoldersResult).GetCount(); iDataFolder++)
             {
-                if (IULB_DataFoldersResultHelper.GetDataFolders(searchResultsDataFile).Get(iDataFolder) is IULB_DataFolder df &&
+                if (IULB_DataFoldersResultHelper.GetDataFolders(dataFoldersResult).Get(iDataFolder) is IULB_DataFolder df &&
                     string.Equals(df.GetHRID(), itemFolderFileType, StringComparison.OrdinalIgnoreCase))
                 {
                     for(int iFile = 0; iFile < df.GetFileCount(); iFile++)
