@@ -316,11 +316,11 @@ namespace SingleComponentEditor.ViewModel.ModelEditor
 				}
 				else
 				{
-					DXP.IEDesignData_ReleaseManager state_ReleaseManager = DXP.IEDesignDataInterfaceHelper.GetState_ReleaseManager(DXP.GlobalVars.EDesignData);
+					DXP.IEDesignData_ReleaseManager releaseManager = DXP.IEDesignDataInterfaceHelper.GetState_ReleaseManager(DXP.GlobalVars.EDesignData);
 					string projectGuid = string.Empty;
 					DXP.TBrowseItemsOptionSet hideObsoletesOption = new DXP.TBrowseItemsOptionSet { DXP.TBrowseItemsOption.eBrowseItemsOption_Paginate };
 					string modelFolder = model.GetSameKindModelFolder(modelKind);
-					if (!DXP.IEDesignData_ReleaseManagerHelper.BrowseReleasedItems(state_ReleaseManager, ref vaultGuid, ref itemGuid, ref revisionGuid, projectGuid, hideObsoletesOption, ModelHelper.GetModelHelper(modelKind).ContentTypeGuid, string.Empty, modelFolder))
+					if (!DXP.IEDesignData_ReleaseManagerHelper.BrowseReleasedItems(releaseManager, ref vaultGuid, ref itemGuid, ref revisionGuid, projectGuid, hideObsoletesOption, ModelHelper.GetModelHelper(modelKind).ContentTypeGuid, string.Empty, modelFolder))
 					{
 						return;
 					}
@@ -331,9 +331,9 @@ namespace SingleComponentEditor.ViewModel.ModelEditor
 			{
 				Dialogs.ShowError(ex.Message);
 			}
-			catch (VaultException info)
+			catch (VaultException ex)
 			{
-				VaultErrorMessageBox.Show(info);
+				VaultErrorMessageBox.Show(ex);
 			}
 		}
 
@@ -355,26 +355,23 @@ namespace SingleComponentEditor.ViewModel.ModelEditor
 						return;
 					}
 				}
-				string vaultGuid2 = model.VaultGuid;
-				DXP.ADStrings projectGuids = new DXP.ADStrings();
+				string selectedVaultGuid = model.VaultGuid;
+				DXP.ADStrings itemGuids = new DXP.ADStrings();
 				DXP.ADStrings revisionGuids = new DXP.ADStrings();
-				DXP.IEDesignData_ReleaseManager state_ReleaseManager = DXP.IEDesignDataInterfaceHelper.GetState_ReleaseManager(DXP.GlobalVars.EDesignData);
-				DXP.IEDesignData_ReleaseManager ieDesignData_ReleaseManager = state_ReleaseManager;
-				DXP.ADStrings newItemGuids = projectGuids;
-				DXP.ADStrings newRevisionGuids = revisionGuids;
+				DXP.IEDesignData_ReleaseManager releaseManager = DXP.IEDesignDataInterfaceHelper.GetState_ReleaseManager(DXP.GlobalVars.EDesignData);
 				string projectGuid = string.Empty;
 				DXP.TBrowseItemsOptionSet hideObsoletesOption = new DXP.TBrowseItemsOptionSet { DXP.TBrowseItemsOption.eBrowseItemsOption_Paginate };
 				string modelFolder = model.GetSameKindModelFolder(modelKind);
-				if (!DXP.IEDesignData_ReleaseManagerHelper.BrowseMultipleReleasedItems(ieDesignData_ReleaseManager, ref vaultGuid2, newItemGuids, newRevisionGuids, projectGuid, hideObsoletesOption, ModelHelper.GetModelHelper(modelKind).ContentTypeGuid, string.Empty, modelFolder))
+				if (!DXP.IEDesignData_ReleaseManagerHelper.BrowseMultipleReleasedItems(releaseManager, ref selectedVaultGuid, itemGuids, revisionGuids, projectGuid, hideObsoletesOption, ModelHelper.GetModelHelper(modelKind).ContentTypeGuid, string.Empty, modelFolder))
 				{
 					return;
 				}
 				using (new WaitCursor())
 				{
-					int count = projectGuids.GetCount();
+					int count = itemGuids.GetCount();
 					for (int i = 0; i < count; i++)
 					{
-						AddExistingModelCore(modelKind, vaultGuid2, revisionGuids.GetItem(i));
+						AddExistingModelCore(modelKind, selectedVaultGuid, revisionGuids.GetItem(i));
 					}
 				}
 			}
@@ -382,9 +379,9 @@ namespace SingleComponentEditor.ViewModel.ModelEditor
 			{
 				Dialogs.ShowError(ex.Message);
 			}
-			catch (VaultException info)
+			catch (VaultException ex)
 			{
-				VaultErrorMessageBox.Show(info);
+				VaultErrorMessageBox.Show(ex);
 			}
 		}
 
@@ -416,21 +413,21 @@ namespace SingleComponentEditor.ViewModel.ModelEditor
 			}
 		}
 
-		private ModelEditorViewModel AddModelInternal(ModelChoiceModel model)
+		private ModelEditorViewModel AddModelInternal(ModelChoiceModel modelChoice)
 		{
-			ModelEditorViewModel result = new ModelEditorViewModel(mvvmMessenger, model, selectionManager);
+			ModelEditorViewModel result = new ModelEditorViewModel(mvvmMessenger, modelChoice, selectionManager);
 			ModelChoicesEditor.AddModelPlaceholder(result);
 			return result;
 		}
 
 		private string GenerateUniqueModelName(string modelKind)
 		{
-			string text = model.CommentParameter?.Value?.Replace("/", "_");
+			string comment = model.CommentParameter?.Value?.Replace("/", "_");
 			string modelName;
 			int i = 1;
 			do
 			{
-				modelName = ((!string.IsNullOrWhiteSpace(text)) ? string.Format(ModelHelper.GetModelHelper(modelKind).NameTemplateForNamedComponent, i++, text) : string.Format(ModelHelper.GetModelHelper(modelKind).NameTemplateForUnnamedComponent, i++));
+				modelName = ((!string.IsNullOrWhiteSpace(comment)) ? string.Format(ModelHelper.GetModelHelper(modelKind).NameTemplateForNamedComponent, i++, comment) : string.Format(ModelHelper.GetModelHelper(modelKind).NameTemplateForUnnamedComponent, i++));
 			}
 			while (ModelChoicesEditor.ModelChoices.Any((ModelEditorViewModel mc) => mc.Name == modelName));
 			return modelName;
@@ -451,8 +448,8 @@ namespace SingleComponentEditor.ViewModel.ModelEditor
 			{
 			case "SCHLIB":
 			{
-				bool flag = !HasModelKind("SCHLIB");
-				if (!flag)
+				bool hasNoSymbol = !HasModelKind("SCHLIB");
+				if (!hasNoSymbol)
 				{
 					return false;
 				}
