@@ -296,16 +296,16 @@ namespace SingleComponentEditor.ViewModel.ModelEditor
             revisions = new List<IULB_ItemRevision>();
             targetContentType = string.Empty;
 
-            if (TryGetRevisionsFromVaultObject(dragDropInfo, out vaultGuid, out var ieVaultRevisions))
+            if (TryGetRevisionsFromVaultObject(dragDropInfo, out vaultGuid, out var vaultRevisions))
             {
-                revisions.AddRange(ieVaultRevisions.Where(revision =>
+                revisions.AddRange(vaultRevisions.Where(revision =>
                     ModelHelper.SupportedContentTypes.Contains(revision.GetContentTypeGUID())));
             }
-            else if (TryGetRevisionFromServiceModel(dragDropInfo, out vaultGuid, out var ieServiceRevision))
+            else if (TryGetRevisionFromServiceModel(dragDropInfo, out vaultGuid, out var serviceRevision))
             {
-                if (ModelHelper.SupportedContentTypes.Contains(ieServiceRevision.GetContentTypeGUID()))
+                if (ModelHelper.SupportedContentTypes.Contains(serviceRevision.GetContentTypeGUID()))
                 {
-                    revisions.Add(ieServiceRevision);
+                    revisions.Add(serviceRevision);
                 }
             }
             else
@@ -353,10 +353,10 @@ namespace SingleComponentEditor.ViewModel.ModelEditor
         private int topModelRow;
         private void ScrollModelsTo(double value)
         {
-            var modelChoice = (int)Math.Round(value);
-            if (modelChoice != topModelRow)
+            var row = (int)Math.Round(value);
+            if (row != topModelRow)
             {
-                topModelRow = modelChoice;
+                topModelRow = row;
                 ModelChoicePlaceholdersView.Refresh();
             }
         }

@@ -13,7 +13,7 @@ namespace SingleComponentEditor.ViewModel.ModelEditor
     [ClassInterface(ClassInterfaceType.AutoDispatch)]
     public class ModelEditorSelectionManager : DXP.SupportService, IModelEditorSelectionManager
     {
-        private List<Tuple<IModelEditorSelectionListener, string>> list = new List<Tuple<IModelEditorSelectionListener, string>>();
+        private List<Tuple<IModelEditorSelectionListener, string>> listeners = new List<Tuple<IModelEditorSelectionListener, string>>();
         private bool isProcessingPinSelectionChanged = false;
 
         [DispId(523484)]
@@ -32,7 +32,7 @@ namespace SingleComponentEditor.ViewModel.ModelEditor
             isProcessingPinSelectionChanged = true;
             try
             {
-                foreach (var tuple in list)
+                foreach (var tuple in listeners)
                 {
                     if (tuple.Item2 != argModelID)
                     {
@@ -58,11 +58,11 @@ namespace SingleComponentEditor.ViewModel.ModelEditor
             {
                 return;
             }
-            var flag = !list.Exists((Tuple<IModelEditorSelectionListener, string> i) => i.Item1 == listener);
+            var isNewListener = !listeners.Exists((Tuple<IModelEditorSelectionListener, string> i) => i.Item1 == listener);
 
-            if (flag)
+            if (isNewListener)
             {
-                list.Add(new Tuple<IModelEditorSelectionListener, string>(listener, argModelID));
+                listeners.Add(new Tuple<IModelEditorSelectionListener, string>(listener, argModelID));
             }
         }
 
@@ -74,24 +74,24 @@ namespace SingleComponentEditor.ViewModel.ModelEditor
             {
                 return;
             }
-            var tuple = list.FirstOrDefault((Tuple<IModelEditorSelectionListener, string> i) => i.Item1 == listener);
+            var tuple = listeners.FirstOrDefault((Tuple<IModelEditorSelectionListener, string> i) => i.Item1 == listener);
 
             if (tuple != null)
             {
-                list.Remove(tuple);
+                listeners.Remove(tuple);
             }
         }
 
         [DispId(523491)]
         public void Reset()
         {
-            list.Clear();
+            listeners.Clear();
         }
 
         [DispId(523492)]
         public void ClearPinSelection()
         {
-            foreach (var tuple in list)
+            foreach (var tuple in listeners)
             {
                 tuple.Item1.PinSelectionChanged(string.Empty);
             }

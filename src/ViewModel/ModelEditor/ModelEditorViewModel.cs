@@ -751,7 +751,7 @@ internal class ModelEditorViewModel : ViewModelBase, IModelEditorViewModel, IDis
         UpdateHasCustomPinMapping();
     }
     #endregion
-    private void OnComponentPinMappingModified(ComponentPinMappingModifiedMessage obj)
+    private void OnComponentPinMappingModified(ComponentPinMappingModifiedMessage message)
     {
         UpdateHasCustomPinMapping();
     }

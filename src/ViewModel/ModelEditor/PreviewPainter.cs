@@ -23,8 +23,8 @@ namespace SingleComponentEditor.ViewModel.ModelEditor
                 if (this.previewFrame == null)
                     return null;
 
-                var isupport = this.previewFrame as ISupportService;
-                if (isupport == null || !isupport.SupportsService("ModelEditorSelectionManagerController"))
+                var serviceSupport = this.previewFrame as ISupportService;
+                if (serviceSupport == null || !serviceSupport.SupportsService("ModelEditorSelectionManagerController"))
                     return null;
 
                 return this.previewFrame as IModelEditorSelectionManagerController;
@@ -55,9 +55,9 @@ namespace SingleComponentEditor.ViewModel.ModelEditor
             this.SelectionManagerController?.ResetManager();
             this.externalFormHolder.SetExternalForm(null);
 
-            IExternalForm external = this.previewFrame as IExternalForm;
-            if (external != null)
-                external.SetParentWindow(null);
+            IExternalForm externalForm = this.previewFrame as IExternalForm;
+            if (externalForm != null)
+                externalForm.SetParentWindow(null);
         }
         #endregion
     }
