@@ -160,17 +160,17 @@ internal class ComponentParametersAspectViewModel : ViewModelBase
         {
             foreach (ParameterBaseViewModel extraParameter in extraParameters)
             {
-                Parameter parameter2 = new Parameter(extraParameter.Name, extraParameter.Value);
-                ParameterItemViewModel item2 = GetParametersItem(isNew, currentParameters, originalParameters, parameter2, extraParameter);
-                list.Add(item2);
+                Parameter parameter = new Parameter(extraParameter.Name, extraParameter.Value);
+                ParameterItemViewModel item = GetParametersItem(isNew, currentParameters, originalParameters, parameter, extraParameter);
+                list.Add(item);
             }
         }
 
-        bool flag = isNew && !originalComponent.HasTemplate && (parametricData != null && parametricData.Any() || (extraParameters != null && extraParameters.Any()));
-        foreach (Parameter parameter3 in partDetails.Parameters)
+        bool uncheckPartParameters = isNew && !originalComponent.HasTemplate && (parametricData != null && parametricData.Any() || (extraParameters != null && extraParameters.Any()));
+        foreach (Parameter parameter in partDetails.Parameters)
         {
-            ParameterItemViewModel parametersItem = GetParametersItem(isNew, currentParameters, originalParameters, parameter3);
-            if (flag)
+            ParameterItemViewModel parametersItem = GetParametersItem(isNew, currentParameters, originalParameters, parameter);
+            if (uncheckPartParameters)
             {
                 parametersItem.SetChecked(isChecked: false);
             }
@@ -182,28 +182,28 @@ internal class ComponentParametersAspectViewModel : ViewModelBase
         {
             for (int i = 0; i + 1 < list.Count; i++)
             {
-                ParameterItemViewModel parameterItemViewModel = list[i];
-                if (!parameterItemViewModel.IsExternal)
+                ParameterItemViewModel externalItem = list[i];
+                if (!externalItem.IsExternal)
                 {
                     continue;
                 }
 
                 for (int j = i + 1; j < list.Count; j++)
                 {
-                    ParameterItemViewModel parameterItemViewModel2 = list[j];
-                    if (string.Equals(parameterItemViewModel.Name, parameterItemViewModel2.Name, StringComparison.OrdinalIgnoreCase) && parameterItemViewModel2.IsChecked)
+                    ParameterItemViewModel otherItem = list[j];
+                    if (string.Equals(externalItem.Name, otherItem.Name, StringComparison.OrdinalIgnoreCase) && otherItem.IsChecked)
                     {
-                        parameterItemViewModel.SetChecked(isChecked: true);
-                        parameterItemViewModel2.SetChecked(isChecked: false);
+                        externalItem.SetChecked(isChecked: true);
+                        otherItem.SetChecked(isChecked: false);
                     }
                 }
             }
         }
 
-        bool? manualCheckedValue = GetManualCheckedValue(currentParameters, NameParameter.MappedName);
-        bool? manualCheckedValue2 = GetManualCheckedValue(currentParameters, DescriptionParameter.MappedName);
-        NameParameter.SetChecked(manualCheckedValue ?? string.IsNullOrEmpty(NameParameter.OriginalValue), manualCheckedValue.HasValue);
-        DescriptionParameter.SetChecked(manualCheckedValue2 ?? string.IsNullOrEmpty(DescriptionParameter.OriginalValue), manualCheckedValue2.HasValue);
+        bool? nameManualChecked = GetManualCheckedValue(currentParameters, NameParameter.MappedName);
+        bool? descriptionManualChecked = GetManualCheckedValue(currentParameters, DescriptionParameter.MappedName);
+        NameParameter.SetChecked(nameManualChecked ?? string.IsNullOrEmpty(NameParameter.OriginalValue), nameManualChecked.HasValue);
+        DescriptionParameter.SetChecked(descriptionManualChecked ?? string.IsNullOrEmpty(DescriptionParameter.OriginalValue), descriptionManualChecked.HasValue);
         return list;
     }
 
@@ -211,9 +211,9 @@ internal class ComponentParametersAspectViewModel : ViewModelBase
     {
         string name = PartParameterHelper.GetName(parameter);
         SCH.ISupplierImportParameterPref importPreferences = SCH.ISupplierManagerHelper.FindImportParameterPreferences(SupplierHelper.SupplierManager, name);
-        string text = importPreferences?.Get_ImportName() ?? parameter.Name;
-        bool flag = importPreferences?.Get_Exclude() ?? false;
-        if (!originalParameters.TryGetValue(text, out var originalParameter))
+        string importName = importPreferences?.Get_ImportName() ?? parameter.Name;
+        bool isExcluded = importPreferences?.Get_Exclude() ?? false;
+        if (!originalParameters.TryGetValue(importName, out var originalParameter))
         {
             ParameterMappingData parameterMappingData = fixedParameterMappings?.FirstOrDefault((ParameterMappingData par) => string.Equals(par.ParameterItem.Name, name, StringComparison.Ordinal));
             if (parameterMappingData != null)
@@ -222,18 +222,18 @@ internal class ComponentParametersAspectViewModel : ViewModelBase
             }
         }
 
-        ParameterItemViewModel item = new ParameterItemViewModel(parameter, originalParameter, text, extraParameter, parametricData);
+        ParameterItemViewModel item = new ParameterItemViewModel(parameter, originalParameter, importName, extraParameter, parametricData);
         ParameterItemViewModel prevExistingItem = currentParameters?.FirstOrDefault((ParameterItemViewModel par) => string.Equals(par.MappedName, item.MappedName));
-        SetUpItem(item, flag, isNew, prevExistingItem);
+        SetUpItem(item, isExcluded, isNew, prevExistingItem);
         return item;
     }
 
     private bool? GetManualCheckedValue(IList<ParameterItemViewModel> currentParameters, string parameterName)
     {
-        ParameterItemViewModel parameterItemViewModel = currentParameters?.FirstOrDefault((ParameterItemViewModel par) => string.Equals(par.MappedName, parameterName));
-        if (parameterItemViewModel != null && parameterItemViewModel.IsManuallyChecked)
+        ParameterItemViewModel currentParameter = currentParameters?.FirstOrDefault((ParameterItemViewModel par) => string.Equals(par.MappedName, parameterName));
+        if (currentParameter != null && currentParameter.IsManuallyChecked)
         {
-            return parameterItemViewModel.IsChecked;
+            return currentParameter.IsChecked;
         }
 
         return null;
@@ -259,8 +259,8 @@ internal class ComponentParametersAspectViewModel : ViewModelBase
         }
         else if (originalComponent.HasTemplate)
         {
-            bool isChecked2 = item.IsMapped && !isExcludedInImportPreferences && (item.OriginalParameter == null || item.OriginalParameter.IsFromTemplate) && item.Value != item.OriginalValue;
-            item.SetChecked(isChecked2);
+            bool isChecked = item.IsMapped && !isExcludedInImportPreferences && (item.OriginalParameter == null || item.OriginalParameter.IsFromTemplate) && item.Value != item.OriginalValue;
+            item.SetChecked(isChecked);
         }
         else
         {
@@ -298,10 +298,10 @@ internal class ComponentParametersAspectViewModel : ViewModelBase
 
     public void OnNameDescriptionChanged(object o, DocumentReferencesAddedEventArgs e)
     {
-        ParameterBaseViewModel extraParameter = GetExtraParameter(NameParameter.Name, e.PartNumber, e);
-        NameParameter.SetForcedExtraParameter(extraParameter);
-        ParameterBaseViewModel extraParameter2 = GetExtraParameter(DescriptionParameter.Name, e.Description, e);
-        DescriptionParameter.SetForcedExtraParameter(extraParameter2);
+        ParameterBaseViewModel nameExtraParameter = GetExtraParameter(NameParameter.Name, e.PartNumber, e);
+        NameParameter.SetForcedExtraParameter(nameExtraParameter);
+        ParameterBaseViewModel descriptionExtraParameter = GetExtraParameter(DescriptionParameter.Name, e.Description, e);
+        DescriptionParameter.SetForcedExtraParameter(descriptionExtraParameter);
     }
 
     private ParameterBaseViewModel GetExtraParameter(string name, string value, DocumentReferencesAddedEventArgs e)
