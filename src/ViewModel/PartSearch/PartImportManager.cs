@@ -11,9 +11,9 @@ namespace SingleComponentEditor.ViewModel.PartSearch
       {
          importInfo = null;
          var importViewModel = new ImportFromPartViewModel(componentModel, part);
-         var dlgOwner = new WpfView.ImportFromPartDialog(importViewModel);
+         var importDialog = new WpfView.ImportFromPartDialog(importViewModel);
 
-         var importDialogWindowResult = dlgOwner.ShowDialog();
+         var importDialogWindowResult = importDialog.ShowDialog();
          if (importDialogWindowResult == false)
          {
             return false;

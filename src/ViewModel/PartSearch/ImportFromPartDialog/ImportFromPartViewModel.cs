@@ -122,7 +122,7 @@ namespace SingleComponentEditor.ViewModel.PartSearch.ImportFromPartDialog
 
                 if (itemHasRevision)
                 {
-                    sourceInfo = TrySetLinkToSourceComponent(VaultManager.ContentVault.GetVaultGUID(), PartDetails.ContentVaultItemGuid, revisionGuid);
+                    sourceInfo = GetSourceInfo(VaultManager.ContentVault.GetVaultGUID(), PartDetails.ContentVaultItemGuid, revisionGuid);
                     DownloadModelsHelper.Download(VaultManager.ContentVault, revisionGuid, componentPath, out var symbols, out var footprints, out var simulations);
                     models = symbols.Union(footprints).Union(simulations).ToList();
                 }
@@ -302,7 +302,7 @@ namespace SingleComponentEditor.ViewModel.PartSearch.ImportFromPartDialog
             return true;
         }
 
-        private PartSourceInfo TrySetLinkToSourceComponent(string vaultGuid, string itemGuid, string revisionGuid)
+        private PartSourceInfo GetSourceInfo(string vaultGuid, string itemGuid, string revisionGuid)
         {
             if (!originalComponent.Vault.IsFeatureSupported("MultipleAcquisitionSupport"))
                 return null;
