@@ -97,13 +97,13 @@ public static class VaultHelper
     {
         get
         {
-            IEDMS_VaultFileCache eDMS_VaultFileCache = EDP.Utils.GetEDMS_VaultFileCache();
-            if (eDMS_VaultFileCache == null)
+            IEDMS_VaultFileCache fileCache = EDP.Utils.GetEDMS_VaultFileCache();
+            if (fileCache == null)
             {
                 throw new InvalidOperationException("Cannot get Vault File Cache");
             }
 
-            return eDMS_VaultFileCache;
+            return fileCache;
         }
     }
 
@@ -120,216 +120,216 @@ public static class VaultHelper
 
     public static IULB_ItemsResult GetItemsByGuid(this IEDMS_Vault vault, string itemGUIDs)
     {
-        IULB_ItemsResult iULB_ItemsResult = vault.GetItemsByGUID(itemGUIDs, new TEDMS_GetOptionSet(new TEDMS_GetOption[1] { TEDMS_GetOption.EDMS_GetOption_GetLatestRevisionOnly }), new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[1] { TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions }));
-        if (!iULB_ItemsResult.GetResult().GetSuccess())
+        IULB_ItemsResult itemsResult = vault.GetItemsByGUID(itemGUIDs, new TEDMS_GetOptionSet(new TEDMS_GetOption[1] { TEDMS_GetOption.EDMS_GetOption_GetLatestRevisionOnly }), new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[1] { TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions }));
+        if (!itemsResult.GetResult().GetSuccess())
         {
-            throw VaultExceptionFactory.Create("Cannot get items: " + iULB_ItemsResult.GetResult().GetMessage(), iULB_ItemsResult);
+            throw VaultExceptionFactory.Create("Cannot get items: " + itemsResult.GetResult().GetMessage(), itemsResult);
         }
 
-        return iULB_ItemsResult;
+        return itemsResult;
     }
 
     public static IULB_ItemRevision[] GetRevisionsByGUIDs(this IEDMS_Vault vault, string revisionGUIDs)
     {
-        IULB_ItemRevisionsResult iULB_ItemRevisionsResult = vault.GetItemRevisionsByGUID(revisionGUIDs, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[1] { TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions }));
-        if (!iULB_ItemRevisionsResult.GetResult().GetSuccess())
+        IULB_ItemRevisionsResult revisionsResult = vault.GetItemRevisionsByGUID(revisionGUIDs, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[1] { TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions }));
+        if (!revisionsResult.GetResult().GetSuccess())
         {
-            throw VaultExceptionFactory.Create("Cannot get item revisions: " + iULB_ItemRevisionsResult.GetResult().GetMessage(), iULB_ItemRevisionsResult);
+            throw VaultExceptionFactory.Create("Cannot get item revisions: " + revisionsResult.GetResult().GetMessage(), revisionsResult);
         }
 
-        return iULB_ItemRevisionsResult.GetItemRevisions().AsEnumerable().ToArray();
+        return revisionsResult.GetItemRevisions().AsEnumerable().ToArray();
     }
 
     public static IULB_ItemRevision[] GetRevisionsByItemGUIDs(this IEDMS_Vault vault, string itemGUIDs, bool allRevisions = false, bool useCached = false)
     {
-        TEDMS_GetOptionSet tEDMS_GetOptionSet = new TEDMS_GetOptionSet(new TEDMS_GetOption[1] { (!allRevisions) ? TEDMS_GetOption.EDMS_GetOption_GetLatestRevisionOnly : TEDMS_GetOption.EDMS_GetOption_NoOptions });
-        TEDMS_VaultFlagSet tEDMS_VaultFlagSet = new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[1] { TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions });
+        TEDMS_GetOptionSet getOptions = new TEDMS_GetOptionSet(new TEDMS_GetOption[1] { (!allRevisions) ? TEDMS_GetOption.EDMS_GetOption_GetLatestRevisionOnly : TEDMS_GetOption.EDMS_GetOption_NoOptions });
+        TEDMS_VaultFlagSet vaultFlags = new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[1] { TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions });
         if (!useCached)
         {
-            tEDMS_VaultFlagSet.Add(TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData);
+            vaultFlags.Add(TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData);
         }
 
-        IULB_ItemsResult iULB_ItemsResult = vault.GetItemsByGUID(itemGUIDs, tEDMS_GetOptionSet, tEDMS_VaultFlagSet);
-        if (!iULB_ItemsResult.GetResult().GetSuccess())
+        IULB_ItemsResult itemsResult = vault.GetItemsByGUID(itemGUIDs, getOptions, vaultFlags);
+        if (!itemsResult.GetResult().GetSuccess())
         {
-            throw VaultExceptionFactory.Create("Cannot get item revisions by item GUIDs: " + iULB_ItemsResult.GetResult().GetMessage(), iULB_ItemsResult);
+            throw VaultExceptionFactory.Create("Cannot get item revisions by item GUIDs: " + itemsResult.GetResult().GetMessage(), itemsResult);
         }
 
-        return iULB_ItemsResult.GetItemRevisions().AsEnumerable().ToArray();
+        return itemsResult.GetItemRevisions().AsEnumerable().ToArray();
     }
 
     public static IULB_ItemRevision[] GetRevisionsBySourceGUIDs(this IEDMS_Vault vault, string sourceGUIDs, bool useCached = false)
     {
-        TEDMS_VaultFlagSet tEDMS_VaultFlagSet = new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[1] { TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions });
+        TEDMS_VaultFlagSet vaultFlags = new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[1] { TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions });
         if (!useCached)
         {
-            tEDMS_VaultFlagSet.Add(TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData);
+            vaultFlags.Add(TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData);
         }
 
-        IULB_ItemRevisionsResult iULB_ItemRevisionsResult = vault.GetItemRevisionsBySourceGUID(sourceGUIDs, tEDMS_VaultFlagSet);
-        if (!iULB_ItemRevisionsResult.GetResult().GetSuccess())
+        IULB_ItemRevisionsResult revisionsResult = vault.GetItemRevisionsBySourceGUID(sourceGUIDs, vaultFlags);
+        if (!revisionsResult.GetResult().GetSuccess())
         {
-            throw VaultExceptionFactory.Create("Cannot get item revisions by source guids: " + iULB_ItemRevisionsResult.GetResult().GetMessage(), iULB_ItemRevisionsResult);
+            throw VaultExceptionFactory.Create("Cannot get item revisions by source guids: " + revisionsResult.GetResult().GetMessage(), revisionsResult);
         }
 
-        return iULB_ItemRevisionsResult.GetItemRevisions().AsEnumerable().ToArray();
+        return revisionsResult.GetItemRevisions().AsEnumerable().ToArray();
     }
 
     public static IULB_ItemRevision[] GetRevisionsBySourceGUIDs(this IEDMS_Vault vault, string sourceVaultGUID, string sourceGUIDs, bool useCached = false)
     {
-        IULB_ItemRevision[] revisionsBySourceGUIDs = vault.GetRevisionsBySourceGUIDs(sourceGUIDs, useCached);
-        if (revisionsBySourceGUIDs == null)
+        IULB_ItemRevision[] revisions = vault.GetRevisionsBySourceGUIDs(sourceGUIDs, useCached);
+        if (revisions == null)
         {
             return null;
         }
 
-        IEnumerable<IULB_ItemRevision> enumerable = (from revision in revisionsBySourceGUIDs
+        IEnumerable<IULB_ItemRevision> sourceVaultRevisions = (from revision in revisions
                                                      where revision.GetSourceVaultGUID()?.Equals(sourceVaultGUID, StringComparison.OrdinalIgnoreCase) ?? true
                                                      select revision);
-        if (enumerable == null)
+        if (sourceVaultRevisions == null)
         {
             return null;
         }
 
-        return enumerable.ToArray();
+        return sourceVaultRevisions.ToArray();
     }
 
     public static string GetCachedFilesForItemRevision(IEDMS_Vault vault, string itemRevisionGuid)
     {
-        IEDM_AsyncFileResult cachedFilesForItemRevision = VaultFileCache.GetCachedFilesForItemRevision(vault, itemRevisionGuid, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
+        IEDM_AsyncFileResult fileResult = VaultFileCache.GetCachedFilesForItemRevision(vault, itemRevisionGuid, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
         {
             TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData,
             TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions
         }));
-        if (!cachedFilesForItemRevision.GetResult().GetSuccess())
+        if (!fileResult.GetResult().GetSuccess())
         {
-            throw VaultExceptionFactory.Create("Cannot get cached files: " + cachedFilesForItemRevision.GetResult().GetMessage(), cachedFilesForItemRevision);
+            throw VaultExceptionFactory.Create("Cannot get cached files: " + fileResult.GetResult().GetMessage(), fileResult);
         }
 
-        return cachedFilesForItemRevision.GetResult().GetFilePath();
+        return fileResult.GetResult().GetFilePath();
     }
 
     public static string FindFirstFilePath(IEDMS_Vault vault, IULB_ItemRevision lastRevision, string fileExtension)
     {
-        IEDM_FileResult iEDM_FileResult = VaultFileCache.FindFirstFilePath(vault, lastRevision, TULB_ReleasedFileType.ULB_ReleasedFileTypeReleasedFiles, fileExtension);
-        if (!iEDM_FileResult.GetSuccess())
+        IEDM_FileResult fileResult = VaultFileCache.FindFirstFilePath(vault, lastRevision, TULB_ReleasedFileType.ULB_ReleasedFileTypeReleasedFiles, fileExtension);
+        if (!fileResult.GetSuccess())
         {
-            throw VaultExceptionFactory.Create("Cannot find cached file: " + iEDM_FileResult.GetMessage(), iEDM_FileResult);
+            throw VaultExceptionFactory.Create("Cannot find cached file: " + fileResult.GetMessage(), fileResult);
         }
 
-        return iEDM_FileResult.GetFilePath();
+        return fileResult.GetFilePath();
     }
 
     public static IULB_ContentType GetContentType(this IEDMS_Vault vault, string contentTypeGuid)
     {
-        IULB_ContentTypesResult iULB_ContentTypesResult = vault.GetContentTypesByGUID(contentTypeGuid, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
+        IULB_ContentTypesResult contentTypesResult = vault.GetContentTypesByGUID(contentTypeGuid, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
         {
             TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions,
             TEDMS_VaultFlag.EDMS_VaultFlag_UseTransactionMode
         }));
-        if (!iULB_ContentTypesResult.GetResult().GetSuccess())
+        if (!contentTypesResult.GetResult().GetSuccess())
         {
-            throw VaultExceptionFactory.Create("Cannot get content type " + contentTypeGuid + ": " + iULB_ContentTypesResult.GetResult().GetFirstErrorMessage(), iULB_ContentTypesResult);
+            throw VaultExceptionFactory.Create("Cannot get content type " + contentTypeGuid + ": " + contentTypesResult.GetResult().GetFirstErrorMessage(), contentTypesResult);
         }
 
-        return iULB_ContentTypesResult.GetFirstContentType();
+        return contentTypesResult.GetFirstContentType();
     }
 
     public static IEnumerable<IULB_Tag> GetTagsForTagFamily(this IEDMS_Vault vault, string tagFamilyGuid)
     {
-        IULB_TagsResult iULB_TagsResult = vault.GetTagsForTagFamily(tagFamilyGuid, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
+        IULB_TagsResult tagsResult = vault.GetTagsForTagFamily(tagFamilyGuid, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
         {
             TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions,
             TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData
         }));
-        if (!iULB_TagsResult.GetResult().GetSuccess())
+        if (!tagsResult.GetResult().GetSuccess())
         {
-            throw VaultExceptionFactory.Create("Cannot get tags for tag family " + tagFamilyGuid + ": " + iULB_TagsResult.GetResult().GetMessage(), iULB_TagsResult);
+            throw VaultExceptionFactory.Create("Cannot get tags for tag family " + tagFamilyGuid + ": " + tagsResult.GetResult().GetMessage(), tagsResult);
         }
 
-        return iULB_TagsResult.GetTags().AsEnumerable();
+        return tagsResult.GetTags().AsEnumerable();
     }
 
     public static IEnumerable<IULB_ItemRevision> SearchTemplateRevisions(this IEDMS_Vault vault)
     {
-        IULB_ItemsResult iULB_ItemsResult = vault.SearchItems(string.Empty, string.Empty, "D26647D6-2546-4945-852E-CDE06B7E55AD", string.Empty, string.Empty, string.Empty, 0, new TEDMS_GetOptionSet(new TEDMS_GetOption[1] { TEDMS_GetOption.EDMS_GetOption_GetLatestRevisionOnly }), new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[1] { TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions }));
-        if (!iULB_ItemsResult.GetResult().GetSuccess())
+        IULB_ItemsResult itemsResult = vault.SearchItems(string.Empty, string.Empty, "D26647D6-2546-4945-852E-CDE06B7E55AD", string.Empty, string.Empty, string.Empty, ComponentTemplateCountAll, new TEDMS_GetOptionSet(new TEDMS_GetOption[1] { TEDMS_GetOption.EDMS_GetOption_GetLatestRevisionOnly }), new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[1] { TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions }));
+        if (!itemsResult.GetResult().GetSuccess())
         {
-            throw VaultExceptionFactory.Create("Cannot search template revisions: " + iULB_ItemsResult.GetResult().GetFirstErrorMessage(), iULB_ItemsResult);
+            throw VaultExceptionFactory.Create("Cannot search template revisions: " + itemsResult.GetResult().GetFirstErrorMessage(), itemsResult);
         }
 
-        return iULB_ItemsResult.GetItemRevisions().AsEnumerable().Where((IULB_ItemRevision r) => vault.IsUsableRevision(r));
+        return itemsResult.GetItemRevisions().AsEnumerable().Where((IULB_ItemRevision r) => vault.IsUsableRevision(r));
     }
 
     public static bool IsUsableRevision(this IEDMS_Vault vault, IULB_ItemRevision itemRevision)
     {
-        IULB_LifeCycleState iULB_LifeCycleState = vault.LifeCycleStateByGUID(itemRevision.GetLifeCycleStateGUID());
-        if (iULB_LifeCycleState == null)
+        IULB_LifeCycleState lifeCycleState = vault.LifeCycleStateByGUID(itemRevision.GetLifeCycleStateGUID());
+        if (lifeCycleState == null)
         {
             return true;
         }
 
-        return !iULB_LifeCycleState.GetIsInitialState() && iULB_LifeCycleState.GetIsApplicable();
+        return !lifeCycleState.GetIsInitialState() && lifeCycleState.GetIsApplicable();
     }
 
     public static IULB_ItemLinksResult GetItemLinks(IEDMS_Vault vault, string itemGuid)
     {
-        IULB_ItemLinksResult iULB_ItemLinksResult = vault.GetItemLinks(itemGuid, string.Empty, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
+        IULB_ItemLinksResult linksResult = vault.GetItemLinks(itemGuid, string.Empty, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
         {
             TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData,
             TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions
         }));
-        if (!iULB_ItemLinksResult.GetResult().GetSuccess())
+        if (!linksResult.GetResult().GetSuccess())
         {
-            throw VaultExceptionFactory.Create($"Cannot get item links from Vault: {iULB_ItemLinksResult.GetResult()}", iULB_ItemLinksResult);
+            throw VaultExceptionFactory.Create($"Cannot get item links from Vault: {linksResult.GetResult()}", linksResult);
         }
 
-        return iULB_ItemLinksResult;
+        return linksResult;
     }
 
     public static IEnumerable<IULB_ItemLink> GetItemLinksByType(this IEDMS_Vault vault, string itemGuid, string linkTypeGuid)
     {
-        IULB_ItemLinksResult iULB_ItemLinksResult = vault.GetItemLinksByType(linkTypeGuid, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
+        IULB_ItemLinksResult linksResult = vault.GetItemLinksByType(linkTypeGuid, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
         {
             TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData,
             TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions
         }), null, null, itemGuid, string.Empty);
-        if (!iULB_ItemLinksResult.GetResult().GetSuccess())
+        if (!linksResult.GetResult().GetSuccess())
         {
-            throw VaultExceptionFactory.Create($"Cannot get item links from Vault: {iULB_ItemLinksResult.GetResult()}", iULB_ItemLinksResult);
+            throw VaultExceptionFactory.Create($"Cannot get item links from Vault: {linksResult.GetResult()}", linksResult);
         }
 
-        return iULB_ItemLinksResult.GetItemLinks().AsEnumerable();
+        return linksResult.GetItemLinks().AsEnumerable();
     }
 
     public static IEnumerable<IULB_ItemRevisionLink> GetItemRevisionLinks(this IEDMS_Vault vault, string revisionGuid)
     {
-        IULB_ItemRevisionLinksResult iULB_ItemRevisionLinksResult = vault.GetItemRevisionLinks(revisionGuid, string.Empty, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
+        IULB_ItemRevisionLinksResult linksResult = vault.GetItemRevisionLinks(revisionGuid, string.Empty, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
         {
             TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData,
             TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions
         }));
-        if (!iULB_ItemRevisionLinksResult.GetResult().GetSuccess())
+        if (!linksResult.GetResult().GetSuccess())
         {
-            throw VaultExceptionFactory.Create($"Cannot get item revision links from Vault: {iULB_ItemRevisionLinksResult.GetResult()}", iULB_ItemRevisionLinksResult);
+            throw VaultExceptionFactory.Create($"Cannot get item revision links from Vault: {linksResult.GetResult()}", linksResult);
         }
 
-        return iULB_ItemRevisionLinksResult.GetItemRevisionLinks().AsEnumerable();
+        return linksResult.GetItemRevisionLinks().AsEnumerable();
     }
 
     public static IEnumerable<IULB_ItemRevisionLink> GetChildItemRevisionLinks(this IEDMS_Vault vault, string revisionGuid)
     {
-        IULB_ItemRevisionLinksResult iULB_ItemRevisionLinksResult = vault.GetItemRevisionLinks(string.Empty, revisionGuid, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
+        IULB_ItemRevisionLinksResult linksResult = vault.GetItemRevisionLinks(string.Empty, revisionGuid, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
         {
             TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData,
             TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions
         }));
-        if (!iULB_ItemRevisionLinksResult.GetResult().GetSuccess())
+        if (!linksResult.GetResult().GetSuccess())
         {
-            throw VaultExceptionFactory.Create($"Cannot get item revision links from Vault: {iULB_ItemRevisionLinksResult.GetResult()}", iULB_ItemRevisionLinksResult);
+            throw VaultExceptionFactory.Create($"Cannot get item revision links from Vault: {linksResult.GetResult()}", linksResult);
         }
 
-        return iULB_ItemRevisionLinksResult.GetItemRevisionLinks().AsEnumerable();
+        return linksResult.GetItemRevisionLinks().AsEnumerable();
     }
 
     public static int CountLatestComponentRevisions(this IEDMS_Vault vault, IEnumerable<string> revisionGuids, string exceptItemGuid)
@@ -346,68 +346,68 @@ public static class VaultHelper
 
         if (vault.IsFeatureSupported("RawSearchSupport"))
         {
-            int num = 0;
-            foreach (IEnumerable<string> item in revisionGuids.ToChunks(1000))
+            int count = 0;
+            foreach (IEnumerable<string> chunk in revisionGuids.ToChunks(1000))
             {
-                IEDM_RawSearchOptions iEDM_RawSearchOptions = EDP.Utils.CreateEDMS_RawSearchOptions();
-                iEDM_RawSearchOptions.SetPageSize(0);
-                iEDM_RawSearchOptions.SetSearchOrder("<score>");
-                IEDM_SearchConditionBooleanQuery iEDM_SearchConditionBooleanQuery = iEDM_RawSearchOptions.CreateBooleanCondition();
-                IEDM_SearchConditionTerm contentTypeTerm = iEDM_SearchConditionBooleanQuery.AddItem().CreateStrictCondition().GetTerm();
+                IEDM_RawSearchOptions searchOptions = EDP.Utils.CreateEDMS_RawSearchOptions();
+                searchOptions.SetPageSize(0);
+                searchOptions.SetSearchOrder("<score>");
+                IEDM_SearchConditionBooleanQuery query = searchOptions.CreateBooleanCondition();
+                IEDM_SearchConditionTerm contentTypeTerm = query.AddItem().CreateStrictCondition().GetTerm();
                 contentTypeTerm.SetField("ContentTypeGUIDC623975962814A5FAAD7FA1CD85DA0DB");
                 contentTypeTerm.SetValue("CB3C11C4-E317-11DF-B822-12313F0024A2");
-                IEDM_SearchConditionTerm latestRevisionTerm = iEDM_SearchConditionBooleanQuery.AddItem().CreateStrictCondition().GetTerm();
+                IEDM_SearchConditionTerm latestRevisionTerm = query.AddItem().CreateStrictCondition().GetTerm();
                 latestRevisionTerm.SetField("LatestRevisionDD420E8DDD8B445E911A0601BB2B6D53");
                 latestRevisionTerm.SetValue("1");
-                IEDM_SearchConditionBooleanQuery iEDM_SearchConditionBooleanQuery2 = iEDM_SearchConditionBooleanQuery.AddItem().CreateBooleanCondition();
-                foreach (string item2 in item)
+                IEDM_SearchConditionBooleanQuery revisionConditions = query.AddItem().CreateBooleanCondition();
+                foreach (string revisionGuid in chunk)
                 {
-                    IEDM_SearchConditionBooleanQueryItem revisionItem = iEDM_SearchConditionBooleanQuery2.AddItem();
+                    IEDM_SearchConditionBooleanQueryItem revisionItem = revisionConditions.AddItem();
                     revisionItem.SetOccur(TEDM_SearchConditionOccur.TEDM_SearchConditionOccur_Should);
                     IEDM_SearchConditionTerm revisionTerm = revisionItem.CreateStrictCondition().GetTerm();
                     revisionTerm.SetField("IdC623975962814A5FAAD7FA1CD85DA0DB");
-                    revisionTerm.SetValue("r_" + item2);
+                    revisionTerm.SetValue("r_" + revisionGuid);
                 }
 
                 if (!string.IsNullOrEmpty(exceptItemGuid))
                 {
-                    IEDM_SearchConditionBooleanQueryItem exceptItem = iEDM_SearchConditionBooleanQuery.AddItem();
+                    IEDM_SearchConditionBooleanQueryItem exceptItem = query.AddItem();
                     exceptItem.SetOccur(TEDM_SearchConditionOccur.TEDM_SearchConditionOccur_Not);
                     IEDM_SearchConditionTerm exceptTerm = exceptItem.CreateStrictCondition().GetTerm();
                     exceptTerm.SetField("ItemGUIDC623975962814A5FAAD7FA1CD85DA0DB");
                     exceptTerm.SetValue(exceptItemGuid);
                 }
 
-                IEDM_AsyncRawSearchResult iEDM_AsyncRawSearchResult = vault.RawSearchVault(iEDM_RawSearchOptions, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[1] { TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions }));
-                if (!iEDM_AsyncRawSearchResult.GetResult().GetSuccess())
+                IEDM_AsyncRawSearchResult searchResult = vault.RawSearchVault(searchOptions, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[1] { TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions }));
+                if (!searchResult.GetResult().GetSuccess())
                 {
-                    string message = iEDM_AsyncRawSearchResult.GetResult().GetMessage();
+                    string message = searchResult.GetResult().GetMessage();
                     if (message != "No results found")
                     {
-                        throw VaultExceptionFactory.Create("Cannot do raw search: " + message, iEDM_AsyncRawSearchResult);
+                        throw VaultExceptionFactory.Create("Cannot do raw search: " + message, searchResult);
                     }
                 }
 
-                int totalHits = iEDM_AsyncRawSearchResult.GetResult().GetTotalHits();
-                num += totalHits;
+                int totalHits = searchResult.GetResult().GetTotalHits();
+                count += totalHits;
             }
 
-            return num;
+            return count;
         }
 
-        HashSet<string> hashSet = new HashSet<string>(from rev in vault.GetRevisionsByGuid(revisionGuids)
+        HashSet<string> itemGuids = new HashSet<string>(from rev in vault.GetRevisionsByGuid(revisionGuids)
                                                       select rev.GetItemGUID(), StringComparer.OrdinalIgnoreCase);
         if (!string.IsNullOrEmpty(exceptItemGuid))
         {
-            hashSet.Remove(exceptItemGuid);
+            itemGuids.Remove(exceptItemGuid);
         }
 
-        if (hashSet.Count == 0)
+        if (itemGuids.Count == 0)
         {
             return 0;
         }
 
-        return (from revGuid in new HashSet<string>(from rev in VaultHelper.GetItemsByGuid(vault, string.Join("|", hashSet)).GetItemRevisions().AsEnumerable()
+        return (from revGuid in new HashSet<string>(from rev in VaultHelper.GetItemsByGuid(vault, string.Join("|", itemGuids)).GetItemRevisions().AsEnumerable()
                                                     select rev.GetGUID(), StringComparer.OrdinalIgnoreCase)
                 where revisionGuids.Contains(revGuid)
                 select revGuid).Count();
@@ -426,19 +426,19 @@ public static class VaultHelper
             return list;
         }
 
-        foreach (IEnumerable<string> item in revisionGuids.ToChunks(499))
+        foreach (IEnumerable<string> chunk in revisionGuids.ToChunks(499))
         {
-            IULB_ItemRevisionsResult iULB_ItemRevisionsResult = vault.GetItemRevisionsByGUID(string.Join("|", item), new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
+            IULB_ItemRevisionsResult revisionsResult = vault.GetItemRevisionsByGUID(string.Join("|", chunk), new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
             {
                 TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions,
                 TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData
             }));
-            if (!iULB_ItemRevisionsResult.GetResult().GetSuccess())
+            if (!revisionsResult.GetResult().GetSuccess())
             {
-                throw VaultExceptionFactory.Create("Cannot get item revisions: " + iULB_ItemRevisionsResult.GetResult().GetMessage(), iULB_ItemRevisionsResult);
+                throw VaultExceptionFactory.Create("Cannot get item revisions: " + revisionsResult.GetResult().GetMessage(), revisionsResult);
             }
 
-            IEnumerable<IULB_ItemRevision> collection = iULB_ItemRevisionsResult.GetItemRevisions().AsEnumerable();
+            IEnumerable<IULB_ItemRevision> collection = revisionsResult.GetItemRevisions().AsEnumerable();
             list.AddRange(collection);
         }
 
@@ -447,15 +447,15 @@ public static class VaultHelper
 
     public static bool TryGetItemByGuid(this IEDMS_Vault vault, string itemGuid, bool forceRefresh, out IULB_Item item)
     {
-        List<TEDMS_VaultFlag> list = new List<TEDMS_VaultFlag> { TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions };
+        List<TEDMS_VaultFlag> flags = new List<TEDMS_VaultFlag> { TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions };
         if (forceRefresh)
         {
-            list.Add(TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData);
+            flags.Add(TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData);
         }
 
-        IULB_ItemsResult iULB_ItemsResult = vault.GetItemsByGUID(itemGuid, new TEDMS_GetOptionSet(new TEDMS_GetOption[1] { TEDMS_GetOption.EDMS_GetOption_GetLatestRevisionOnly }), new TEDMS_VaultFlagSet(list.ToArray()));
-        bool success = iULB_ItemsResult.GetResult().GetSuccess();
-        item = (success ? iULB_ItemsResult.GetFirstItem() : null);
+        IULB_ItemsResult itemsResult = vault.GetItemsByGUID(itemGuid, new TEDMS_GetOptionSet(new TEDMS_GetOption[1] { TEDMS_GetOption.EDMS_GetOption_GetLatestRevisionOnly }), new TEDMS_VaultFlagSet(flags.ToArray()));
+        bool success = itemsResult.GetResult().GetSuccess();
+        item = (success ? itemsResult.GetFirstItem() : null);
         return success;
     }
 
@@ -466,13 +466,13 @@ public static class VaultHelper
             return Enumerable.Empty<IULB_Item>();
         }
 
-        List<TEDMS_VaultFlag> list = new List<TEDMS_VaultFlag> { TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions };
+        List<TEDMS_VaultFlag> flags = new List<TEDMS_VaultFlag> { TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions };
         if (forceRefresh)
         {
-            list.Add(TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData);
+            flags.Add(TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData);
         }
 
-        IULB_ItemsResult itemsResult = vault.GetItemsByGUID(string.Join("|", itemGuids), new TEDMS_GetOptionSet(new TEDMS_GetOption[1] { TEDMS_GetOption.EDMS_GetOption_GetLatestRevisionOnly }), new TEDMS_VaultFlagSet(list.ToArray()));
+        IULB_ItemsResult itemsResult = vault.GetItemsByGUID(string.Join("|", itemGuids), new TEDMS_GetOptionSet(new TEDMS_GetOption[1] { TEDMS_GetOption.EDMS_GetOption_GetLatestRevisionOnly }), new TEDMS_VaultFlagSet(flags.ToArray()));
         if (!itemsResult.GetResult().GetSuccess())
         {
             return Enumerable.Empty<IULB_Item>();
@@ -486,61 +486,61 @@ public static class VaultHelper
 
     public static IEnumerable<IULB_LifeCycleDefinition> GetLifeCycleDefinitions(IEDMS_Vault vault)
     {
-        IULB_LifeCycleDefinitionsResult iULB_LifeCycleDefinitionsResult = vault.GetAllLifeCycleDefinitions(new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
+        IULB_LifeCycleDefinitionsResult definitionsResult = vault.GetAllLifeCycleDefinitions(new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
         {
             TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions,
             TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData
         }));
-        if (!iULB_LifeCycleDefinitionsResult.GetResult().GetSuccess())
+        if (!definitionsResult.GetResult().GetSuccess())
         {
-            throw VaultExceptionFactory.Create("Cannot load lifecycle definition list: " + iULB_LifeCycleDefinitionsResult.GetResult().GetMessage(), iULB_LifeCycleDefinitionsResult);
+            throw VaultExceptionFactory.Create("Cannot load lifecycle definition list: " + definitionsResult.GetResult().GetMessage(), definitionsResult);
         }
 
-        return iULB_LifeCycleDefinitionsResult.GetLifeCycleDefinitions().AsEnumerable();
+        return definitionsResult.GetLifeCycleDefinitions().AsEnumerable();
     }
 
     public static IEnumerable<IULB_RevisionNamingScheme> GetRevisionNamingSchemes(IEDMS_Vault vault)
     {
-        IULB_RevisionNamingSchemesResult iULB_RevisionNamingSchemesResult = vault.GetAllRevisionNamingSchemes(new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
+        IULB_RevisionNamingSchemesResult schemesResult = vault.GetAllRevisionNamingSchemes(new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
         {
             TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions,
             TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData
         }));
-        if (!iULB_RevisionNamingSchemesResult.GetResult().GetSuccess())
+        if (!schemesResult.GetResult().GetSuccess())
         {
-            throw VaultExceptionFactory.Create("Cannot load revision naming scheme list: " + iULB_RevisionNamingSchemesResult.GetResult().GetMessage(), iULB_RevisionNamingSchemesResult);
+            throw VaultExceptionFactory.Create("Cannot load revision naming scheme list: " + schemesResult.GetResult().GetMessage(), schemesResult);
         }
 
-        return iULB_RevisionNamingSchemesResult.GetRevisionNamingSchemes().AsEnumerable();
+        return schemesResult.GetRevisionNamingSchemes().AsEnumerable();
     }
 
     public static string DownloadItemRevisionFromVault(IEDMS_Vault vault, string revisionGuid, string destDirPath, string fileExtension, string newFileName = null)
     {
-        IULB_ItemRevision iULB_ItemRevision = vault.ItemRevisionByGUID(revisionGuid);
-        if (iULB_ItemRevision == null)
+        IULB_ItemRevision revision = vault.ItemRevisionByGUID(revisionGuid);
+        if (revision == null)
         {
             throw new ItemNotFoundException("Failed to download item from vault " + vault.GetDescription() + ": cannot get item revision.");
         }
 
-        IULB_DataFolder dataFolderForItemRevision = GetDataFolderForItemRevision(vault, revisionGuid);
-        if (dataFolderForItemRevision == null || dataFolderForItemRevision.GetFileCount() == 0)
+        IULB_DataFolder dataFolder = GetDataFolderForItemRevision(vault, revisionGuid);
+        if (dataFolder == null || dataFolder.GetFileCount() == 0)
         {
-            throw new DataFolderException(((string.IsNullOrEmpty(iULB_ItemRevision.GetName())) ? iULB_ItemRevision.GetHRID() : iULB_ItemRevision.GetName()) + " model is not valid to be used in the component. Make sure that it was properly released to Server or choose another model.");
+            throw new DataFolderException(((string.IsNullOrEmpty(revision.GetName())) ? revision.GetHRID() : revision.GetName()) + " model is not valid to be used in the component. Make sure that it was properly released to Server or choose another model.");
         }
 
-        string filePath = VaultFileCache.GetItemRevisionCachedFilesPath(vault, iULB_ItemRevision, TULB_ReleasedFileType.ULB_ReleasedFileTypeReleasedFiles).GetFilePath();
+        string filePath = VaultFileCache.GetItemRevisionCachedFilesPath(vault, revision, TULB_ReleasedFileType.ULB_ReleasedFileTypeReleasedFiles).GetFilePath();
         string result = null;
-        for (int i = 0; i < dataFolderForItemRevision.GetFileCount(); i++)
+        for (int i = 0; i < dataFolder.GetFileCount(); i++)
         {
-            string hRID = dataFolderForItemRevision.GetFile(i).GetHRID();
-            string sourceFileName = Path.Combine(filePath, hRID);
-            string fileName = ((newFileName != null) ? Path.ChangeExtension(newFileName, Path.GetExtension(hRID)) : hRID);
-            string text = Path.Combine(destDirPath, fileName);
-            File.Copy(sourceFileName, text);
-            File.SetAttributes(text, File.GetAttributes(text) & ~FileAttributes.ReadOnly);
-            if (string.IsNullOrEmpty(result) && string.Equals(Path.GetExtension(hRID), fileExtension, StringComparison.OrdinalIgnoreCase))
+            string releasedFileName = dataFolder.GetFile(i).GetHRID();
+            string sourceFileName = Path.Combine(filePath, releasedFileName);
+            string fileName = ((newFileName != null) ? Path.ChangeExtension(newFileName, Path.GetExtension(releasedFileName)) : releasedFileName);
+            string destFilePath = Path.Combine(destDirPath, fileName);
+            File.Copy(sourceFileName, destFilePath);
+            File.SetAttributes(destFilePath, File.GetAttributes(destFilePath) & ~FileAttributes.ReadOnly);
+            if (string.IsNullOrEmpty(result) && string.Equals(Path.GetExtension(releasedFileName), fileExtension, StringComparison.OrdinalIgnoreCase))
             {
-                result = text;
+                result = destFilePath;
             }
         }
 
@@ -549,36 +549,35 @@ public static class VaultHelper
 
     public static string[] DownloadItemRevisionsFromVault(IEDMS_Vault vault, IEnumerable<IULB_ItemRevision> revisions, string destDirPath)
     {
-        IInterfaceList iInterfaceList = vault.CreateInterfaceList();
+        IInterfaceList revisionList = vault.CreateInterfaceList();
         foreach (IULB_ItemRevision revision in revisions)
         {
-            iInterfaceList.Add(revision);
+            revisionList.Add(revision);
         }
 
-        IInterfaceList filePathsForItemRevisions = VaultFileCache.GetFilePathsForItemRevisions(vault, iInterfaceList);
-        List<string> list = new List<string>(iInterfaceList.GetCount());
-        for (int i = 0; i < filePathsForItemRevisions.GetCount(); i++)
+        IInterfaceList fileResults = VaultFileCache.GetFilePathsForItemRevisions(vault, revisionList);
+        List<string> list = new List<string>(revisionList.GetCount());
+        for (int i = 0; i < fileResults.GetCount(); i++)
         {
-            IEDM_FileResult iEDM_FileResult = (IEDM_FileResult)filePathsForItemRevisions.Get(i);
-            string path = Path.Combine(iEDM_FileResult.GetFilePath(), "Released");
-            IULB_ItemRevision iULB_ItemRevision = (IULB_ItemRevision)iInterfaceList.Get(i);
-            string text = Path.Combine(destDirPath, Guid.NewGuid().ToString());
-            Directory.CreateDirectory(text);
-            if (iEDM_FileResult.GetSuccess())
+            IEDM_FileResult fileResult = (IEDM_FileResult)fileResults.Get(i);
+            string path = Path.Combine(fileResult.GetFilePath(), "Released");
+            IULB_ItemRevision revision = (IULB_ItemRevision)revisionList.Get(i);
+            string revisionDir = Path.Combine(destDirPath, Guid.NewGuid().ToString());
+            Directory.CreateDirectory(revisionDir);
+            if (fileResult.GetSuccess())
             {
-                string modelFileExtension = ModelHelper.GetModelFileExtension(iULB_ItemRevision.GetContentTypeGUID());
+                string modelFileExtension = ModelHelper.GetModelFileExtension(revision.GetContentTypeGUID());
                 string[] files = Directory.GetFiles(path);
                 string result = null;
-                string[] array = files;
-                foreach (string text2 in array)
+                foreach (string file in files)
                 {
-                    string fileName = Path.GetFileName(text2);
-                    string text3 = Path.Combine(text, fileName);
-                    File.Copy(text2, text3);
-                    File.SetAttributes(text3, File.GetAttributes(text3) & ~FileAttributes.ReadOnly);
+                    string fileName = Path.GetFileName(file);
+                    string destFilePath = Path.Combine(revisionDir, fileName);
+                    File.Copy(file, destFilePath);
+                    File.SetAttributes(destFilePath, File.GetAttributes(destFilePath) & ~FileAttributes.ReadOnly);
                     if (string.IsNullOrEmpty(result) && (string.IsNullOrEmpty(modelFileExtension) || string.Equals(Path.GetExtension(fileName), modelFileExtension, StringComparison.OrdinalIgnoreCase)))
                     {
-                        result = text3;
+                        result = destFilePath;
                     }
                 }
 
@@ -586,7 +585,7 @@ public static class VaultHelper
                 continue;
             }
 
-            throw VaultExceptionFactory.Create("Failed to download item from vault for revision " + iULB_ItemRevision.GetHRID() + ": " + iEDM_FileResult.GetMessage(), iEDM_FileResult);
+            throw VaultExceptionFactory.Create("Failed to download item from vault for revision " + revision.GetHRID() + ": " + fileResult.GetMessage(), fileResult);
         }
 
         return list.ToArray();
@@ -594,33 +593,33 @@ public static class VaultHelper
 
     public static string DownloadDatasheetFromVault(IEDMS_Vault vault, string itemGUID, string fileName)
     {
-        IULB_ItemRevision iULB_ItemRevision = vault.GetItemsByGuid(itemGUID).GetFirstItemRevision();
-        string text = Path.GetExtension(fileName).TrimStart('.');
-        string text2 = FindFirstFilePath(vault, iULB_ItemRevision, text);
-        File.SetAttributes(text2, File.GetAttributes(text2) & ~FileAttributes.ReadOnly);
-        return text2;
+        IULB_ItemRevision revision = vault.GetItemsByGuid(itemGUID).GetFirstItemRevision();
+        string fileExtension = Path.GetExtension(fileName).TrimStart('.');
+        string filePath = FindFirstFilePath(vault, revision, fileExtension);
+        File.SetAttributes(filePath, File.GetAttributes(filePath) & ~FileAttributes.ReadOnly);
+        return filePath;
     }
 
     public static string GetItemGuidByParameter(this IEDMS_Vault vault, string parameterName, string parameterValue)
     {
-        IULB_GUIDsResult parameter = vault.GetItemRevisionGUIDsByParameter(parameterName, parameterValue, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
+        IULB_GUIDsResult guidsResult = vault.GetItemRevisionGUIDsByParameter(parameterName, parameterValue, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
         {
             TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions,
             TEDMS_VaultFlag.EDMS_VaultFlag_UseTransactionMode
         }));
-        if (!parameter.GetResult().GetSuccess())
+        if (!guidsResult.GetResult().GetSuccess())
         {
-            throw VaultExceptionFactory.Create("Cannot get item by " + parameterName + ": " + parameter.GetResult().GetFirstErrorMessage(), parameter);
+            throw VaultExceptionFactory.Create("Cannot get item by " + parameterName + ": " + guidsResult.GetResult().GetFirstErrorMessage(), guidsResult);
         }
 
-        IStrings guIDs = parameter.GetGUIDs();
-        if (guIDs.GetCount() > 0)
+        IStrings revisionGuids = guidsResult.GetGUIDs();
+        if (revisionGuids.GetCount() > 0)
         {
-            string item = guIDs.GetItem(0);
-            IULB_ItemRevision iULB_ItemRevision = vault.ItemRevisionByGUID(item);
-            if (iULB_ItemRevision != null)
+            string revisionGuid = revisionGuids.GetItem(0);
+            IULB_ItemRevision revision = vault.ItemRevisionByGUID(revisionGuid);
+            if (revision != null)
             {
-                return iULB_ItemRevision.GetItemGUID();
+                return revision.GetItemGUID();
             }
         }
 
@@ -629,50 +628,50 @@ public static class VaultHelper
 
     public static IULB_Folder GetDatasheetFolder(this IEDMS_Vault vault, string parentFolderGuid)
     {
-        IEDM_AsyncContext iEDM_AsyncContext = vault.CreateAsyncContext();
-        iEDM_AsyncContext.SetParameter("IncludeSystemFolders", "true");
+        IEDM_AsyncContext asyncContext = vault.CreateAsyncContext();
+        asyncContext.SetParameter("IncludeSystemFolders", "true");
         IULB_FoldersResult folders = vault.GetFolders(parentFolderGuid, string.Empty, false, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
         {
             TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions,
             TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData
-        }), null, iEDM_AsyncContext);
+        }), null, asyncContext);
         if (!folders.GetResult().GetSuccess())
         {
             throw VaultExceptionFactory.Create("Cannot get datasheets folder: " + folders.GetResult().GetFirstErrorMessage(), folders);
         }
 
-        return folders.GetFolders().AsEnumerable().FirstOrDefault((IULB_Folder folder) => folder.GetHRID().Equals("Datasheets"));
+        return folders.GetFolders().AsEnumerable().FirstOrDefault((IULB_Folder folder) => folder.GetHRID().Equals(DatasheetFolderName));
     }
 
     public static IULB_Folder CreateDatasheetFolder(this IEDMS_Vault vault, string parentFolderGuid)
     {
-        IULB_Folder iULB_Folder = vault.NewFolder("Datasheets", parentFolderGuid, "3893BDB4-A89C-477A-B5BB-D4D52E424DF1");
-        iULB_Folder.SetDescription(string.Empty);
-        iULB_Folder.SetAttributes(1);
-        iULB_Folder.SetNamingScheme("$CONTENT_TYPE_CODE-001-{A00}");
-        IInterfaceList iInterfaceList = vault.CreateInterfaceList();
-        iInterfaceList.Add(iULB_Folder);
-        IULB_FoldersResult iULB_FoldersResult = vault.AddFolders(iInterfaceList, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
+        IULB_Folder folder = vault.NewFolder(DatasheetFolderName, parentFolderGuid, "3893BDB4-A89C-477A-B5BB-D4D52E424DF1");
+        folder.SetDescription(string.Empty);
+        folder.SetAttributes(1);
+        folder.SetNamingScheme("$CONTENT_TYPE_CODE-001-{A00}");
+        IInterfaceList folderList = vault.CreateInterfaceList();
+        folderList.Add(folder);
+        IULB_FoldersResult foldersResult = vault.AddFolders(folderList, new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
         {
             TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions,
             TEDMS_VaultFlag.EDMS_VaultFlag_UseTransactionMode
         }));
-        if (!iULB_FoldersResult.GetResult().GetSuccess())
+        if (!foldersResult.GetResult().GetSuccess())
         {
-            throw VaultExceptionFactory.Create($"Failed to create new folder '{"Datasheets"}': {iULB_FoldersResult.GetResult().GetFirstErrorMessage()}.", iULB_FoldersResult);
+            throw VaultExceptionFactory.Create($"Failed to create new folder '{DatasheetFolderName}': {foldersResult.GetResult().GetFirstErrorMessage()}.", foldersResult);
         }
 
-        return iULB_Folder;
+        return folder;
     }
 
     public static IULB_Folder NewFolder(this IEDMS_Vault vault, string hrid, string parentFolderGuid, string type = "28E8A24F-56A4-4384-93B1-BEC0FB2687AD")
     {
-        IULB_Folder iULB_Folder = vault.CreateFolder();
-        iULB_Folder.SetGUID(Guid.NewGuid().ToString());
-        iULB_Folder.SetHRID(hrid);
-        iULB_Folder.SetFolderTypeGUID(type);
-        iULB_Folder.SetParentFolderGUID(parentFolderGuid);
-        return iULB_Folder;
+        IULB_Folder folder = vault.CreateFolder();
+        folder.SetGUID(Guid.NewGuid().ToString());
+        folder.SetHRID(hrid);
+        folder.SetFolderTypeGUID(type);
+        folder.SetParentFolderGUID(parentFolderGuid);
+        return folder;
     }
 
     public static void UpdateRevisionInfoAsync(this IEDMS_Vault vault, string revisionGuid, string itemGuid, Action<RevisionInfo> postAction)
@@ -686,45 +685,45 @@ public static class VaultHelper
         AsyncCallbackDXP asyncCallback = new AsyncCallbackDXP();
         asyncCallback.OnRecieveResult += delegate (object s, AsyncCallbackEventArgs e)
         {
-            IULB_ItemRevisionsResult iULB_ItemRevisionsResult = (IULB_ItemRevisionsResult)e.Result;
-            IULB_ItemRevision iULB_ItemRevision;
-            if (!iULB_ItemRevisionsResult.GetResult().GetSuccess() || (iULB_ItemRevision = iULB_ItemRevisionsResult.GetFirstItemRevision()) == null)
+            IULB_ItemRevisionsResult revisionsResult = (IULB_ItemRevisionsResult)e.Result;
+            IULB_ItemRevision revision;
+            if (!revisionsResult.GetResult().GetSuccess() || (revision = revisionsResult.GetFirstItemRevision()) == null)
             {
                 postAction?.Invoke(revisionInfo);
             }
-            else if (!iULB_ItemRevision.GetIsActive())
+            else if (!revision.GetIsActive())
             {
                 revisionInfo.RevisionStatus = ItemRevisionStatus.Deleted;
                 postAction?.Invoke(revisionInfo);
             }
             else
             {
-                IULB_LifeCycleState iULB_LifeCycleState = vault.LifeCycleStateByGUID(iULB_ItemRevision.GetLifeCycleStateGUID());
-                revisionInfo.LifeCycleStateHrid = iULB_LifeCycleState?.GetHRID() ?? string.Empty;
-                revisionInfo.LifeCycleStateColor = (uint.TryParse(iULB_LifeCycleState?.GetTextColor(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var result) ? result : 0u);
-                if (!iULB_ItemRevision.GetIsApplicable())
+                IULB_LifeCycleState lifeCycleState = vault.LifeCycleStateByGUID(revision.GetLifeCycleStateGUID());
+                revisionInfo.LifeCycleStateHrid = lifeCycleState?.GetHRID() ?? string.Empty;
+                revisionInfo.LifeCycleStateColor = (uint.TryParse(lifeCycleState?.GetTextColor(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var result) ? result : 0u);
+                if (!revision.GetIsApplicable())
                 {
                     revisionInfo.RevisionStatus = ItemRevisionStatus.NotApplicable;
                     postAction?.Invoke(revisionInfo);
                 }
                 else
                 {
-                    AsyncCallbackDXP asyncCallback2 = new AsyncCallbackDXP();
-                    asyncCallback2.OnRecieveResult += delegate (object se, AsyncCallbackEventArgs ea)
+                    AsyncCallbackDXP latestRevisionCallback = new AsyncCallbackDXP();
+                    latestRevisionCallback.OnRecieveResult += delegate (object se, AsyncCallbackEventArgs ea)
                     {
-                        IULB_ItemsResult iULB_ItemsResult = (IULB_ItemsResult)ea.Result;
-                        if (iULB_ItemsResult.GetResult().GetSuccess())
+                        IULB_ItemsResult itemsResult = (IULB_ItemsResult)ea.Result;
+                        if (itemsResult.GetResult().GetSuccess())
                         {
-                            IULB_ItemRevision firstItemRevision = iULB_ItemsResult.GetFirstItemRevision();
-                            if (firstItemRevision != null)
+                            IULB_ItemRevision latestRevision = itemsResult.GetFirstItemRevision();
+                            if (latestRevision != null)
                             {
-                                revisionInfo.RevisionStatus = ((!string.Equals(iULB_ItemRevision.GetGUID(), firstItemRevision.GetGUID(), StringComparison.OrdinalIgnoreCase)) ? ItemRevisionStatus.Obsolete : ItemRevisionStatus.Current);
+                                revisionInfo.RevisionStatus = ((!string.Equals(revision.GetGUID(), latestRevision.GetGUID(), StringComparison.OrdinalIgnoreCase)) ? ItemRevisionStatus.Obsolete : ItemRevisionStatus.Current);
                             }
                         }
 
                         postAction?.Invoke(revisionInfo);
                     };
-                    vault.GetItemsByGUID(itemGuid, new TEDMS_GetOptionSet(new TEDMS_GetOption[1] { TEDMS_GetOption.EDMS_GetOption_GetLatestRevisionOnly }), new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[1] { TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData }), asyncCallback2);
+                    vault.GetItemsByGUID(itemGuid, new TEDMS_GetOptionSet(new TEDMS_GetOption[1] { TEDMS_GetOption.EDMS_GetOption_GetLatestRevisionOnly }), new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[1] { TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData }), latestRevisionCallback);
                 }
             }
         };
@@ -747,8 +746,8 @@ public static class VaultHelper
         AsyncCallbackDXP asyncCallback = new AsyncCallbackDXP();
         asyncCallback.OnRecieveResult += delegate (object s, AsyncCallbackEventArgs e)
         {
-            string obj = GetFullPathCore((IULB_FoldersResult)e.Result);
-            postAction?.Invoke(obj);
+            string fullPath = GetFullPathCore((IULB_FoldersResult)e.Result);
+            postAction?.Invoke(fullPath);
         };
         vault.GetFolderParentsHierarchy(ulbFolder.GetGUID(), new TEDMS_VaultFlagSet(), asyncCallback);
     }
@@ -776,41 +775,41 @@ public static class VaultHelper
         }
 
         string pathWithInsufficientPermissions = string.Empty;
-        string[] array = fullPath.Split(pathDelimiters, StringSplitOptions.RemoveEmptyEntries);
-        IULB_Folder iULB_Folder = null;
-        List<FolderWithPath> list = new List<FolderWithPath>();
+        string[] folderNames = fullPath.Split(pathDelimiters, StringSplitOptions.RemoveEmptyEntries);
+        IULB_Folder parentFolder = null;
+        List<FolderWithPath> missingFolders = new List<FolderWithPath>();
         StringBuilder stringBuilder = new StringBuilder();
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < folderNames.Length; i++)
         {
-            string text = array[i];
-            stringBuilder.Append(text);
+            string folderName = folderNames[i];
+            stringBuilder.Append(folderName);
             stringBuilder.Append(pathDelimiters[0]);
-            string text2 = stringBuilder.ToString();
-            IULB_Folder iULB_Folder2 = vault.FolderByHRID(text, iULB_Folder?.GetGUID());
-            if (iULB_Folder2 == null)
+            string folderPath = stringBuilder.ToString();
+            IULB_Folder folder = vault.FolderByHRID(folderName, parentFolder?.GetGUID());
+            if (folder == null)
             {
-                if (!virtualFoldersbyPath.TryGetValue(text2, out var value))
+                if (!virtualFoldersbyPath.TryGetValue(folderPath, out var virtualFolder))
                 {
-                    iULB_Folder2 = vault.NewFolder(text, iULB_Folder?.GetGUID(), folderTypeGuid);
-                    list.Add(new FolderWithPath(iULB_Folder2, text2));
+                    folder = vault.NewFolder(folderName, parentFolder?.GetGUID(), folderTypeGuid);
+                    missingFolders.Add(new FolderWithPath(folder, folderPath));
                 }
                 else
                 {
-                    iULB_Folder2 = value;
+                    folder = virtualFolder;
                 }
             }
             else
             {
-                pathWithInsufficientPermissions = ((!iULB_Folder2.GetCanCreate()) ? text2.TrimEnd(pathDelimiters) : string.Empty);
+                pathWithInsufficientPermissions = ((!folder.GetCanCreate()) ? folderPath.TrimEnd(pathDelimiters) : string.Empty);
             }
 
-            iULB_Folder = iULB_Folder2;
+            parentFolder = folder;
         }
 
         return new EnsureFoldersResult
         {
-            TargetFolder = new FolderWithPath(iULB_Folder, stringBuilder.ToString()),
-            MissingFolders = list,
+            TargetFolder = new FolderWithPath(parentFolder, stringBuilder.ToString()),
+            MissingFolders = missingFolders,
             PathWithInsufficientPermissions = pathWithInsufficientPermissions
         };
     }
@@ -857,12 +856,12 @@ public static class VaultHelper
         for (int i = 0; i < folder.GetParameterCount(); i++)
         {
             IULB_FolderParameter parameter = folder.GetParameter(i);
-            if (string.Equals(parameter.GetHRID(), "TemplateVaultGUID"))
+            if (string.Equals(parameter.GetHRID(), ComponentTemplateVaultGUIDParameter))
             {
                 vaultGUID = parameter.GetDefaultValue();
             }
 
-            if (string.Equals(parameter.GetHRID(), "TemplateItemGUID"))
+            if (string.Equals(parameter.GetHRID(), ComponentTemplateItemGUIDParameter))
             {
                 templateItemGUID = parameter.GetDefaultValue();
             }
@@ -883,12 +882,12 @@ public static class VaultHelper
         for (int i = 0; i < folder.GetParameterCount(); i++)
         {
             IULB_FolderParameter parameter = folder.GetParameter(i);
-            if (string.Equals(parameter.GetHRID(), "TemplateVaultGUID"))
+            if (string.Equals(parameter.GetHRID(), ComponentTemplateVaultGUIDParameter))
             {
                 vaultGUID = parameter.GetDefaultValue();
             }
 
-            if (string.Equals(parameter.GetHRID(), "TemplateRevisionGUID"))
+            if (string.Equals(parameter.GetHRID(), ComponentTemplateRevisionGUIDParameter))
             {
                 revisionGUID = parameter.GetDefaultValue();
             }
@@ -899,8 +898,8 @@ public static class VaultHelper
             return true;
         }
 
-        IULB_Folder folder2 = vault.FolderByGUID(folder.GetParentFolderGUID());
-        return vault.TryGetTemplateRevisionForFolder(folder2, out vaultGUID, out revisionGUID);
+        IULB_Folder parentFolder = vault.FolderByGUID(folder.GetParentFolderGUID());
+        return vault.TryGetTemplateRevisionForFolder(parentFolder, out vaultGUID, out revisionGUID);
     }
 
     public static string GetLatestRevisionGuid(this IEDMS_Vault vault, string revisionGUID)
@@ -910,23 +909,23 @@ public static class VaultHelper
             throw new ArgumentException("revisionGUID");
         }
 
-        IULB_ItemRevision iULB_ItemRevision = vault.ItemRevisionByGUID(revisionGUID);
-        if (iULB_ItemRevision == null)
+        IULB_ItemRevision revision = vault.ItemRevisionByGUID(revisionGUID);
+        if (revision == null)
         {
             return string.Empty;
         }
 
-        IULB_ItemsResult itemsByGUID = vault.GetItemsByGUID(iULB_ItemRevision.GetItemGUID(), new TEDMS_GetOptionSet(new TEDMS_GetOption[1] { TEDMS_GetOption.EDMS_GetOption_GetLatestRevisionOnly }), new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
+        IULB_ItemsResult itemsResult = vault.GetItemsByGUID(revision.GetItemGUID(), new TEDMS_GetOptionSet(new TEDMS_GetOption[1] { TEDMS_GetOption.EDMS_GetOption_GetLatestRevisionOnly }), new TEDMS_VaultFlagSet(new TEDMS_VaultFlag[2]
         {
             TEDMS_VaultFlag.EDMS_VaultFlag_NoOptions,
             TEDMS_VaultFlag.EDMS_VaultFlag_RefreshData
         }));
-        if (!itemsByGUID.GetResult().GetSuccess())
+        if (!itemsResult.GetResult().GetSuccess())
         {
             return string.Empty;
         }
 
-        return itemsByGUID.GetFirstItemRevision()?.GetGUID();
+        return itemsResult.GetFirstItemRevision()?.GetGUID();
     }
 
     public static IEnumerable<IULB_Folder> Flatten(this IEnumerable<IULB_Folder> folders)
