@@ -30,10 +30,10 @@ namespace SingleComponentEditor.Infrastructure
             IModelEditorSelectionManagerController selectionController;
             GetPinMappingEditor(out editor, out selectionController);
             if (editor != null)
-                editor.SetComponent((object)component, false);
+                editor.SetComponent(component, false);
             if (selectionController == null)
                 return;
-            selectionController.SetManager((object)selectionManager);
+            selectionController.SetManager(selectionManager);
         }
 
         public static void OnComponentChanged(IComponentDefinition component)
@@ -43,7 +43,7 @@ namespace SingleComponentEditor.Infrastructure
             GetPinMappingEditor(out editor, out selectionController);
             if (editor == null)
                 return;
-            editor.SetComponent((object)component, true);
+            editor.SetComponent(component, true);
         }
 
         public static void ShowEditor()
@@ -60,17 +60,17 @@ namespace SingleComponentEditor.Infrastructure
             out IComponentPinMappingEditor editor,
             out IModelEditorSelectionManagerController selectionController)
         {
-            IServerModule serverModuleByName = GlobalVars.Client.GetServerModuleByName("Altium.PinsPanel");
-            if (serverModuleByName == null)
+            IServerModule pinsPanelModule = GlobalVars.Client.GetServerModuleByName(PinsPanelServerModuleName);
+            if (pinsPanelModule == null)
             {
-                if (!GlobalVars.Client.StartServer("Altium.PinsPanel"))
+                if (!GlobalVars.Client.StartServer(PinsPanelServerModuleName))
                     throw new InvalidOperationException("Cannot start Altium.PinsPanel module");
-                serverModuleByName = GlobalVars.Client.GetServerModuleByName("Altium.PinsPanel");
-                if (serverModuleByName == null)
+                pinsPanelModule = GlobalVars.Client.GetServerModuleByName(PinsPanelServerModuleName);
+                if (pinsPanelModule == null)
                     throw new InvalidOperationException("Altium.PinsPanel module is not available");
             }
-            editor = serverModuleByName as IComponentPinMappingEditor;
-            selectionController = serverModuleByName as IModelEditorSelectionManagerController;
+            editor = pinsPanelModule as IComponentPinMappingEditor;
+            selectionController = pinsPanelModule as IModelEditorSelectionManagerController;
         }
     }
 }

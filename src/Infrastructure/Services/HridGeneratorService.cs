@@ -16,7 +16,7 @@ namespace SingleComponentEditor.Infrastructure.Services
             string itemHrid = revision.GetItemHRID();
             if (string.IsNullOrEmpty(itemHrid))
                 throw new Exception("Revision of item " + itemGuid + " does not have HRID.");
-            string nextRevision = GlobalVars.EDesignData.GetState_ReleaseManager().GetNextRevision((object)vault, 0, (object)revision);
+            string nextRevision = GlobalVars.EDesignData.GetState_ReleaseManager().GetNextRevision(vault, 0, revision);
             if (string.IsNullOrEmpty(nextRevision))
                 throw new Exception("Cannot generate revision id for item " + itemGuid + ".");
             return itemHrid + "-" + nextRevision;
@@ -27,7 +27,7 @@ namespace SingleComponentEditor.Infrastructure.Services
           IULB_RevisionNamingScheme revisionNamingScheme,
           string itemHrid)
         {
-            GlobalVars.EDesignData.SetInitialRevisionId((object)revision, (object)revisionNamingScheme);
+            GlobalVars.EDesignData.SetInitialRevisionId(revision, revisionNamingScheme);
             string revisionId = revision.GetRevisionId();
             return itemHrid + "-" + revisionId;
         }

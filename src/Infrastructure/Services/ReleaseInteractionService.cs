@@ -31,12 +31,12 @@ namespace SingleComponentEditor.Infrastructure.Services
 
         public bool DownloadWithReplacementComponentLinks(IEDMS_Vault argVault, IInterfaceList argReplaceInfoList)
         {
-            return LibraryManager.DownloadWithReplacementComponentLinks((object)argVault, (object)argReplaceInfoList);
+            return LibraryManager.DownloadWithReplacementComponentLinks(argVault, argReplaceInfoList);
         }
 
         public bool PrepareScriptByReleaseManager(IScriptDirective directive, string documentPath, string documentKind, IEDM_Script script, out string errMsg)
         {
-            return GlobalVars.EDesignData.GetState_ReleaseManager().PrepareScript((object)directive, documentPath, documentKind, (object)script, out errMsg);
+            return GlobalVars.EDesignData.GetState_ReleaseManager().PrepareScript(directive, documentPath, documentKind, script, out errMsg);
         }
 
         public ComponentReleaseNotesDialogResult ShowComponentReleaseNotesDialog(
@@ -45,7 +45,7 @@ namespace SingleComponentEditor.Infrastructure.Services
         {
             ReleaseNotesDialog releaseNotesDialog = new ReleaseNotesDialog();
             ReleaseNotesViewModel viewModel = new ReleaseNotesViewModel(worker, component.Id);
-            releaseNotesDialog.DataContext = (object)viewModel;
+            releaseNotesDialog.DataContext = viewModel;
             return releaseNotesDialog.ShowDialog().GetValueOrDefault() ? new ComponentReleaseNotesDialogResult()
             {
                 ReleaseNotes = viewModel.ReleaseNotes,
@@ -61,23 +61,23 @@ namespace SingleComponentEditor.Infrastructure.Services
           string skipItemGUID,
           string vaultGuid)
         {
-            string ParamList = string.Empty;
-            Utils.SetParamterValue(ref ParamList, "VaultGUID", vaultGuid);
-            Utils.SetParamterValue(ref ParamList, "CanChangeRevision", "False");
-            bool oCancel;
-            ADStrings Errors = new ADStrings();
+            string parameters = string.Empty;
+            Utils.SetParamterValue(ref parameters, "VaultGUID", vaultGuid);
+            Utils.SetParamterValue(ref parameters, "CanChangeRevision", "False");
+            bool isCancelled;
+            ADStrings skipItemGuids = new ADStrings();
             if (!string.IsNullOrEmpty(skipItemGUID))
-                Errors.Add(skipItemGUID);
-            IInterfaceList Revisions;
-            revision = GlobalVars.EDesignData.PrepareRevisionForReleaseExt(revision, ref ParamList, (IStrings)Errors, out oCancel, out Revisions);
+                skipItemGuids.Add(skipItemGUID);
+            IInterfaceList revisionsToUpdate;
+            revision = GlobalVars.EDesignData.PrepareRevisionForReleaseExt(revision, ref parameters, (IStrings)skipItemGuids, out isCancelled, out revisionsToUpdate);
             if (revision == null)
                 throw new OperationCanceledException();
-            string Output1 = string.Empty;
-            Utils.GetParamterValue(ParamList, "ReleaseNote", ref Output1);
+            string releaseNotes = string.Empty;
+            Utils.GetParamterValue(parameters, "ReleaseNote", ref releaseNotes);
             return new ReleaseNotesDialogResult()
             {
-                ReleaseNotes = Output1,
-                RevisionsToUpdate = Revisions
+                ReleaseNotes = releaseNotes,
+                RevisionsToUpdate = revisionsToUpdate
             };
         }
     }
