@@ -438,8 +438,8 @@ public static class VaultHelper
                 throw VaultExceptionFactory.Create("Cannot get item revisions: " + revisionsResult.GetResult().GetMessage(), revisionsResult);
             }
 
-            IEnumerable<IULB_ItemRevision> collection = revisionsResult.GetItemRevisions().AsEnumerable();
-            list.AddRange(collection);
+            IEnumerable<IULB_ItemRevision> revisions = revisionsResult.GetItemRevisions().AsEnumerable();
+            list.AddRange(revisions);
         }
 
         return list;
@@ -528,12 +528,12 @@ public static class VaultHelper
             throw new DataFolderException(((string.IsNullOrEmpty(revision.GetName())) ? revision.GetHRID() : revision.GetName()) + " model is not valid to be used in the component. Make sure that it was properly released to Server or choose another model.");
         }
 
-        string filePath = VaultFileCache.GetItemRevisionCachedFilesPath(vault, revision, TULB_ReleasedFileType.ULB_ReleasedFileTypeReleasedFiles).GetFilePath();
+        string cachedFilesPath = VaultFileCache.GetItemRevisionCachedFilesPath(vault, revision, TULB_ReleasedFileType.ULB_ReleasedFileTypeReleasedFiles).GetFilePath();
         string result = null;
         for (int i = 0; i < dataFolder.GetFileCount(); i++)
         {
             string releasedFileName = dataFolder.GetFile(i).GetHRID();
-            string sourceFileName = Path.Combine(filePath, releasedFileName);
+            string sourceFileName = Path.Combine(cachedFilesPath, releasedFileName);
             string fileName = ((newFileName != null) ? Path.ChangeExtension(newFileName, Path.GetExtension(releasedFileName)) : releasedFileName);
             string destFilePath = Path.Combine(destDirPath, fileName);
             File.Copy(sourceFileName, destFilePath);
